@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using ZaltaZo.Controls;
 using ZaltaZo.Resx;
 
 namespace ZaltaZo

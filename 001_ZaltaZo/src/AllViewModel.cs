@@ -1,7 +1,4 @@
-using ZaltaZo.Interfaces;
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
-using ZaltaZo.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

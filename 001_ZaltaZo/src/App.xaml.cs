@@ -1,4 +1,3 @@
-using ZaltaZo.ViewModel;
 using System;
 using System.Threading.Tasks;
 using Plugin.FirebasePushNotification;

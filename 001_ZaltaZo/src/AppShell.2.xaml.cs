@@ -1,12 +1,3 @@
-using ZaltaZo.Controls;
-using ZaltaZo.Models;
-using ZaltaZo.Models.PelicanDB;
-using ZaltaZo.Pages;
-using ZaltaZo.Pages.Group;
-using ZaltaZo.Pages.Meeting;
-using ZaltaZo.Pages.MyGroups;
-using ZaltaZo.Pages.Task;
-using ZaltaZo.Services;
 using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,6 +1,4 @@
 using ZaltaZo.Resx;
-using ZaltaZo.ViewModel;
-using ZaltaZo.Views;
 using System;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;

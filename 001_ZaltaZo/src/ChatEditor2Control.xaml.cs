@@ -1,5 +1,4 @@
 using ZaltaZo.Resx;
-using ZaltaZo.ViewModel;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using ZaltaZo.Controls;
 using Color = Xamarin.Forms.Color;
 
 namespace ZaltaZo

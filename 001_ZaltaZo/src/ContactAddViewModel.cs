@@ -1,7 +1,5 @@
 using ZaltaZo.Common;
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
-using ZaltaZo.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using ZaltaZo.Common;
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
 using System;
 using System.Collections.Generic;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using ZaltaZo.Models;
 using Xamarin.Forms;
 using ZaltaZo.Common;
-using ZaltaZo.Services;
 using ZaltaZo.Resx;
 
 namespace ZaltaZo

@@ -1,12 +1,7 @@
 using Newtonsoft.Json;
 using ZaltaZo.Common;
-using ZaltaZo.Pages;
-using ZaltaZo.Pages.AdmInbox;
-using ZaltaZo.Pages.Profiles;
-using ZaltaZo.Pages.Profiles.Locals;
 using Plugin.FirebasePushNotification;
 using SQLite;
-using Sharpnado.Shadows;
 using System;
 using System.Collections.Generic;
 using System.Linq;

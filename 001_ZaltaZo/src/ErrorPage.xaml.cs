@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using ZaltaZo.Common;
-using ZaltaZo.Services.Notifications;
 using Xamarin.Forms.Xaml;
 
 namespace ZaltaZo

@@ -1,8 +1,4 @@
 using System;
-using ZaltaZo.Functions;
-using ZaltaZo.Models.Content;
-using ZaltaZo.Models.Main;
-using ZaltaZo.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using ZaltaZo.Resources;
 using System.ComponentModel.DataAnnotations;
 using System.Net.NetworkInformation;
 using Xamarin.Forms.Xaml;

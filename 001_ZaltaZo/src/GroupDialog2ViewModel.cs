@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ZaltaZo.Resx;
-using ZaltaZo.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

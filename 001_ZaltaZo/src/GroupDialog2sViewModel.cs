@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ZaltaZo.Graphics;
 using Xamarin.Forms;
 
 namespace ZaltaZo

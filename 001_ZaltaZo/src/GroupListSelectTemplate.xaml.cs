@@ -1,12 +1,7 @@
-using ZaltaZo.Models;
-using Pelican;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Runtime.CompilerServices;
-using ZaltaZo.Controls;
-using Pelican.Models;
-using ZaltaZo.ViewModels;
 
 namespace ZaltaZo
 {

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using ZaltaZo.Resx;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using static ZaltaZo.RestAPIMessage;
 
 namespace ZaltaZo
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ZaltaZo.Common;
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
 using Newtonsoft.Json;
 using Xamarin.Forms;

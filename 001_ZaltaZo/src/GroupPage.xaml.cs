@@ -1,5 +1,3 @@
-using ZaltaZo.Cells.Chat.ChatGroup;
-using ZaltaZo.Cells.Commons;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

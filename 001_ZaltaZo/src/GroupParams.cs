@@ -1,4 +1,3 @@
-using ZaltaZo.Processes;
 using ZaltaZo.Resx;
 using System;
 using System.Threading.Tasks;

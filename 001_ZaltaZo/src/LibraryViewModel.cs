@@ -1,6 +1,4 @@
-using ZaltaZo.Class;
 using ZaltaZo.Resx;
-using ZaltaZo.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

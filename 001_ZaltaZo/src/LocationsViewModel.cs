@@ -1,5 +1,4 @@
 using ZaltaZo.Resx;
-using ZaltaZo.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

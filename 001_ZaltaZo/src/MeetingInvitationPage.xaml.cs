@@ -1,5 +1,4 @@
 using System;
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

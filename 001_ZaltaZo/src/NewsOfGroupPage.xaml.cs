@@ -1,4 +1,3 @@
-using ZaltaZo.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

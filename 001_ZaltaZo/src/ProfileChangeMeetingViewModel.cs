@@ -1,4 +1,3 @@
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
 
 namespace ZaltaZo

@@ -1,4 +1,3 @@
-using ZaltaZo.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using iOSPage = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;

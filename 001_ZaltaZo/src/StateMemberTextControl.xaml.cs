@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static ZaltaZo.Util.StateMemberTextAndColor;
+using static ZaltaZo.StateMemberTextAndColor;
 
 namespace ZaltaZo
 {

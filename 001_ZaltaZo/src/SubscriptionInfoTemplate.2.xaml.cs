@@ -1,15 +1,10 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZaltaZo.ViewModels;
-using ZaltaZo.Models;
 using Xamarin.Essentials;
-using Sharpnado.Shadows;
 
-using ZaltaZo.Stores;
 using FFImageLoading.Forms;
 using System.Collections.Concurrent;
-using ZaltaZo.Services.Mapping;
 
 namespace ZaltaZo
 {

@@ -1,5 +1,3 @@
-using ZaltaZo.Models;
-using ZaltaZo.Templates.Data;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

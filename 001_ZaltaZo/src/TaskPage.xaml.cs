@@ -1,11 +1,6 @@
-using ZaltaZo.Models.FilesPelican;
-using ZaltaZo.Services;
-using ZaltaZo.ViewModels;
-using ZaltaZo.ViewModels.Tasks;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZaltaZo.Converters;
 
 [assembly: ExportFont("MaterialIcons-Regular.ttf", Alias = "MaterialIcons")]
 [assembly: ExportFont("MaterialCommunityIcons.ttf", Alias = "MaterialCommunityIcons")]

@@ -1,6 +1,4 @@
-using ZaltaZo.Models;
 using ZaltaZo.Resx;
-using ZaltaZo.ViewModels;
 using Plugin.AudioRecorder;
 using System;
 using System.Collections.Generic;

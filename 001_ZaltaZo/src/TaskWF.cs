@@ -1,5 +1,4 @@
 using System;
-using ZaltaZo.Native;
 using ZaltaZo.Resx;
 using Xamarin.Forms;
 

@@ -1,5 +1,4 @@
 using ZaltaZo.Common;
-using ZaltaZo.Common.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ZaltaZo.Utils;
 using Microsoft.AspNetCore.SignalR.Client;
 
 namespace ZaltaZo

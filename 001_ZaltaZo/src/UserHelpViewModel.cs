@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Input;
-using ZaltaZo.Interfaces;
 using ZaltaZo.Resx;
 using Xamarin.Forms;
 

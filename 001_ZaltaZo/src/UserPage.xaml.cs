@@ -1,5 +1,4 @@
 using ZaltaZo.Resx;
-using ZaltaZo.Services;
 using System;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using ZaltaZo.Common;
-using ZaltaZo.Data;
 using ZaltaZo.Resx;
 using SkiaSharp;
 using SQLite;

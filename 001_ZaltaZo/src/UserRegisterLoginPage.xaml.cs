@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using ZaltaZo.Resx;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Essentials = Xamarin.Essentials;
-using ZaltaZo.API;
 
 namespace ZaltaZo
 {

@@ -1,4 +1,3 @@
-using ZaltaZo.Globals;
 using SQLite;
 using System;
 using System.Linq;
