@@ -17,10 +17,18 @@ namespace ZaltaZo
             // Setting this to true applies every queued update through UpdateLoad. The iOS-only
             // blocking 200 ms wait runs only on the first visible transition and holds up the
             // calling thread.
-            set { SetPropertyInterface(ref _isVisibleViewModel, value); if (_isVisibleViewModel) { UpdateLoad(); if (_firstTime) { if (Device.RuntimePlatform == Device.iOS) { Task.Delay(200).Wait(); _firstTime = false; } } } }
+            set { SetPropertyInterface(ref _isVisibleViewModel, value); if (_isVisibleViewModel) { StopUpdate = false; UpdateLoad(); if (_firstTime) { if (Device.RuntimePlatform == Device.iOS) { Task.Delay(200).Wait(); _firstTime = false; } } } }
         }
 
         public ObservableCollection<IGroup> Groups { get; set; } = new ObservableCollection<IGroup>();
+        /// <summary>
+        /// While true, changes are queued but not applied; showing the view clears it.
+        /// </summary>
+        public bool StopUpdate { get; set; }
+        /// <summary>
+        /// Raised on the main thread after queued list operations were applied.
+        /// </summary>
+        public event EventHandler UpdatePositionEvent;
         private bool _firstTime = true;
         /// <summary>
         /// Pending group operations are keyed by (type id, key, operation). The same event arriving
@@ -81,7 +89,7 @@ namespace ZaltaZo
         /// Adds the operation only once. The key repeats in the value so that Delete can read it
         /// from the tuple.
         /// </summary>
-        void AddListToUpdate(string idTypeGroup, string keyGroup, GroupTypeOperation operation)
+        protected void AddListToUpdate(string idTypeGroup, string keyGroup, GroupTypeOperation operation)
         {
             if (!_listToUpdate.TryGetValue((idTypeGroup, keyGroup, operation), out var _))
                 _listToUpdate.Add((idTypeGroup, keyGroup, operation), keyGroup);
@@ -140,7 +148,7 @@ namespace ZaltaZo
         {
             try
             {
-                _listInit = Elements(_dataService, _stateGroup, _idTopic);
+                _listInit = LoadElements();
 
                 if (sender != null)
                 {
@@ -198,9 +206,9 @@ namespace ZaltaZo
             }
         }
 
-        void UpdateLoad()
+        protected void UpdateLoad()
         {
-            if (!IsVisibleGroupsViewModel)
+            if (!IsVisibleGroupsViewModel || StopUpdate)
                 return;
 
             // The queues are applied on the main thread because they change Groups, which is an
@@ -252,6 +260,8 @@ namespace ZaltaZo
                     // The group operations are cleared first. Then state, member-count and profile
                     // updates run against the rebuilt Groups, so an item added in this pass can
                     // still receive them.
+                    if (_listToUpdate.Count > 0)
+                        UpdatePositionEvent?.Invoke(this, null);
                     _listToUpdate.Clear();
 
                     foreach (var item in _listToUpdateState)
@@ -439,7 +449,7 @@ namespace ZaltaZo
             if (groupNew == null)
                 return false;
 
-            if (!IsInInbox(groupNew, _idTopic, _stateGroup))
+            if (!IsInList(groupNew))
                 return false;
 
             IGroup groupFind = Groups.Where(g => g.KeyGroup == keyGroup).FirstOrDefault();
@@ -456,6 +466,22 @@ namespace ZaltaZo
             catch (Exception) { }
 
             return true;
+        }
+
+        /// <summary>
+        /// Loads the unsorted list this view shows.
+        /// </summary>
+        protected virtual List<IGroup> LoadElements()
+        {
+            return Elements(_dataService, _stateGroup, _idTopic);
+        }
+
+        /// <summary>
+        /// Tells whether an item belongs to this view.
+        /// </summary>
+        protected virtual bool IsInList(IGroup group)
+        {
+            return IsInInbox(group, _idTopic, _stateGroup);
         }
 
         void SetInterfaceGroup(IGroup item)
@@ -506,7 +532,7 @@ namespace ZaltaZo
                 if (groupNew == null)
                     return false;
 
-                if (!IsInInbox(groupNew, _idTopic, _stateGroup))
+                if (!IsInList(groupNew))
                 {
                     DeleteGroup(groupNew.KeyGroup);
                     return false;
@@ -579,7 +605,7 @@ namespace ZaltaZo
                     groupFind.CountMessagesNew = groupNew.CountMessagesNew;
                 }
 
-                if (!IsInInbox(groupFind, _idTopic, _stateGroup))
+                if (!IsInList(groupFind))
                 {
                     DeleteGroup(groupFind.KeyGroup);
                     return;

@@ -11,11 +11,11 @@ namespace ZaltaZo
         Delete = 3
     }
     /// <summary>
-    /// Starts at 1, so a default-initialised field of this type holds 0, which matches no named
-    /// member.
+    /// A default-initialised field of this type holds 0, which is Undefined.
     /// </summary>
     public enum TaskSubTypeEnum
     {
+        Undefined = 0,
         None = 1
     }
     /// <summary>
@@ -58,6 +58,7 @@ namespace ZaltaZo
         VideoLink = 3,
         Audio = 4,
         Label = 5,
+        AudioLink = 6,
         Date = 7,
         Document = 8,
         Location = 9
@@ -126,6 +127,14 @@ namespace ZaltaZo
         public const string ACCEPT_INVITATION_ICON = "\uF12C";
         public const string DOUBT_INVITATION_ICON  = "\uF2D6";
         public const string WAIT_INVITATION_ICON   = "肋";//cwWaitTimeline
+        /// <summary>
+        /// Fill colours of the state circles, the LightTheme values ColorNotAccept, ColorAccept,
+        /// ColorDoubt and Gray40.
+        /// </summary>
+        public static readonly Xamarin.Forms.Color REJECT_INVITATION_COLOR = Xamarin.Forms.Color.FromHex("#FF0000");
+        public static readonly Xamarin.Forms.Color ACCEPT_INVITATION_COLOR = Xamarin.Forms.Color.FromHex("#14CD74");
+        public static readonly Xamarin.Forms.Color DOUBT_INVITATION_COLOR  = Xamarin.Forms.Color.FromHex("#FDB72E");
+        public static readonly Xamarin.Forms.Color WAIT_INVITATION_COLOR   = Xamarin.Forms.Color.FromHex("#888888");
 
     }
     /// <summary>

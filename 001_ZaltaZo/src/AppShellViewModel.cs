@@ -444,7 +444,7 @@ namespace ZaltaZo
         /// Writes the group to both sets. GetGroup consumes the first set, and the second set
         /// remains for GetGroup2.
         /// </summary>
-        public static void SetGroup(string idTypeGroup, string keyGroup, string idSubType)
+        public static void SetGroup(string idTypeGroup, string keyGroup = "", string idSubType = "")
         {
             AppShellViewModel? shell = (AppShellViewModel?)Shell.Current.BindingContext;
 
@@ -460,7 +460,7 @@ namespace ZaltaZo
             }
         }
 
-        public static (string, string, string) GetGroup()
+        public static (string idTypeGroup, string keyGroup, string idSubType) GetGroup()
         {
             AppShellViewModel? shell = (AppShellViewModel?)Shell.Current.BindingContext;
 

@@ -12,6 +12,17 @@ namespace ZaltaZo
         public const int STATE_OUT = 3;
         public const int STATE_SELECTED = 4;
 
+        /// <summary>
+        /// Names of the StateDay values the calendar view model sets: a day with items (Up), a day
+        /// without items (Down) and the selected day (Full). Int constants, as StateDay is an int.
+        /// </summary>
+        public static class StateDayTypeEnum
+        {
+            public const int State_Up = STATE_WITHDATA;
+            public const int State_Down = STATE_WITHOUTDATA;
+            public const int State_Full = STATE_SELECTED;
+        }
+
         private int _stateDay;
 
         public int StateDay

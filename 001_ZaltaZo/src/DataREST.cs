@@ -2031,7 +2031,7 @@ namespace ZaltaZo
         }
 
         /// <summary>
-        /// Tells the server the next operation number this device expects.
+        /// Tells the server the KeyOp of the last operation this device applied.
         /// </summary>
         public async Task<string> SendOperationsOKAsync()
         {

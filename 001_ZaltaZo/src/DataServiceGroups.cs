@@ -55,7 +55,7 @@ namespace ZaltaZo
         /// otherwise. hasRecentMessage switches to the rule that also shows unread, unaccepted, and
         /// recently active groups.
         /// </summary>
-        public List<Group> GetAllGroupsInbox(bool hasRecentMessage, int stateGroup, string idTopic, int typeGroup, string admin)
+        public List<Group> GetAllGroupsInbox(bool hasRecentMessage, int stateGroup, string idTopic, int typeGroup = 0, string admin = "")
         {
             string AddTopicFilter = string.Empty;
             if (!string.IsNullOrEmpty(idTopic))

@@ -8,11 +8,12 @@ namespace ZaltaZo
     public static class DialogService
     {
         /// <summary>
-        /// Queues the alert on the main thread and returns at once without waiting for it to close.
-        /// Nothing is shown without a Shell, and display errors are ignored.
+        /// Queues the alert on the main thread and returns at once; the task completes when the alert
+        /// closes. Nothing is shown without a Shell, and display errors are ignored.
         /// </summary>
-        public static void MessageSimple(string title, string messsage)
+        public static Task MessageSimple(string title, string messsage)
         {
+            var closed = new TaskCompletionSource<bool>();
             Device.BeginInvokeOnMainThread(async () =>
             {
                 try
@@ -21,7 +22,9 @@ namespace ZaltaZo
                         await Shell.Current.DisplayAlert(title, messsage, Resx.AppResources.ButtonAccept);
                 }
                 catch (Exception) { } //maybe some message is shown, ignore
+                closed.TrySetResult(true);
             });
+            return closed.Task;
         }
 
         public static async Task<bool> MessageQuestionYesNo(string title, string question)

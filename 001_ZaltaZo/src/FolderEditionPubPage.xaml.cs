@@ -37,13 +37,13 @@ namespace ZaltaZo
                 var group = AppShellViewModel.GetGroup();
                 // An empty FolderID means a new folder; otherwise the existing folder is loaded by
                 // that ID.
-                if (string.IsNullOrEmpty(group.FolderID))
+                if (string.IsNullOrEmpty(group.keyGroup))
                 {
                     _vm = new FolderEditionViewModel();
                 }
                 else
                 {
-                    _vm = new FolderEditionViewModel(group.FolderID, false);
+                    _vm = new FolderEditionViewModel(group.keyGroup, false);
                 }
 
                 if (_vm.IsPublication)
@@ -76,7 +76,7 @@ namespace ZaltaZo
                 // bindings and the path-based bindings below resolve against _vm.
                 BindingContext = _vm;
 
-                if (string.IsNullOrEmpty(group.FolderID) && _vm.IsPublication)
+                if (string.IsNullOrEmpty(group.keyGroup) && _vm.IsPublication)
                 {
                     AddViewNew();
                 }

@@ -541,13 +541,13 @@ namespace ZaltaZo
         {
             if (!IsReadOnly)
             {
-                MessagingCenter.Subscribe<FolderItemTextViewModel, FolderItem>(this, FolderItemTextViewModel.SEND_DATA, UpdateTextItem);
-                MessagingCenter.Subscribe<LibraryViewModel, string>(this, LibraryViewModel.SEND_IMAGE_SELECTED, ImageSelected);
+                MessagingCenter.Subscribe<FolderItemTextViewModel, FolderItem>(this, FolderItemTextViewModel.SEND_FOLDERITEMTEXTCHANGE, UpdateTextItem);
+                MessagingCenter.Subscribe<LibraryViewModel, string>(this, LibraryViewModel.SEND_IMAGESELECTED, ImageSelected);
             }
             else
             {
-                MessagingCenter.Subscribe<IGroupSelectViewModel, List<IGroup>>(this, GroupsSelectorViewModel.SEND_GROUPSSELECTED, ExportFolder);
-                MessagingCenter.Subscribe<object, (string, string, GroupTypeOperation)>(this, GroupNewViewModel.SEND_GROUP_OPERATION, OperationGroupObj);
+                MessagingCenter.Subscribe<IGroupSelectViewModel, List<IGroup>>(this, IGroupSelectViewModel.SEND_GROUPSSLECTED, ExportFolder);
+                MessagingCenter.Subscribe<object, (string, string, GroupTypeOperation)>(this, GroupNewViewModel.SEND_OperationGroupObj, OperationGroupObj);
                 SubcribedEventsParent();
             }
             if (Params != null)
@@ -742,7 +742,7 @@ namespace ZaltaZo
                 else
                 {
                     this.Folder.DateUpdated = DateTime.Now;
-                    IList<GroupMember> members = null;
+                    List<GroupMember> members = null;
                     UserProfile userProfileSelected = null;
                     if (Params != null)
                     {
@@ -822,7 +822,7 @@ namespace ZaltaZo
                 else if (result == FolderItemEnum.GetFolderItemTextText())
                 {
                     // A null parameter object tells the text page to create a new item. It returns
-                    // with OrderItem 0 through SEND_DATA.
+                    // with OrderItem 0 through SEND_FOLDERITEMTEXTCHANGE.
                     AppShellViewModel.SetParameterObject(null);
                     AppShellViewModel.SetParameterBool(false);
                     await Shell.Current.GoToAsync("FolderItemTextPage");

@@ -7,6 +7,10 @@ namespace ZaltaZo {
     
     public partial class FolderInfoCollectionViewEdit2Template : global::Xamarin.Forms.ContentView {
         
+        private ContentView root;
+        private Grid gridMain;
+        private CollectionView listItems;
+        
         /// <summary>
         /// Runtime XAML loading, when available, replaces this hand-built tree; the code below runs
         /// only otherwise.
@@ -33,9 +37,9 @@ namespace ZaltaZo {
             var dragColorConverter = new DragColorConverter();
             var invertedBoolConverter = new InvertedBoolConverter();
             var imageTemplate = new DataTemplate();
-            var textTemplate = new DataTemplate();
+            var textTemplate = CreateTextItemTemplate();
             var audioTemplate = new DataTemplate();
-            var mapTemplate = new DataTemplate();
+            var mapTemplate = CreateMapItemTemplate();
             var selector = new TypeFolderItemTemplateSelector();
             var resources = new ResourceDictionary();
             var separator = new BoxView();
@@ -68,28 +72,14 @@ namespace ZaltaZo {
             resources.Add("DragColorConverter", dragColorConverter);
             resources.Add("InvertedBoolConverter", invertedBoolConverter);
 
-            var imageLoader = new ImageItemTemplateLoader();
-            imageLoader.parentValues = new object[] { imageTemplate, selector, resources, this };
-            imageLoader.root = this;
-            ((IDataTemplate)imageTemplate).LoadTemplate = imageLoader.LoadDataTemplate;
+            ((IDataTemplate)imageTemplate).LoadTemplate = CreateFolderItemView;
             selector.FolderItemImageTemplate = imageTemplate;
 
-            var textLoader = new TextItemTemplateLoader();
-            textLoader.parentValues = new object[] { textTemplate, selector, resources, this };
-            textLoader.root = this;
-            ((IDataTemplate)textTemplate).LoadTemplate = textLoader.LoadDataTemplate;
             selector.FolderItemTextTemplate = textTemplate;
 
-            var audioLoader = new AudioItemTemplateLoader();
-            audioLoader.parentValues = new object[] { audioTemplate, selector, resources, this };
-            audioLoader.root = this;
-            ((IDataTemplate)audioTemplate).LoadTemplate = audioLoader.LoadDataTemplate;
+            ((IDataTemplate)audioTemplate).LoadTemplate = LoadAudioItemTemplate;
             selector.FolderItemAudioTemplate = audioTemplate;
 
-            var mapLoader = new MapItemTemplateLoader();
-            mapLoader.parentValues = new object[] { mapTemplate, selector, resources, this };
-            mapLoader.root = this;
-            ((IDataTemplate)mapTemplate).LoadTemplate = mapLoader.LoadDataTemplate;
             selector.FolderItemMapTemplate = mapTemplate;
 
             resources.Add("Selector1", selector);

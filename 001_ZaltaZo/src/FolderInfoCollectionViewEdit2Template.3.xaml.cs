@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZaltaZo
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class FolderInfoCollectionViewEdit2Template : ContentView
 	{
-		public FolderInfoCollectionViewEdit2Template()
-		{
-			InitializeComponent();
-		}
-
 		private View CreateFolderItemView()
 		{
 			// Fixed 200 height gives every card the same row height, whatever the photo's own

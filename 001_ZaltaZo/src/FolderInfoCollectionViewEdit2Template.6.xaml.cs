@@ -3,19 +3,13 @@ using Xamarin.Forms.Xaml;
 
 namespace ZaltaZo
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FolderInfoCollectionViewEdit2Template : ContentView
     {
-        public FolderInfoCollectionViewEdit2Template()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the per-item card template. The lambda runs once for each realized item, so every
         /// card gets its own grid, labels and gesture recognizers.
         /// </summary>
-        private DataTemplate CreateFolderItemTemplate()
+        private DataTemplate CreateMapItemTemplate()
         {
             return new DataTemplate(() =>
             {

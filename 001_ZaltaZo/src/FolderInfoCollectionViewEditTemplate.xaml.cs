@@ -2,13 +2,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZaltaZo;
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class FolderInfoCollectionViewEdit2Template : ContentView {
-    public FolderInfoCollectionViewEdit2Template() {
-        InitializeComponent();
-    }
-
-    private object FindResource(string key) {
+    private object FindTextResource(string key) {
         // The view's own resources are searched before the application's, so a local
         // DragColorConverter or InvertedBoolConverter overrides the app-wide one. If neither has
         // the key, null is returned and the binding gets no converter.
@@ -21,7 +16,7 @@ public partial class FolderInfoCollectionViewEdit2Template : ContentView {
         return null;
     }
 
-    private DataTemplate CreateFolderItemTemplate() {
+    private DataTemplate CreateTextItemTemplate() {
         // The factory runs once per realised item, so every tile gets its own gesture recognizers
         // and bindings.
         return new DataTemplate(() => {
@@ -73,7 +68,7 @@ public partial class FolderInfoCollectionViewEdit2Template : ContentView {
             Grid.SetColumn(dragBackground, 0);
             // The background recolors from the item's OptionDragged flag, which gives a tile its
             // dragged color.
-            dragBackground.SetBinding(VisualElement.BackgroundColorProperty, new Binding("OptionDragged", converter: (IValueConverter)FindResource("DragColorConverter")));
+            dragBackground.SetBinding(VisualElement.BackgroundColorProperty, new Binding("OptionDragged", converter: (IValueConverter)FindTextResource("DragColorConverter")));
             itemGrid.Children.Add(dragBackground);
 
             var imageItem = new Label {
@@ -112,7 +107,7 @@ public partial class FolderInfoCollectionViewEdit2Template : ContentView {
             deleteIcon.SetDynamicResource(Label.TextColorProperty, "InverseTextColor");
             // The delete icon shows only while the page's IsReadOnly is false, because the
             // converter inverts the flag before it reaches IsVisible.
-            deleteIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.IsReadOnly", converter: (IValueConverter)FindResource("InvertedBoolConverter"), source: this));
+            deleteIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.IsReadOnly", converter: (IValueConverter)FindTextResource("InvertedBoolConverter"), source: this));
 
             var deleteTap = new TapGestureRecognizer();
             deleteTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.DeleteCommand", source: this));

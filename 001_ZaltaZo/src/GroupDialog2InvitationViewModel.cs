@@ -145,11 +145,11 @@ namespace ZaltaZo
                     // Asks for a reject reason; if the prompt returns false, nothing is changed or
                     // queued.
                     var result = await gms.SendMessagePrompt(_dataService, Params.Group, AppResources.TaskReasonForReject, false);
-                    if (!result.res)
+                    if (!result.answer)
                     {
                         return;
                     }
-                    messageOperation = result.messageOperation;
+                    messageOperation = result.op;
 
                 }
 

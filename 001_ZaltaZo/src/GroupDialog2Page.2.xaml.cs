@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZaltaZo
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GroupDialog2Page : ContentPage
 	{
 		public class TabType
@@ -22,25 +21,6 @@ namespace ZaltaZo
 		private ViewFieldListControl themeMember;
 		private MembersTemplate members;
 		private FoldersTemplate folders;
-
-		public GroupDialog2ViewModel _viewModel;
-		public GroupDialog2Page ()
-		{
-			// получаем ссылку на ViewModel
-			this._viewModel = new GroupDialog2ViewModel();
-
-			// устанавливаем контекст привязки
-			this.BindingContext = this._viewModel;
-
-			// Runs after BindingContext is set, so the code-built bindings resolve as soon as they
-			// are attached.
-			InitializeComponent();
-		}
-
-		protected override void OnAppearing()
-		{
-			base.OnAppearing();
-		}
 
 		protected override void OnDisappearing()
 		{

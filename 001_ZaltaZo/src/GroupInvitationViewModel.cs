@@ -120,8 +120,8 @@ namespace ZaltaZo
                     keyProfileSelected = _dataService.CurrentUserProfile.Key;
                     GroupMessagesSend gms = new GroupMessagesSend();
                     var resSend = await gms.SendMessagePrompt(_dataService, Params.Group, AppResources.TaskReasonForReject, false);
-                    if (!resSend.continued) { return; }
-                    messageOperation = resSend.message;
+                    if (!resSend.answer) { return; }
+                    messageOperation = resSend.op;
                 }
                 // The busy check comes after the dialogs, so prompts can appear even when another
                 // answer is in progress.

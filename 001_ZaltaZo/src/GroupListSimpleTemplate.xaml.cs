@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZaltaZo
 {
-    [XamlFilePath("Views\\Templates\\Groups\\GroupListSimpleTemplate.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
         public partial class GroupListSimpleTemplate : ContentView
         {

@@ -35,7 +35,7 @@ namespace ZaltaZo
         {
             Title = AppResources.GroupChangeAdmin;
             var item = AppShellViewModel.GetGroup();
-            Group = _dataService.DataServiceGroups.GetIGroup(item.tableName, item.keyGroup);
+            Group = _dataService.DataServiceGroups.GetIGroup(item.idTypeGroup, item.keyGroup);
             if (Group == null) { return; }
             _changeCommand = new Command(async () =>
             {
@@ -171,7 +171,7 @@ namespace ZaltaZo
                 MessagingCenter.Send<object, (string, string, string)>(this, SEND_ChangeAdmin , (mainAdminNew.KeyMembers, mainAdminNew.KeyUser, mainAdminNew.KeyAdminOld));
                 foreach (var d in listToDelete)
                 {
-                    GroupNewViewModel.DeleteGroupMemberObj(this, d.TableName, d.Key);
+                    GroupNewViewModel.DeleteGroupMemberObj(this, d.Item1, d.Item2);
                 }
                 await _dataRest.SyncAllLocalAsync(false);
             }

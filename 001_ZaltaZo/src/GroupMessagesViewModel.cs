@@ -146,7 +146,7 @@ namespace ZaltaZo
         /// profile and the other member are taken from the member list. Otherwise the profile comes
         /// from GetMemberUserProfile and _memberDouble stays null.
         /// </summary>
-        public GroupMessagesViewModel(IGroup group, Message messageReplyPrivate): base()
+        public GroupMessagesViewModel(IGroup group, Message messageReplyPrivate = null): base()
         {
             Group = group;
             _messagesActions = new MessageActionsViewModel(this);

@@ -20,7 +20,7 @@ namespace ZaltaZo
     {
         public const string IMAGES_GROUP = "ImagesGroup";
 
-        public const string CONNECTION_STRING = "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+        public static string CONNECTION_STRING = "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
 
         public static string IMAGE_DEFAULT_PRIVATE
         {
@@ -528,6 +528,7 @@ namespace ZaltaZo
                     Common.Member groupMemberToSend = new Common.Member()
                     {
                         JsonGroupMember = JsonConvert.SerializeObject(member),
+                        KeyUser = member.KeyUser,
                         KeyUserProfile = member.KeyUserProfile,
                         Accepted = member.Accepted,
                         IsAdmin = member.IsAdmin,
@@ -921,6 +922,7 @@ namespace ZaltaZo
                         Common.Member groupMemberToSend = new Common.Member()
                         {
                             JsonGroupMember = JsonConvert.SerializeObject(member),
+                            KeyUser = member.KeyUser,
                             KeyUserProfile = member.KeyUserProfile,
                             Accepted = member.Accepted,
                             IsAdmin = member.IsAdmin,
@@ -993,7 +995,7 @@ namespace ZaltaZo
             ds.Insert(result.GroupLocalNext);
         }
 
-        public static async Task<string> UpdateGroup(IDataService ds, IGroup groupUpdate, string imageGroupEdited, bool updateAlarmsStart, string idsAlarmsStart, DateTime? dateTimeStart, string nameColumnStart, bool alarmStart, IGroup groupInit, bool sendNotification, bool updateAnnexe)
+        public static async Task<string> UpdateGroup(IDataService ds, IGroup groupUpdate, string imageGroupEdited, bool updateAlarmsStart, string idsAlarmsStart, DateTime? dateTimeStart, string nameColumnStart, bool alarmStart, IGroup groupInit, bool sendNotification, bool updateAnnexe = false)
         {
             var operationToSend = (OperationToSend)null;
             var operationToSend2 = (OperationToSend)null;
@@ -2401,6 +2403,7 @@ namespace ZaltaZo
                     Common.Member groupMemberToSend = new Common.Member()
                     {
                         JsonGroupMember = JsonConvert.SerializeObject(member),
+                        KeyUser = member.KeyUser,
                         KeyUserProfile = member.KeyUserProfile,
                         Accepted = member.Accepted,
                         IsAdmin = member.IsAdmin,

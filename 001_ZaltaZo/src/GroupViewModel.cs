@@ -52,7 +52,7 @@ namespace ZaltaZo
         public GroupViewModel()
         {
             var ch = AppShellViewModel.GetGroup();
-            this.Group = _dataService.DataServiceGroups.GetGroup(ch.id);
+            this.Group = _dataService.DataServiceGroups.GetGroup(ch.keyGroup);
             // If the stored group is missing, every child view model and command stays null.
             if (this.Group == null)
                 return;

@@ -830,7 +830,7 @@ namespace ZaltaZo
         /// Accepted is not copied, so the receiver's own value decides whether details or the
         /// invitation text are shown.
         /// </summary>
-        public void CopyData(Meeting groupNew, bool groupHour)
+        public void CopyData(Meeting groupNew, bool groupHour = false)
         {
             Name = groupNew.Name;
             Description = groupNew.Description;
@@ -881,7 +881,7 @@ namespace ZaltaZo
         /// history list. A null WhenDateTime makes the comparison false, so such meetings always go
         /// to history.
         /// </summary>
-        public MeetingsTasksTypeViewEnum GetIdList(string idTopic, bool isGroup)
+        public MeetingsTasksTypeViewEnum GetIdList(string idTopic, bool isGroup = false)
         {
             // Eventos ou Grupo futuros
             if (WhenDateTime >= DateTime.Today)

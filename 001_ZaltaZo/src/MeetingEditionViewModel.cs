@@ -439,15 +439,15 @@ namespace ZaltaZo
                         if (_meetingInit.WhenDateTime != Params.Meeting.WhenDateTime || _meetingInit.AlarmsIds != Params.Meeting.AlarmsIds 
                                                                     || _meetingInit.StateMeeting != Params.Meeting.StateMeeting)
                         {
-                            var alarmsDefault = Params.Meeting.AlarmsIds;
+                            var alarmsUpdate = Params.Meeting.AlarmsIds;
                             // Si es el caso, pone en blanco las alarmas
                             if (Params.Meeting.StateMeeting == StateMeetingEnum.GetStateCancelledId() || Params.Meeting.StateMeeting == StateMeetingEnum.GetStateFinishedId())
                             {
                                 // Cancelled and finished meetings get an empty alarm list so no
                                 // reminders fire for them.
-                                alarmsDefault = string.Empty;
+                                alarmsUpdate = string.Empty;
                             }
-                            ret2 = await GroupNewViewModel.UpdateGroup(_dataService, Params.Meeting, Params.ImageGroup, true, alarmsDefault, 
+                            ret2 = await GroupNewViewModel.UpdateGroup(_dataService, Params.Meeting, Params.ImageGroup, true, alarmsUpdate, 
                                                             Params.Meeting.WhenDateTime, "AlarmsIds", true, _meetingInit, 
                                                             withDataChanges);
                         }

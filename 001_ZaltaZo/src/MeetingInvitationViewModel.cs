@@ -229,7 +229,7 @@ namespace ZaltaZo
 
                 // Image paths are read before the group is deleted, since a decline removes the
                 // images once the transaction has committed.
-                List<(string path, bool isMain)> listImages = GroupNewViewModel.GetImagesGroup(_dataService, Params.Meeting);
+                List<(string path, bool isMain)> listImages = GroupNewViewModel.GetImagesGroup(_dataService, Params.Meeting, false);
                 // Pending messages are marked as read before the group is deleted locally on
                 // decline.
                 if (!accepted && Params.Meeting.CountMessagesNew > 1)

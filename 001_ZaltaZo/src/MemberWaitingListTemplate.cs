@@ -5,7 +5,6 @@ namespace ZaltaZo
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\Templates\\Contacts\\MemberWaitingListTemplate.xaml")]
     public partial class MemberWaitingListTemplate : ContentView
     {
         /// <summary>

@@ -857,7 +857,7 @@ public class MessageActionsViewModel : ObservableObject
 
     const string IMAGES_MESSAGES = "Messages";
 
-    const string STORAGE_CONNECTION_STRING = "DefaultEndpointsProtocol=https;AccountName=<storage-account>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+    static string STORAGE_CONNECTION_STRING => GroupNewViewModel.CONNECTION_STRING;
 
     const string STORAGE_CONTAINER = "meetingsmessages";
 

@@ -372,7 +372,7 @@ namespace ZaltaZo
                 {
                     var listImage = GroupNewViewModel.GetImagesGroup(_dataService, Group, false);
 
-                    var (saved, _) = await GroupMembersViewModel.QuitGroup(_dataRest, _dataService, Group);
+                    var (saved, _, _) = await GroupMembersViewModel.QuitGroup(_dataRest, _dataService, Group);
 
                     if (saved)
                     {

@@ -23,7 +23,7 @@ namespace ZaltaZo
             };
             root.SetDynamicResource(BackgroundColorProperty, "BasePageColor");
             root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            root.RowDefinitions.Add(new RowDefinition { Height = (GridLength)StaticResource("TabBarControlHeight") });
+            root.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)StaticResource("TabBarControlHeight")) });
             root.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
             var scrollView = new ScrollView
@@ -52,7 +52,7 @@ namespace ZaltaZo
             }
             content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(16) });
             content.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            content.RowDefinitions.Add(new RowDefinition { Height = (GridLength)StaticResource("TabBarControlHeight") });
+            content.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)StaticResource("TabBarControlHeight")) });
 
             var titleLabel = new Label
             {

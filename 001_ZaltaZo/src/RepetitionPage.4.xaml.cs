@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 
 namespace ZaltaZo
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RepetitionPage : ContentPage
     {
         /// <summary>

@@ -8,7 +8,7 @@ namespace ZaltaZo
 		void __InitComponentRuntime()
 		{
 			// Loads the XAML before the lookups, which find nothing until the tree exists.
-			LoadFromXaml(this, typeof(FolderInfoCollectionViewEdit2Template));
+			this.LoadFromXaml(typeof(FolderInfoCollectionViewEdit2Template));
 			root = this.FindByName<ContentView>("root");
 			gridMain = this.FindByName<Grid>("gridMain");
 			listItems = this.FindByName<CollectionView>("listItems");

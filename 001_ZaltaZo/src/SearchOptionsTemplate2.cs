@@ -48,7 +48,7 @@ namespace ZaltaZo
                 GridLength.Auto,
                 new GridLength(16),
                 GridLength.Auto,
-                (GridLength)Application.Current.Resources["TabBarControlHeight"],
+                new GridLength((double)Application.Current.Resources["TabBarControlHeight"]),
                 GridLength.Star
             };
             foreach (var height in rowHeights)

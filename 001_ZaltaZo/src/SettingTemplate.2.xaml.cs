@@ -5,6 +5,9 @@ namespace ZaltaZo
 {
     public partial class SettingTemplate : ContentView
     {
+        private SettingTemplate root;
+        private ChatLeftTextTemplate chatExample;
+
         /// <summary>
         /// Builds the screen in code; every binding path resolves against the inherited
         /// BindingContext, so a renamed view-model property silently leaves its row blank.

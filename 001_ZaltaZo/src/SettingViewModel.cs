@@ -312,7 +312,7 @@ namespace ZaltaZo
             try
             {
                 IsFocusedToken = true;
-                await Shell.Current.GoToAsync(nameof(PageRoute.SettingTokenPage));
+                await Shell.Current.GoToAsync(nameof(AppShellRoutes.SettingTokenPage));
             }
             finally
             {
@@ -462,7 +462,7 @@ namespace ZaltaZo
 
             AppShellViewModel.SetParameterObject(alertParam);
 
-            await Shell.Current.GoToAsync(nameof(PageRoute.AlarmsPage));
+            await Shell.Current.GoToAsync(nameof(AppShellRoutes.AlarmsPage));
         }
 
         /// <summary>

@@ -26,10 +26,10 @@ namespace ZaltaZo
                 var infoGroup = AppShellViewModel.GetGroup();
 
                 // An empty or null group id means a new group is being created.
-                if (string.IsNullOrEmpty(infoGroup.groupId))
-                    _vm = new GroupEditionViewModel();
+                if (string.IsNullOrEmpty(infoGroup.keyGroup))
+                    _vm = new GroupEditionViewModel(2);
                 else
-                    _vm = new GroupEditionViewModel(infoGroup.groupId);
+                    _vm = new GroupEditionViewModel(infoGroup.keyGroup, false, 2);
 
                 BindingContext = _vm;
 

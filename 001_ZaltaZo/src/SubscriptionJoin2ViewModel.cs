@@ -95,7 +95,7 @@ namespace ZaltaZo
         {
             // The check flag is turned on only while the profile picker page is being opened.
             AppShellViewModel.SetWithCheck(true);
-            await Shell.Current.GoToAsync($"{nameof(ProfilesSelectPage)}");
+            await Shell.Current.GoToAsync($"{AppShellRoutes.ProfilesSelectPage}");
             AppShellViewModel.SetWithCheck(false);                    
         }
 
@@ -139,7 +139,7 @@ namespace ZaltaZo
                                                                                               Subscription.Group);
                 // The operation is queued locally without waiting; SyncAllAsync sends it after
                 // navigation.
-                _ = _dataService.Insert(operationMember);
+                _dataService.Insert(operationMember);
                 DialogService.MessageSimple(Title, AppResources.SubscriptionSend);
                 // Three steps back return to the page before the search, view and join pages.
                 await Shell.Current.GoToAsync($"..");

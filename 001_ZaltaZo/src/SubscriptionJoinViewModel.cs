@@ -92,10 +92,10 @@ namespace ZaltaZo
                     Groups.Clear();
                     foreach (var subscription in list)
                     {
-                        GroupsViewModel.SetInterfaceGroup(_dataService, subscription.group);
+                        GroupsViewModel.SetInterfaceGroup(_dataService, subscription.Item1);
 
-                        Groups.Add(subscription.group);
-                        _listAdmins.Add(subscription.profileAdmin);
+                        Groups.Add(subscription.Item1);
+                        _listAdmins.Add(subscription.Item2);
                     }
                 });
             }

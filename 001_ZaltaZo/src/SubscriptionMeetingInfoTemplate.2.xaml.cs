@@ -7,10 +7,8 @@ namespace ZaltaZo
 {
     public partial class SubscriptionMeetingInfoTemplate : ContentView
     {
-        public SubscriptionMeetingInfoTemplate()
-		{
-			InitializeComponent();
-        }
+        private SubscriptionMeetingInfoTemplate root;
+        private AvatarGroupControl imageCircle;
 
         private void InitializeComponent()
         {
@@ -58,7 +56,7 @@ namespace ZaltaZo
             grid.RowDefinitions.Add(historyRow);
 
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)FindResource("TabBarControlHeight") });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)FindResource("TabBarControlHeight")) });
 
             var topSpacer = new BoxView { HeightRequest = 16 };
             topSpacer.SetDynamicResource(VisualElement.BackgroundColorProperty, "BasePageColor");

@@ -222,7 +222,7 @@ namespace ZaltaZo
                 {
                     var dirSync = DirectoryImages(string.Empty, false);
                     var blobServiceClient = new Azure.Storage.Blobs.BlobContainerClient(
-                                "DefaultEndpointsProtocol=https;AccountName=<STORAGE_ACCOUNT_NAME>;AccountKey=<STORAGE_ACCOUNT_KEY>;EndpointSuffix=core.windows.net", "meetingssupport");
+                                GroupNewViewModel.CONNECTION_STRING, "meetingssupport");
 
                     var blobClient = blobServiceClient.GetBlobClient(result + ".zip");
                     var pathZip = Path.Combine(dirSync, result + ".zip");

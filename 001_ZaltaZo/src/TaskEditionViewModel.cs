@@ -737,7 +737,7 @@ namespace ZaltaZo
                             Params.TaskObj.IsParticipant = false;
                         }
                     }
-                    string error = await GroupNewViewModel.CreateGroup(_dataService, Params.TaskObj, Params.ImageGroup, Params.Members,
+                    error = await GroupNewViewModel.CreateGroup(_dataService, Params.TaskObj, Params.ImageGroup, Params.Members,
                         isAssignedAcceptd, Params.TaskObj.AlarmsStartIds,
                         Params.TaskObj.WhenStart, Params.TaskObj.TypeWF == TaskTypeWFEnum.Appointment, string.Empty);
 

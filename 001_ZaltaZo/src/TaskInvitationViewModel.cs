@@ -52,8 +52,8 @@ namespace ZaltaZo
             Params.TaskObj.PriorityText = PriorityEnum.GetText(Params.TaskObj.Priority);
             Params.TaskObj.TopicPersonalText = TopicsViewModel.GetTexts(Params.TaskObj.TopicPersonalIds);
             var space = LocationPelican.GetBodyField(Params.TaskObj.Place, Params.TaskObj.Address);
-            Params.TaskObj.Place = space.title;
-            Params.TaskObj.AddressView = space.body;
+            Params.TaskObj.Place = space.place;
+            Params.TaskObj.AddressView = space.address;
             Params.TaskObj.AlarmsStartText = AlarmsViewModel.AlarmsText(Params.TaskObj.AlarmsStartIds);
             Params.IsVisibleButtonWF = false;
 

@@ -769,7 +769,7 @@ namespace ZaltaZo
         /// fields and message fields are copied by CopyDataKey and CopyDataMessage. Each text is
         /// set after the field it comes from, because it reads this object's copied value.
         /// </summary>
-        public void CopyData(TaskObj taskObj, IDataService ds, bool groupHour)
+        public void CopyData(TaskObj taskObj, IDataService ds, bool groupHour = false)
         {
             this.Name = taskObj.Name;
             this.Description = taskObj.Description;
@@ -802,8 +802,8 @@ namespace ZaltaZo
             // Place and AddressView come from LocationPelican.GetBodyField instead of being copied
             // directly. Address itself is copied as is.
             var data = LocationPelican.GetBodyField(taskObj.Place, taskObj.Address);
-            this.Place = data.Label;
-            this.AddressView = data.Address;
+            this.Place = data.place;
+            this.AddressView = data.address;
             this.FinishAssigned = taskObj.FinishAssigned;
             this.FinishAutomatic = taskObj.FinishAutomatic;
             this.Comments = taskObj.Comments;

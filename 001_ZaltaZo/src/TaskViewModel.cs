@@ -108,7 +108,7 @@ namespace ZaltaZo
             if (TaskObj == null) throw new Exception("TaskObj null");
             // Runs before the child view models are built, so each of them receives the task with
             // its photo already assigned.
-            TaskObj.AssignPhotoGroupLocal();
+            TaskObj.AssignPhotoGroupLocal(false);
             Title = TaskObj.Name;
             Messages = new GroupMessagesViewModel(TaskObj);
             TaskInfo = new TaskEditionViewModel(TaskObj, true);

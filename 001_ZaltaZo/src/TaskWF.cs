@@ -188,7 +188,7 @@ namespace ZaltaZo
         /// </summary>
         /// <param name="item">Task</param>
         /// <returns></returns>
-        public static (bool, string) GetCanFinish(TaskObj item)
+        public static (bool canFinish, string iconFinish) GetCanFinish(TaskObj item)
         {
             // Returns whether the current user may finish the item, together with its status icon.
             // Proposals never allow finishing.

@@ -1,4 +1,5 @@
 using System;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZaltaZo.Resx;
 
@@ -8,6 +9,7 @@ namespace ZaltaZo
     /// XAML markup extension that looks up Key in AppResources. A missing key gives null; a lookup
     /// exception shows "#Error".
     /// </summary>
+    [ContentProperty("Key")]
     public class Translate : IMarkupExtension<string>
     {
         public string Key { get; set; }

@@ -18,6 +18,7 @@ namespace ZaltaZo
         public const string TYPE_GROUP           = "1";
         public const string TYPE_MEETING         = "2";      // Meeting
         public const string TYPE_TASK            = "3";
+        public const string TYPEGROUP_TASK       = TYPE_TASK;
         public const string TYPE_FOLDER          = "4";
 
         public const string TYPE_GROUP_DIALOG2   = "5";
@@ -189,12 +190,12 @@ namespace ZaltaZo
         /// </summary>
         public override void SubcribedEvents()
         {
-            MessagingCenter.Subscribe<object, (string, UserProfile)>(this, nameof(MessageTypeEnum.SEND_UpdateContactSelected), UpdateContactSelected);
+            MessagingCenter.Subscribe<object, (string, UserProfile)>(this, nameof(ContactSelectViewModel.SEND_UpdateContactSelected), UpdateContactSelected);
         }
 
         public override void UnsubcribedEvents()
         {
-            MessagingCenter.Unsubscribe<object, (string, UserProfile)>(this, nameof(MessageTypeEnum.SEND_UpdateContactSelected));
+            MessagingCenter.Unsubscribe<object, (string, UserProfile)>(this, nameof(ContactSelectViewModel.SEND_UpdateContactSelected));
         }
 
         #endregion Messages

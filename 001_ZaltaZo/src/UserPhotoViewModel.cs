@@ -237,7 +237,7 @@ namespace ZaltaZo
                 path = Path.Combine(GroupNewViewModel.DirectoryImages(), _user.PhotoUser);
                 ext = Path.GetExtension(path).ToLower();
             }
-            var cnn = "DefaultEndpointsProtocol=https;AccountName=<storage-account>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+            var cnn = GroupNewViewModel.CONNECTION_STRING;
             var container = new BlobContainerClient(cnn, "meetings");
             // The same open stream is uploaded four times under suffixes _1 to _4, so its position
             // must be reset to 0 before each upload.
@@ -277,7 +277,7 @@ namespace ZaltaZo
             {
                 return nameFile;
             }            
-            var cnn = "DefaultEndpointsProtocol=https;AccountName=<storage-account>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+            var cnn = GroupNewViewModel.CONNECTION_STRING;
             var container = new BlobContainerClient(cnn, "meetings");
             var blob = container.GetBlobClient(nameFile); 
             var path = Path.Combine(GroupNewViewModel.DirectoryImages(), nameFile);
@@ -294,7 +294,7 @@ namespace ZaltaZo
         /// <param name="nameFile">Name file.</param>
         public static async Task UploadImageAsync(string nameFile)
         {            
-            var cnn = "DefaultEndpointsProtocol=https;AccountName=<storage-account>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+            var cnn = GroupNewViewModel.CONNECTION_STRING;
             var container = new BlobContainerClient(cnn, "meetings");
             var path = Path.Combine(GroupNewViewModel.DirectoryImages(), nameFile);
             var file = File.OpenRead(path);

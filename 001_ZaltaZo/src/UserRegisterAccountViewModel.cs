@@ -76,7 +76,7 @@ namespace ZaltaZo
                 Email = _userInit.Email;
                 // The stored password is encrypted; it is decrypted with the same key used in
                 // RegisterUser.
-                Password = ActiveCrypt.DecryptData(_userInit.Password.Trim(), "PASSWORD_KEY_PLACEHOLDER"); ;
+                Password = ActiveCrypt.DecryptData(_userInit.Password.Trim(), "CRYPT_KEY_PLACEHOLDER"); ;
                 RepeatPassword = Password;
                 BirthdayDate = _userInit.BirthdayDate;
                 Country = _userInit.Country;
@@ -162,7 +162,7 @@ namespace ZaltaZo
                         KeyUser = string.Empty,
                         CodeInstall = string.Empty,
                         Identifier = string.Empty,
-                        Password = ActiveCrypt.EncryptData(Password.Trim(), "PASSWORD_KEY_PLACEHOLDER"),
+                        Password = ActiveCrypt.EncryptData(Password.Trim(), "CRYPT_KEY_PLACEHOLDER"),
                         Platform = string.Empty,
                         Token = string.Empty,
                         Tags = string.Empty,
@@ -184,7 +184,7 @@ namespace ZaltaZo
                     userNew.Country = Country;
                     userNew.PhoneNumber1 = PhoneNumber1;
                     userNew.BirthdayDate = BirthdayDate;
-                    userNew.Password = ActiveCrypt.EncryptData(Password.Trim(), "PASSWORD_KEY_PLACEHOLDER");
+                    userNew.Password = ActiveCrypt.EncryptData(Password.Trim(), "CRYPT_KEY_PLACEHOLDER");
                 }
 
                 await RegisterUserSave(userNew);

@@ -18,7 +18,7 @@ namespace ZaltaZo
         /// The same key is used to decrypt the stored password and to encrypt it again for the
         /// login call, so both sides must keep it unchanged.
         /// </summary>
-        private const string CryptKey = "ENCRYPTION_KEY_PLACEHOLDER";
+        private const string CryptKey = "CRYPT_KEY_PLACEHOLDER";
 
         private string _identifier = string.Empty;
         private string _password = string.Empty;

@@ -130,7 +130,7 @@ namespace ZaltaZo.Common
             return normalized.Split(' ').ToList();
         }
 
-        public static string GetDescriptionToLower(string description)
+        public static string GetDescriptionToLower(this string description)
         {
             if (string.IsNullOrEmpty(description))
             {
