@@ -65,18 +65,23 @@ namespace ZaltaZo
         /// <summary>Opens the chooser of what to create.</summary>
         public ICommand NewCommand => _newCommand;
 
+        /// <summary>
+        /// Builds the tabs and shows the one SettingApp.DefaultPage chooses.
+        /// </summary>
         public MainViewModel()
         {
             _pageExtra = _dataService.Settings.PageExtra;
             if (_pageExtra == PageEnum.GetTopicsId())
             {
                 Topics = new TopicsViewModel(false, false);
+                // The glyph of the topic button of TopicDashboardPage.
                 IconPageExtra = "\u9756";
             }
             else
             {
                 _pageExtra = PageEnum.GetNewsId();
                 Folders = new GroupFoldersViewModel(false, string.Empty);
+                // The glyph of a publication in TypeGroupViewModel.
                 IconPageExtra = "\uF2C1";
                 CountNewNews = Folders.CountMessages(false);
             }
@@ -132,7 +137,10 @@ namespace ZaltaZo
             {
                 CountMessages();
                 if (Folders != null)
-                    CountNewNews = Folders.CountMessages(false);
+                {
+                    int countNews = Folders.CountMessages(false);
+                    Device.BeginInvokeOnMainThread(() => CountNewNews = countNews);
+                }
             }
         }
 
@@ -187,7 +195,9 @@ namespace ZaltaZo
         {
             try
             {
-                CountNewMessages = AllViewModel.Elements(_dataService, 0, string.Empty).Sum(g => g.CountMessagesNew);
+                int count = AllViewModel.Elements(_dataService, 0, string.Empty).Sum(g => g.CountMessagesNew);
+                // The count may be read on a sync thread; the badge is changed on the main thread.
+                Device.BeginInvokeOnMainThread(() => CountNewMessages = count);
             }
             catch (Exception ex)
             {
@@ -212,7 +222,7 @@ namespace ZaltaZo
         private void CountNewNewsChanged(GroupFoldersViewModel sender, int count)
         {
             if (sender == Folders)
-                CountNewNews = count;
+                Device.BeginInvokeOnMainThread(() => CountNewNews = count);
         }
 
         /// <summary>

@@ -54,14 +54,14 @@ namespace ZaltaZo
         }
 
         /// <summary>
-        /// OneWayToSource pushes typed text out to the binding source. Setting TextField in code
+        /// TwoWay shows the source's text and pushes typed text back to it. Setting TextField in code
         /// still runs SetTextField.
         /// </summary>
         public static readonly BindableProperty TextFieldProperty
             = BindableProperty.Create(nameof(TextField),
             typeof(string), typeof(ViewFieldEntryControl),
             string.Empty,
-            BindingMode.OneWayToSource,
+            BindingMode.TwoWay,
             propertyChanged: SetTextField);
 
         public string TextField

@@ -9,7 +9,7 @@ export ZALTAZO_URL=${ZALTAZO_URL:-http://127.0.0.1:5080/}
 dotnet build stubs/Server -nologo -v q -clp:ErrorsOnly
 dotnet build stubs/Host -nologo -v q -clp:ErrorsOnly
 stubs/azurite/node_modules/.bin/azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --silent \
-    --location "${AZURITE_LOCATION:-/tmp/zaltazo-azurite}" --skipApiVersionCheck &
+    --location "${AZURITE_LOCATION:-/tmp/zaltazo-azurite}" --skipApiVersionCheck --disableTelemetry &
 azurite=$!
 trap 'kill $server $azurite 2>/dev/null' EXIT
 until curl -s -o /dev/null http://127.0.0.1:10000/; do kill -0 $azurite; sleep 0.3; done

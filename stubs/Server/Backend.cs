@@ -217,12 +217,17 @@ namespace ZaltaZo.Server
         object Register(Caller _, JsonNode b)
         {
             string identifier = S(b, "Identifier").Trim(), email = S(b, "Email").Trim().ToLowerInvariant(), password = S(b, "Password");
-            if (identifier == "" || email == "" || password == "")
+            if (email == "" || password == "")
             {
                 return new { MessageError = "8" };
             }
             Install? ins = _installs.GetValueOrDefault(S(b, "CodeInstall"));
             Account? acc = ins != null && ins.KeyUser == S(b, "KeyUser") && !_accounts[ins.KeyUser].Validated ? _accounts[ins.KeyUser] : null;
+            if (identifier == "")
+            {
+                // A new account gets a user name made from its e-mail; the reply hands it back.
+                identifier = acc?.Identifier ?? NewIdentifier(email);
+            }
             if (_accounts.Values.Any(a => a != acc && string.Equals(a.Identifier, identifier, StringComparison.OrdinalIgnoreCase)))
             {
                 return new { MessageError = "7" };
@@ -280,13 +285,26 @@ namespace ZaltaZo.Server
             return UserReply("", acc, ins);
         }
 
+        string NewIdentifier(string email)
+        {
+            string name = new string(email.Split('@')[0].Where(char.IsLetterOrDigit).ToArray());
+            name = name == "" ? "user" : name;
+            string identifier = name;
+            for (int i = 2; _accounts.Values.Any(a => string.Equals(a.Identifier, identifier, StringComparison.OrdinalIgnoreCase)); i++)
+            {
+                identifier = name + i;
+            }
+            return identifier;
+        }
+
         object UserReply(string error, Account acc, Install ins)
         {
-            // The code goes only by mail: the user types it on the code page.
+            // The code is mailed and also handed back: the app checks it at once, and the user types
+            // the mailed one on the code page when that check didn't happen.
             return new
             {
                 MessageError = error, acc.KeyUser, CodeInstall = ins.Code, ins.Platform, ins.Token, acc.Tags, acc.PhotoUser, acc.Name1, acc.Name2,
-                acc.Identifier, acc.Email, acc.Country, acc.PhoneNumber1, acc.BirthdayDate, Code = ""
+                acc.Identifier, acc.Email, acc.Country, acc.PhoneNumber1, acc.BirthdayDate, Code = ins.ValidationCode
             };
         }
 
@@ -775,23 +793,31 @@ namespace ZaltaZo.Server
             string km = S(b, "KeyMembers"), idType = S(b, "IdTypeGroup");
             Dictionary<string, string> members = Members(km);
             List<Op> ops = new List<Op>();
-            List<string> removed = new List<string>();
+            List<string> removed = new List<string>(), invited = new List<string>();
             foreach (JsonNode? item in Arr((b as JsonObject)?["Members"]))
             {
                 string ku = S(item, "KeyUser"), json = S(item, "JsonOperation").Replace(Placeholder, "");
                 long operation = L(item, "Operation");
-                if (operation == 1)
+                // 1 accepts, 2 invites (a new member or an invitation sent again), 3 declines or removes.
+                if (operation == 3)
                 {
+                    if (members.Remove(ku))
+                    {
+                        removed.Add(ku);
+                    }
+                }
+                else
+                {
+                    if (operation == 2 && !members.ContainsKey(ku))
+                    {
+                        invited.Add(ku);
+                    }
                     members[ku] = json;
                 }
-                else if (members.Remove(ku) && operation == 2)
-                {
-                    removed.Add(ku);
-                }
-                ops.Add(NewOp("GroupMembers", operation == 2 ? "DELETE" : "POST", idType, json));
+                ops.Add(NewOp("GroupMembers", operation == 3 ? "DELETE" : "POST", idType, json));
             }
-            Relay(Targets(km).Concat(removed), c, u => ops);
             GroupRec? g = _groups.GetValueOrDefault(S(b, "KeyGroup"));
+            Relay(Targets(km).Concat(removed), c, u => invited.Contains(u) && g != null ? GroupOps(g) : ops);
             if (B(b, "SyncAll") && g != null)
             {
                 foreach (Install ins in InstallsOf(c.Account.KeyUser).Where(i => i.Validated).ToList())
