@@ -24,8 +24,9 @@ namespace ZaltaZo.Host
         /// The commands, as printed by help.
         /// </summary>
         public const string Help =
-            "commands: list | set <property> <value> | run <command> [parameter] | go <route> | back | "
-            + "sleep | resume | pick <file> | answer <text> | quit   (an empty line just shows the screen)";
+            "commands: list [path] | set <path> <value> | run <path> [parameter] | go <route> | back | "
+            + "sleep | resume | pick <file> | answer <text> | quit   (an empty line just shows the screen; "
+            + "a path names a property of the page's binding context, e.g. Inbox.Groups[0], and may stand for a value)";
 
         private readonly TextWriter _out;
         private string _lastTexts;
@@ -71,6 +72,12 @@ namespace ZaltaZo.Host
                     {
                         return;
                     }
+
+                    if (echo)
+                    {
+                        // Tells a program that feeds the commands that this one is done.
+                        _out.WriteLine("ready");
+                    }
                 }
                 else if (Interlocked.Exchange(ref _changed, 0) == 1)
                 {
@@ -106,7 +113,7 @@ namespace ZaltaZo.Host
                     case "":
                         break;
                     case "list":
-                        Phone.Loop.Invoke(List);
+                        Phone.Loop.Invoke(() => List(rest));
                         break;
                     case "set":
                         Phone.Loop.Invoke(() => Set(rest));
@@ -253,9 +260,64 @@ namespace ZaltaZo.Host
                 .OrderBy(p => p.Name);
         }
 
-        private void List()
+        /// <summary>
+        /// Follows a path such as Inbox.Groups[0] from the page's binding context: the object that
+        /// holds the last property, and that property.
+        /// </summary>
+        private (object Owner, PropertyInfo Property) Member(string path, Func<PropertyInfo, bool> fits)
         {
-            var context = Context();
+            object owner = Context();
+            string[] parts = path.Split('.');
+            for (int i = 0; i < parts.Length - 1; i++)
+            {
+                owner = Follow(owner, parts[i]) ?? throw new InvalidOperationException($"{parts[i]} is null");
+            }
+
+            string last = parts[parts.Length - 1];
+            return (owner, Properties(owner).FirstOrDefault(p => string.Equals(p.Name, last, StringComparison.OrdinalIgnoreCase) && fits(p))
+                ?? throw new InvalidOperationException($"no property {last} here"));
+        }
+
+        /// <summary>
+        /// The value at a path, or the text itself when it names no property.
+        /// </summary>
+        private object Value(string text)
+        {
+            try
+            {
+                object value = Context();
+                foreach (string part in text.Split('.'))
+                {
+                    value = Follow(value, part);
+                }
+
+                return value;
+            }
+            catch (Exception)
+            {
+                return text;
+            }
+        }
+
+        private static object Follow(object owner, string part)
+        {
+            int bracket = part.IndexOf('[');
+            string name = bracket < 0 ? part : part.Substring(0, bracket);
+            var property = Properties(owner).FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
+                ?? throw new InvalidOperationException($"no property {name}");
+            object value = property.GetValue(owner);
+            if (bracket >= 0)
+            {
+                int index = int.Parse(part.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                value = ((IEnumerable)value).Cast<object>().ElementAt(index);
+            }
+
+            return value;
+        }
+
+        private void List(string path)
+        {
+            var context = path == string.Empty ? Context() : Value(path);
             _out.WriteLine($"binding context: {context.GetType().FullName}");
             var commands = new List<string>();
             foreach (var property in Properties(context))
@@ -289,7 +351,8 @@ namespace ZaltaZo.Host
                 case null:
                     return "null";
                 case string text:
-                    return "\"" + text + "\"";
+                    text = text.Replace("\r", string.Empty).Replace("\n", " ");
+                    return "\"" + (text.Length > 80 ? text.Substring(0, 80) + "…" : text) + "\"";
                 case IEnumerable items:
                     return $"[{items.Cast<object>().Count()} items]";
                 default:
@@ -303,11 +366,11 @@ namespace ZaltaZo.Host
             int space = rest.IndexOf(' ');
             string name = space < 0 ? rest : rest.Substring(0, space);
             string text = space < 0 ? string.Empty : rest.Substring(space + 1);
-            var context = Context();
-            var property = Properties(context).FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase) && p.SetMethod?.IsPublic == true)
-                ?? throw new InvalidOperationException($"no settable property {name}");
+            var (context, property) = Member(name, p => p.SetMethod?.IsPublic == true);
             var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-            object value = type == typeof(string) ? text
+            object found = text.Contains('.') || text.Contains('[') ? Value(text) : text;
+            object value = type.IsInstanceOfType(found) && !(found is string) ? found
+                : type == typeof(string) ? text
                 : type.IsEnum ? Enum.Parse(type, text, true)
                 : TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
             property.SetValue(context, value);
@@ -318,10 +381,8 @@ namespace ZaltaZo.Host
         {
             int space = rest.IndexOf(' ');
             string name = space < 0 ? rest : rest.Substring(0, space);
-            string parameter = space < 0 ? null : rest.Substring(space + 1);
-            var context = Context();
-            var property = Properties(context).FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase) && typeof(ICommand).IsAssignableFrom(p.PropertyType))
-                ?? throw new InvalidOperationException($"no command {name}");
+            object parameter = space < 0 ? null : Value(rest.Substring(space + 1));
+            var (context, property) = Member(name, p => typeof(ICommand).IsAssignableFrom(p.PropertyType));
             var command = (ICommand)property.GetValue(context);
             if (command == null || !command.CanExecute(parameter))
             {

@@ -1,0 +1,214 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace ZaltaZo.Tests
+{
+    /// <summary>
+    /// One phone: the host program started on its own data folder, driven through its text driver
+    /// as a user taps, with everything it printed kept for the asserts.
+    /// </summary>
+    public sealed class PhoneProcess : IDisposable
+    {
+        private readonly Process _process;
+        private readonly StringBuilder _output = new StringBuilder();
+        private readonly object _lock = new object();
+        private int _mark;
+
+        /// <summary>
+        /// The phone's data folder.
+        /// </summary>
+        public string DataDir { get; }
+
+        /// <summary>
+        /// The e-mail of the user signed up on this phone, if any.
+        /// </summary>
+        public string Email { get; set; }
+
+        private PhoneProcess(string dataDir)
+        {
+            Backend.Ensure();
+            DataDir = dataDir;
+            // The host runs from its own build folder, with its own dependencies (this folder has the
+            // server's, which differ).
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            string host = Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "Host", "bin", bin.Parent.Name, bin.Name, "Host.dll");
+            var start = new ProcessStartInfo("dotnet", $"\"{host}\" --data-dir \"{dataDir}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (sender, e) => Append(e.Data);
+            _process.ErrorDataReceived += (sender, e) => Append(e.Data);
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            WaitFor("route: ");
+        }
+
+        /// <summary>
+        /// Starts a phone on a new, empty data folder.
+        /// </summary>
+        public static PhoneProcess Fresh(string name)
+        {
+            return new PhoneProcess(Path.Combine(Path.GetTempPath(), "zaltazo-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8)));
+        }
+
+        /// <summary>
+        /// Starts the phone again on a data folder used before (the app was closed and reopened).
+        /// </summary>
+        public static PhoneProcess Reopen(string dataDir)
+        {
+            return new PhoneProcess(dataDir);
+        }
+
+        /// <summary>
+        /// All the phone printed so far.
+        /// </summary>
+        public string Output
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _output.ToString();
+                }
+            }
+        }
+
+        /// <summary>
+        /// What the phone printed since the last command was given.
+        /// </summary>
+        public string Recent
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _output.ToString(_mark, _output.Length - _mark);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The route the phone printed last.
+        /// </summary>
+        public string Route
+        {
+            get
+            {
+                string all = Output;
+                int at = all.LastIndexOf("route: ", StringComparison.Ordinal);
+                return at < 0 ? string.Empty : all.Substring(at + 7, all.IndexOf('\n', at) - at - 7).Trim();
+            }
+        }
+
+        /// <summary>
+        /// Gives one driver command and waits until the phone has done it; returns what it printed.
+        /// </summary>
+        public string Do(string command)
+        {
+            lock (_lock)
+            {
+                _mark = _output.Length;
+            }
+
+            _process.StandardInput.WriteLine(command);
+            WaitFor("\nready");
+            return Recent;
+        }
+
+        /// <summary>
+        /// Runs the commands one after the other.
+        /// </summary>
+        public void Do(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Do(command);
+            }
+        }
+
+        /// <summary>
+        /// Waits until the phone prints the text after the last command (fails after the timeout).
+        /// </summary>
+        public string WaitFor(string text, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!Recent.Contains(text))
+            {
+                Assert.True(DateTime.UtcNow < until && !_process.HasExited, $"the phone didn't print \"{text}\":\n{Output}");
+                Thread.Sleep(50);
+            }
+
+            return Recent;
+        }
+
+        /// <summary>
+        /// Waits until the phone shows the route (fails after the timeout with all it printed).
+        /// </summary>
+        public void ExpectRoute(string route, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (Route != route)
+            {
+                Assert.True(DateTime.UtcNow < until && !_process.HasExited, $"the phone isn't at {route}:\n{Output}");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The value of a property of the page's binding context, as the driver lists it.
+        /// </summary>
+        public string Value(string path)
+        {
+            int dot = path.LastIndexOf('.');
+            string listed = Do(dot < 0 ? "list" : "list " + path.Substring(0, dot));
+            string name = "  " + path.Substring(dot + 1) + " (";
+            int at = listed.IndexOf(name, StringComparison.Ordinal);
+            Assert.True(at >= 0, $"no property {path}:\n{listed}");
+            int equals = listed.IndexOf(" = ", at, StringComparison.Ordinal) + 3;
+            return listed.Substring(equals, listed.IndexOf('\n', equals) - equals).Trim().Trim('"');
+        }
+
+        private void Append(string line)
+        {
+            if (line != null)
+            {
+                lock (_lock)
+                {
+                    _output.Append(line).Append('\n');
+                }
+            }
+        }
+
+        /// <summary>
+        /// Closes the app (the host sends it to sleep) and waits for the process to end.
+        /// </summary>
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+            {
+                try
+                {
+                    _process.StandardInput.WriteLine("quit");
+                    _process.StandardInput.Close();
+                    if (!_process.WaitForExit(15000))
+                    {
+                        _process.Kill(true);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            _process.Dispose();
+        }
+    }
+}
