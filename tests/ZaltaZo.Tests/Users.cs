@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Threading;
+using SkiaSharp;
 using Xunit;
 
 namespace ZaltaZo.Tests
@@ -15,7 +18,7 @@ namespace ZaltaZo.Tests
         /// generated password, the terms accepted) until the main page shows; the help page that
         /// follows a sign-up is closed.
         /// </summary>
-        public static PhoneProcess Register(string name, string lastname = "Tester")
+        public static PhoneProcess Register(string name, string lastname = "Tester", string photo = null)
         {
             var phone = PhoneProcess.Fresh(name);
             phone.Email = $"{name.ToLowerInvariant()}.{Interlocked.Increment(ref _count)}@example.org";
@@ -28,7 +31,13 @@ namespace ZaltaZo.Tests
                 "run AcceptContratCommand",
                 "run NextCommand");
             phone.ExpectRoute("//LoginProfiles2");
-            phone.Do("set Name " + name, "set Lastname " + lastname, "run NextCommand");
+            phone.Do("set Name " + name, "set Lastname " + lastname);
+            if (photo != null)
+            {
+                phone.Do("set ImageUser " + photo);
+            }
+
+            phone.Do("run NextCommand");
             phone.ExpectRoute("//LoginCodes2");
             phone.Do("run NextCommand");
             phone.ExpectRoute("//MainPage/UserHelpPage");
@@ -37,5 +46,46 @@ namespace ZaltaZo.Tests
             return phone;
         }
 
+        /// <summary>
+        /// The identifier the server gave the phone's user, as its account page shows it.
+        /// </summary>
+        public static string Identifier(PhoneProcess phone)
+        {
+            phone.Do("go //UserPage");
+            return phone.Value("User.User.Identifier");
+        }
+
+        /// <summary>
+        /// Adds other's user to phone's contacts as a user does: contacts page, new contact,
+        /// search by identifier, check the one found, add; ends on the contacts page.
+        /// </summary>
+        public static void AddContact(PhoneProcess phone, PhoneProcess other)
+        {
+            string identifier = Identifier(other);
+            phone.Do("go //ContactsPage", "run NewContactCommand", "set Identifier " + identifier, "run SearchCommand");
+            phone.WaitFor("list: 1 items");
+            phone.Do("set SelectedItem Contacts[0]", "run AddCommand");
+            phone.ExpectRoute("//ContactsPage");
+        }
+
+        /// <summary>
+        /// A small picture file, as the phone's gallery would give it.
+        /// </summary>
+        public static string Photo()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "zaltazo-tests", Guid.NewGuid().ToString("N").Substring(0, 8) + ".png");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var bitmap = new SKBitmap(16, 16))
+            {
+                bitmap.Erase(SKColors.Teal);
+                using (var data = bitmap.Encode(SKEncodedImageFormat.Png, 100))
+                using (var file = File.Create(path))
+                {
+                    data.SaveTo(file);
+                }
+            }
+
+            return path;
+        }
     }
 }
