@@ -564,8 +564,19 @@ namespace ZaltaZo.Server
 
         object ProfileDelete(Caller c, JsonNode b)
         {
-            string key = S(b, "KeyUserProfile");
-            if (KeyUserOf(key) != c.Account.KeyUser || !_profiles.Remove(key, out JsonObject? profile))
+            string key = S(b, "KeyUserProfile"), me = c.Account.KeyUser;
+            if (KeyUserOf(key) != me)
+            {
+                // A contact's profile: the caller removes it from his contacts.
+                if (_holders.Remove((key, me)) && _profiles.TryGetValue(key, out JsonObject? contact))
+                {
+                    Relay(new[] { KeyUserOf(key), me }, c, u => new[] { u == me
+                        ? NewOp("UserProfiles", "DELETE", "", contact.ToJsonString())
+                        : NewOp("UserProfiles", "DELETEUSERPROFILEUSER", "", key + "#" + me) });
+                }
+                return new { };
+            }
+            if (!_profiles.Remove(key, out JsonObject? profile))
             {
                 throw new Fail("1");
             }

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace ZaltaZo.Tests
@@ -17,6 +19,64 @@ namespace ZaltaZo.Tests
             Assert.Equal("[1 items]", alice.Value("Contacts"));
             Assert.Equal("Bob Tester", alice.Value("Contacts[0].Nickname"));
             Assert.True(File.Exists(alice.Value("Contacts[0].PhotoUserLocal")));
+        }
+
+        [Fact]
+        public void RemovedContactLeavesWhoHasMyProfile()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            bob.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "answer Users", "run OpProfileCommand", "run SearchCommand");
+            Expect(bob, "Users", "[1 items]");
+            Assert.Equal("Alice Tester", bob.Value("Users[0].Nickname"));
+
+            alice.Do("set SelectedItem Contacts[0]", "answer Delete", "run OpProfileCommand");
+            Expect(alice, "Contacts", "[0 items]");
+            bob.Do("run SearchCommand");
+            Expect(bob, "Users", "[0 items]");
+        }
+
+        [Fact]
+        public void BlockAndUnblockReachBothSides()
+        {
+            using var alice = Users.Register("Alice");
+            using var bob = Users.Register("Bob");
+            Users.AddContact(alice, bob);
+            Users.AddContact(bob, alice);
+            alice.Do("go //ContactsPage");
+            foreach (string blocked in new[] { "True", "False" })
+            {
+                alice.Do("set SelectedItem Contacts[0]", "run EditProfileCommand", "set Profile.Blocked " + blocked, "run SaveCommand", "back");
+                Assert.Equal(blocked, alice.Value("Contacts[0].Blocked"));
+                Expect(bob, "Contacts[0].BlockedBy", blocked);
+            }
+        }
+
+        [Fact]
+        public void ProfileEditReachesContacts()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            string photo = Users.Photo();
+            bob.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run EditProfileCommand", "set Profile.City Madrid", "set ImageProfile " + photo, "run SaveCommand");
+            Expect(alice, "Contacts[0].City", "Madrid");
+            Assert.True(File.Exists(alice.Value("Contacts[0].PhotoUserLocal")));
+        }
+
+        /// <summary>
+        /// Waits until the value at path shows on the phone (changes from other users come
+        /// through the server).
+        /// </summary>
+        private static void Expect(PhoneProcess phone, string path, string value)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (phone.Value(path) != value)
+            {
+                Assert.True(DateTime.UtcNow < until, $"{path} isn't {value}:\n{phone.Output}");
+                Thread.Sleep(300);
+            }
         }
     }
 }
