@@ -96,7 +96,7 @@ namespace ZaltaZo.Server
         readonly Dictionary<string, List<(string Key, string Json)>> _messages = new Dictionary<string, List<(string, string)>>();
         readonly Dictionary<string, Entry> _entries = new Dictionary<string, Entry>();
         readonly HashSet<(string, string)> _blocks = new HashSet<(string, string)>();
-        readonly HashSet<(string, string)> _permissions = new HashSet<(string, string)>();
+        readonly Dictionary<(string, string), string> _permissions = new Dictionary<(string, string), string>();
         readonly HashSet<string> _authorised = new HashSet<string>();
         readonly Dictionary<string, string> _authorisationRequests = new Dictionary<string, string>();
         readonly List<(string Channel, string Message)> _pushes = new List<(string, string)>();
@@ -139,7 +139,7 @@ namespace ZaltaZo.Server
             Post(app, "user/GetCountMembers", Access.Valid, (c, b) => Reply("", Members(S(b, "Identifier")).Values.Count(j => B(Parse(j), "Accepted")).ToString()));
             Post(app, "user/GetLibraryPelican", Access.Valid, (c, b) => new List<object>());
             Post(app, "user/BlockUnlockUser", Access.Valid, BlockUnlock);
-            Post(app, "user/SendPermisGroup", Access.Valid, (c, b) => { _permissions.Add((c.Account.KeyUser, S(b, "KeyUser"))); return new { }; });
+            Post(app, "user/SendPermisGroup", Access.Valid, SendPermis);
             Post(app, "user/operations", Access.Valid, Operations);
             Post(app, "user/OperationsProcessed", Access.Valid, (c, b) => { Ack(c.Install, L(b, "NextOperation")); return new { }; });
             Post(app, "user/ObjectRead", Access.Valid, ObjectRead);
@@ -628,6 +628,17 @@ namespace ZaltaZo.Server
             return new { };
         }
 
+        /// <summary>
+        /// Keeps the last value a user gave a permission "instruction;scope;key;0|1".
+        /// </summary>
+        object SendPermis(Caller c, JsonNode b)
+        {
+            string text = S(b, "KeyUser");
+            int at = text.LastIndexOf(';');
+            _permissions[(c.Account.KeyUser, at < 0 ? text : text[..at].ToLowerInvariant())] = at < 0 ? "" : text[(at + 1)..];
+            return new { };
+        }
+
         // ---- sync ----
 
         object Operations(Caller c, JsonNode b)
@@ -917,7 +928,8 @@ namespace ZaltaZo.Server
 
         /// <summary>
         /// Users a change to keyMembers goes to: the members of that list, or, when it is a
-        /// profile key (a folder shared with a profile), the profile's owner and holders.
+        /// profile key (a folder shared with a profile), the profile's owner and the holders who
+        /// take its folders (SendFolders).
         /// </summary>
         List<string> Targets(string? km)
         {
@@ -925,7 +937,7 @@ namespace ZaltaZo.Server
             if (km != null && _profiles.ContainsKey(km))
             {
                 users.Add(KeyUserOf(km));
-                users.AddRange(Holders(km));
+                users.AddRange(Holders(km).Where(u => _permissions.GetValueOrDefault((u, "sendfolders;profile;" + km)) != "0"));
             }
             return users;
         }

@@ -65,6 +65,29 @@ namespace ZaltaZo.Tests
             Assert.True(File.Exists(alice.Value("Contacts[0].PhotoUserLocal")));
         }
 
+        [Fact]
+        public void PublicationReachesItsMemberWhoComments()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            alice.Do("go //MainPage", "run TabSelectedCommand 1", "run NewCommand", "set SelectedItem OptionsList[6]", "set Folder.Name Trip",
+                "answer Text", "run AddItemsCommand", "set ContentObject.ImageToSend Day one", "run NextCommand",
+                "answer Image", "pick " + Users.Photo(), "run AddItemsCommand", "run NextCommand",
+                "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1", "set SelectedItem Contacts[0]", "run AddCommand", "run AddCommand",
+                "run SaveCommand");
+            alice.ExpectRoute("//MainPage");
+            alice.Do("go //NewsMyPage", "set SelectedItem Folders[0]");
+
+            bob.Do("go //NewsPage");
+            Expect(bob, "Folders", "[1 items]");
+            bob.Do("set SelectedItem Folders[0]");
+            Assert.Equal("Day one", bob.Value("ItemsList[0].ItemSource"));
+            Assert.True(File.Exists(bob.Value("ItemsList[1].ItemSourceLocal")));
+            bob.Do("run ViewCommentsCommand", "set TextToSend Looks great", "run SendCommand");
+            Expect(alice, "CountMessages", "Comments 1");
+        }
+
         /// <summary>
         /// Waits until the value at path shows on the phone (changes from other users come
         /// through the server).
