@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
+using ZaltaZo.Host;
 
 namespace ZaltaZo.Tests
 {
@@ -86,6 +88,131 @@ namespace ZaltaZo.Tests
             Assert.True(File.Exists(bob.Value("ItemsList[1].ItemSourceLocal")));
             bob.Do("run ViewCommentsCommand", "set TextToSend Looks great", "run SendCommand");
             Expect(alice, "CountMessages", "Comments 1");
+        }
+
+        [Fact]
+        public void TopicGivenToAGroupLeadsToItsDashboard()
+        {
+            using var alice = Users.Register("Alice");
+            alice.Do("run TabSelectedCommand 2", "run Groups.TabSelectedCommand 1", "set Groups.Groups.SelectedItem Groups.Groups.Groups[0]",
+                "run TabSelectedCommand 1", "run GroupInfo.Params.TappedTopicPersonalCommand", "set SelectedItem Topics[0]", "run NextCommand");
+            alice.Do("go //TopicsMenuPage");
+            Assert.Equal("[1 items]", alice.Value("Topics"));
+            alice.Do("set SelectedItem Topics[0]", "run TabSelectedCommand 2");
+            Expect(alice, "Groups.Groups", "[1 items]");
+            Assert.Equal("Demonstration group", alice.Value("Groups.Groups[0].Name"));
+        }
+
+        [Fact]
+        public void TopicsStayInStepWithTheirObjects()
+        {
+            IDataService ds = OpenData();
+            Phone.Loop.Invoke(() =>
+            {
+                ds.Insert(new TopicObj { Key = "t1", Name = "One" });
+                ds.Insert(new TopicObj { Key = "t2", Name = "Two" });
+                ds.Insert(new Group { KeyGroup = "g1", IdTypeGroup = "1", TopicPersonalIds = string.Empty });
+                ds.Insert(new Meeting { KeyGroup = "m1", IdTypeGroup = "2", TopicPersonalIds = "t2" });
+                GroupNewViewModel.TopicsAdd(ds, ds.DataServiceGroups.GetMeeting("m1"), "t2");
+                Assert.True(ds.DataServiceTopics.UpdateTopic("1", "g1", "TopicPersonalIds", string.Empty, "t1,t2", true));
+                Assert.True(ds.DataServiceTopics.UpdateTopic("1", "g1", "TopicPersonalIds", "t1,t2", "t2", true));
+                Assert.Equal("t2", ds.DataServiceGroups.GetGroup("g1").TopicPersonalIds);
+                Assert.Equal(new[] { "t2" }, ds.DataServiceTopics.GetListTopicsInGroups().Select(t => t.Key));
+
+                ds.DataServiceTopics.DeleteTopic("t2");
+                Assert.Equal(string.Empty, ds.DataServiceGroups.GetGroup("g1").TopicPersonalIds);
+                Assert.Equal(string.Empty, ds.DataServiceGroups.GetMeeting("m1").TopicPersonalIds);
+                Assert.Empty(ds.DataServiceTopics.GetListTopicsInGroups());
+                Assert.Equal(new[] { "t1" }, ds.DataServiceTopics.GetListTopics().Select(t => t.Key));
+            });
+        }
+
+        [Fact]
+        public void LibraryImageSavedThenPickedIntoAFolder()
+        {
+            using var alice = Users.Register("Alice");
+            alice.Do("run TabSelectedCommand 1", "run NewCommand", "set SelectedItem OptionsList[6]", "answer 2", "run AddItemsCommand",
+                "run NewCommand", "pick " + Users.Photo(), "run SelectCommand", "set ImagePelican.Theme Beach", "run SaveCommand");
+            Assert.Equal("[1 items]", alice.Value("Images"));
+            alice.Do("set SelectedItem Images[0]");
+            alice.ExpectRoute("//MainPage/NewGroupPage/FolderEditionPubPage");
+            Assert.True(File.Exists(alice.Value("ItemsList[0].ItemSourceLocal")));
+        }
+
+        [Fact]
+        public void SavedPlaceKeepsItsPosition()
+        {
+            using var alice = Users.Register("Alice");
+            alice.Do("go //LocationsPage", "run NewLocationCommand", "set Address.Place Home", "set Address.Latitude 40.4168",
+                "set Address.Longitude -3.7038", "run SearchCommand", "run SendCommand");
+            alice.ExpectRoute("//LocationsPage");
+            Assert.Equal("Home", alice.Value("Locations[0].Place"));
+            alice.Do("set SelectedItem Locations[0]");
+            Assert.Equal("40.4168", alice.Value("Address.Latitude"));
+            Assert.Equal("-3.7038", alice.Value("Address.Longitude"));
+        }
+
+        [Theory]
+        [InlineData("Home", "", true)]
+        [InlineData("Home", "1", false)]
+        [InlineData("Home", "2", true)]
+        [InlineData("Work", "", false)]
+        public void PlaceNamesAreUnique(string place, string key, bool repeated)
+        {
+            IDataService ds = OpenData();
+            Phone.Loop.Invoke(() =>
+            {
+                ds.InsertLocation(new LocationPlace { Key = "1", Place = "Home", Address = "Home;;;;500" });
+                Assert.Equal(repeated, ds.LocationNameRepeated(place, key));
+            });
+        }
+
+        [Fact]
+        public void SearchFindsByNameAndKind()
+        {
+            using var alice = Users.Register("Alice");
+            alice.Do("run TabSelectedCommand 1", "run SearchCommand", "set Filters.Name Demo", "run PerformSearchCommand");
+            Assert.Equal("[5 items]", alice.Value("Groups"));
+            alice.Do("run TappedFilterCommand", "set IsAll false", "set IsMeeting true", "set DateEndTxt 2000-01-01", "run NextCommand");
+            Assert.Contains("alert: ", alice.Recent);
+            alice.Do("set DateEndTxt  ", "run NextCommand", "run PerformSearchCommand");
+            Assert.Equal("[1 items]", alice.Value("Groups"));
+            Assert.Equal("Demonstration event", alice.Value("Groups[0].Name"));
+        }
+
+        [Theory]
+        [InlineData("", true, "'Pub'")]
+        [InlineData("1", false, "'1'")]
+        [InlineData("4", true, "'1', '5', '2', '3', 'Profile'")]
+        [InlineData("6", false, "'3'")]
+        [InlineData("8", false, "'5'")]
+        [InlineData("15", false, "'1', '5'")]
+        public void SearchPresetsPickTheKinds(string typeSearch, bool all, string kinds)
+        {
+            OpenData();
+            Phone.Loop.Invoke(() =>
+            {
+                var filters = new IGroupSelectFilterViewModel(typeSearch, false);
+                Assert.Equal(all, filters.IsAll);
+                Assert.Equal(kinds, filters.IdTypeGroupsSelected);
+                var copy = new IGroupSelectFilterViewModel(string.Empty, false);
+                copy.CopyFilter(filters);
+                Assert.Equal(kinds, copy.IdTypeGroupsSelected);
+            });
+        }
+
+        /// <summary>
+        /// The app's data on a new folder, opened in this process.
+        /// </summary>
+        private static IDataService OpenData()
+        {
+            Phone.Init();
+            Environment.SetEnvironmentVariable("ZALTAZO_DATA_DIR", Path.Combine(Path.GetTempPath(), "zaltazo-tests", "content-" + Guid.NewGuid().ToString("N").Substring(0, 8)));
+            return Phone.Loop.Invoke(() =>
+            {
+                AppShellViewModel.InitDB();
+                return AppShellViewModel.DatabaseInstance;
+            });
         }
 
         /// <summary>
