@@ -84,6 +84,11 @@ namespace ZaltaZo.Host
                     Phone.WaitIdle();
                     Print();
                 }
+                else
+                {
+                    // A navigation the app finished by itself after a command shows its page.
+                    Phone.Loop.Invoke(Phone.ShowContent);
+                }
             }
 
             // At the end of the input, show what the app still does by itself within a second.

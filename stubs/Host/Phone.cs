@@ -150,8 +150,9 @@ namespace ZaltaZo.Host
 
         /// <summary>
         /// Creates the current ShellContent's page when nothing has shown it yet; true when it did.
+        /// The Shell reports a navigation (Navigated) only once the page exists.
         /// </summary>
-        private static bool ShowContent()
+        internal static bool ShowContent()
         {
             if (Shell.Current?.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content && content.Page == null)
             {
