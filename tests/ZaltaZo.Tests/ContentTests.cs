@@ -56,6 +56,24 @@ namespace ZaltaZo.Tests
         }
 
         [Fact]
+        public void FoldersOfAContactArriveOnlyWhileAllowed()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            bob.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run TabSelectedCommand 1");
+            foreach (var (allowed, name) in new[] { ("false", "Refused"), ("true", "Taken") })
+            {
+                alice.Do("set SelectedItem Contacts[0]", "run EditProfileCommand", "set Profile.SendFolders " + allowed, "run SaveCommand", "back");
+                bob.Do("run EditProfileCommand", "set Folder.Name " + name, "run SaveCommand");
+            }
+
+            alice.Do("set SelectedItem Contacts[0]", "run TabSelectedCommand 1");
+            Expect(alice, "Folders.Folders", "[1 items]");
+            Assert.Equal("Taken", alice.Value("Folders.Folders[0].Name"));
+        }
+
+        [Fact]
         public void ProfileEditReachesContacts()
         {
             using var bob = Users.Register("Bob");
