@@ -445,7 +445,7 @@ namespace ZaltaZo
 				//Accepted
 				if (group.IdTypeGroup == "5")
 				{
-					return string.Format(AppResources.GroupDialog2MemberAccept, user.Nickname);
+					return string.Format(AppResources.GroupDialog2MemberAccept, AppResources.Contact.ToLower(), user.Nickname);
 				}
 				else 
 				{

@@ -24,7 +24,7 @@ namespace ZaltaZo.Host
         /// The commands, as printed by help.
         /// </summary>
         public const string Help =
-            "commands: list [path] | set <path> <value> | run <path> [parameter] | go <route> | back | "
+            "commands: list [path] | set <path> <value> | run <path> [parameter] | tool <n> | go <route> | back | "
             + "sleep | resume | pick <file> | answer <text> | quit   (an empty line just shows the screen; "
             + "a path names a property of the page's binding context, e.g. Inbox.Groups[0], and may stand for a value)";
 
@@ -120,6 +120,9 @@ namespace ZaltaZo.Host
                         break;
                     case "run":
                         Phone.Loop.Invoke(() => Run(rest));
+                        break;
+                    case "tool":
+                        Phone.Loop.Invoke(() => Tool(int.Parse(rest, CultureInfo.InvariantCulture)));
                         break;
                     case "go":
                         Phone.Loop.Post(async () =>
@@ -342,6 +345,25 @@ namespace ZaltaZo.Host
             }
 
             _out.WriteLine("commands: " + string.Join(" ", commands));
+            if (path == string.Empty)
+            {
+                _out.WriteLine("toolbar: " + string.Join(" ", Phone.CurrentPage.ToolbarItems.Select((t, i) => $"{i}:{t.Text ?? (t.IconImageSource as FontImageSource)?.Glyph}")));
+            }
+        }
+
+        /// <summary>
+        /// Taps the page's toolbar item at the index, as its icon would.
+        /// </summary>
+        private void Tool(int index)
+        {
+            var item = Phone.CurrentPage.ToolbarItems[index];
+            if (!item.IsEnabled)
+            {
+                _out.WriteLine("the toolbar item can't run now");
+                return;
+            }
+
+            ((IMenuItemController)item).Activate();
         }
 
         private static string Show(object value)

@@ -818,7 +818,7 @@ namespace ZaltaZo.Server
             }
             GroupRec? g = _groups.GetValueOrDefault(S(b, "KeyGroup"));
             Relay(Targets(km).Concat(removed), c, u => invited.Contains(u) && g != null ? GroupOps(g) : ops);
-            if (B(b, "SyncAll") && g != null)
+            if (B(b, "SyncAll") && g != null && members.ContainsKey(c.Account.KeyUser))
             {
                 foreach (Install ins in InstallsOf(c.Account.KeyUser).Where(i => i.Validated).ToList())
                 {
