@@ -370,7 +370,7 @@ namespace ZaltaZo.Server
                 .Select(p => NewOp("UserProfiles", "POST", "", p.Value.ToJsonString())).ToList(), "");
             foreach (GroupRec g in _groups.Values.Where(g => Targets(g.KeyMembers).Contains(acc.KeyUser)).OrderBy(g => g.Seq).ToList())
             {
-                Enqueue(c.Install, GroupOps(g), "");
+                Enqueue(c.Install, GroupOps(g, acc.KeyUser), "");
             }
             return Reply("");
         }
@@ -713,7 +713,7 @@ namespace ZaltaZo.Server
                     g.Annexes[S(a, "KeyGroupAnnexed")] = S(a, "JsonGroup");
                 }
                 Relay(Targets(km), c, u => new[] { NewOp("Groups", "POST", idType, g.Json, g.Admin) }
-                    .Concat(members.Select(m => Stamped("GroupMembers", "POST", idType, m.Json, c.Account.KeyUser, u, u == m.KeyUser, km + ";" + m.KeyUser)))
+                    .Concat(members.Where(m => Sees(g, u, m.KeyUser)).Select(m => Stamped("GroupMembers", "POST", idType, m.Json, c.Account.KeyUser, u, u == m.KeyUser, km + ";" + m.KeyUser)))
                     .Concat(g.Annexes.Values.Select(j => NewOp("Groups", "POSTANNEXE", idType, j))));
             }
             return new { MessageError = "", KeyGroup = kg, KeyMembers = km };
@@ -792,7 +792,7 @@ namespace ZaltaZo.Server
         {
             string km = S(b, "KeyMembers"), idType = S(b, "IdTypeGroup");
             Dictionary<string, string> members = Members(km);
-            List<Op> ops = new List<Op>();
+            List<(string KeyUser, Op Op)> ops = new List<(string, Op)>();
             List<string> removed = new List<string>(), invited = new List<string>();
             foreach (JsonNode? item in Arr((b as JsonObject)?["Members"]))
             {
@@ -814,15 +814,15 @@ namespace ZaltaZo.Server
                     }
                     members[ku] = json;
                 }
-                ops.Add(NewOp("GroupMembers", operation == 3 ? "DELETE" : "POST", idType, json));
+                ops.Add((ku, NewOp("GroupMembers", operation == 3 ? "DELETE" : "POST", idType, json)));
             }
             GroupRec? g = _groups.GetValueOrDefault(S(b, "KeyGroup"));
-            Relay(Targets(km).Concat(removed), c, u => invited.Contains(u) && g != null ? GroupOps(g) : ops);
+            Relay(Targets(km).Concat(removed), c, u => invited.Contains(u) && g != null ? GroupOps(g, u) : ops.Where(o => Sees(g, u, o.KeyUser)).Select(o => o.Op));
             if (B(b, "SyncAll") && g != null && members.ContainsKey(c.Account.KeyUser))
             {
                 foreach (Install ins in InstallsOf(c.Account.KeyUser).Where(i => i.Validated).ToList())
                 {
-                    Enqueue(ins, GroupOps(g), "");
+                    Enqueue(ins, GroupOps(g, c.Account.KeyUser), "");
                 }
             }
             return Reply("");
@@ -831,28 +831,36 @@ namespace ZaltaZo.Server
         object ChangeAdmin(Caller c, JsonNode b)
         {
             string km = S(b, "KeyMembers"), idType = S(b, "IdTypeGroup"), newAdmin = S(b, "JsonNewAdmin"), oldAdmin = S(b, "JsonOldAdmin");
-            Members(km)[S(b, "KeyUserNewAdmin")] = newAdmin;
-            Members(km)[S(b, "KeyUserOldAdmin")] = oldAdmin;
-            if (_groups.GetValueOrDefault(S(b, "KeyGroup")) is GroupRec g)
+            string newKey = S(b, "KeyUserNewAdmin"), oldKey = S(b, "KeyUserOldAdmin");
+            Members(km)[newKey] = newAdmin;
+            Members(km)[oldKey] = oldAdmin;
+            GroupRec? g = _groups.GetValueOrDefault(S(b, "KeyGroup"));
+            if (g != null)
             {
                 g.Admin = S(Parse(newAdmin), "KeyUserProfile");
             }
-            Relay(Targets(km), c, u => new[] { NewOp("GroupMembers", "CHANGEADMIN", idType, newAdmin), NewOp("GroupMembers", "POST", idType, oldAdmin) });
+            // On a private list the new administrator now gets the rows only administrators saw.
+            Relay(Targets(km), c, u => new[] { NewOp("GroupMembers", "CHANGEADMIN", idType, newAdmin) }
+                .Concat(Members(km).Where(m => m.Key == oldKey ? Sees(g, u, oldKey) : u == newKey && m.Key != newKey && Private(g))
+                    .Select(m => NewOp("GroupMembers", "POST", idType, m.Value))));
             return Reply("");
         }
 
         object ChangeProfile(Caller c, JsonNode b)
         {
-            string km = S(b, "KeyMembers"), json = S(b, "JsonMember");
-            Members(km)[S(b, "KeyUser")] = json;
-            Relay(Targets(km), c, u => new[] { NewOp("GroupMembers", "CHANGEPROFILE", S(b, "IdTypeGroup"), json) });
+            string km = S(b, "KeyMembers"), json = S(b, "JsonMember"), ku = S(b, "KeyUser");
+            Members(km)[ku] = json;
+            GroupRec? g = _groups.GetValueOrDefault(S(b, "KeyGroup"));
+            Relay(Targets(km).Where(u => Sees(g, u, ku)), c, u => new[] { NewOp("GroupMembers", "CHANGEPROFILE", S(b, "IdTypeGroup"), json) });
             return Reply("");
         }
 
         object UpdateGroupMembers(Caller c, JsonNode b)
         {
             string km = S(b, "KeyMembers");
-            if (_groups.GetValueOrDefault(S(b, "KeyGroup")) is GroupRec g && Parse(g.Json) is JsonObject json)
+            GroupRec? group = _groups.GetValueOrDefault(S(b, "KeyGroup"));
+            bool wasPrivate = Private(group);
+            if (group is GroupRec g && Parse(g.Json) is JsonObject json)
             {
                 foreach (string flag in new[] { "MembershipListIsPrivate", "OnlyAdminCanWrite", "NeedAcceptance", "IsPublic" })
                 {
@@ -862,7 +870,9 @@ namespace ZaltaZo.Server
                 g.IsPublic = B(b, "IsPublic");
             }
             string member = new JsonObject { ["KeyMembers"] = km }.ToJsonString();
-            Relay(Targets(km), c, u => new[] { NewOp("GroupMembers", "GROUPMEMBERSCHANGED", S(b, "IdTypeGroup"), member) });
+            // A list made public again brings everyone the rows they didn't see.
+            Relay(Targets(km), c, u => new[] { NewOp("GroupMembers", "GROUPMEMBERSCHANGED", S(b, "IdTypeGroup"), member) }
+                .Concat(!wasPrivate || Private(group) ? Enumerable.Empty<Op>() : Members(km).Values.Select(j => NewOp("GroupMembers", "POST", S(b, "IdTypeGroup"), j))));
             return Reply("");
         }
 
@@ -874,16 +884,31 @@ namespace ZaltaZo.Server
         }
 
         /// <summary>
-        /// A whole object for an installation that doesn't have it: the object, its members
-        /// (a folder has its source's), its annexes and its messages.
+        /// A whole object for an installation of viewer that doesn't have it: the object, the
+        /// members viewer sees (a folder has its source's), its annexes and its messages.
         /// </summary>
-        List<Op> GroupOps(GroupRec g)
+        List<Op> GroupOps(GroupRec g, string viewer)
         {
             return new[] { NewOp("Groups", "POST", g.IdTypeGroup, g.Json, g.Admin) }
-                .Concat(g.IdTypeGroup == "4" ? Enumerable.Empty<Op>() : Members(g.KeyMembers).Values.Select(j => NewOp("GroupMembers", "POST", g.IdTypeGroup, j)))
+                .Concat(g.IdTypeGroup == "4" ? Enumerable.Empty<Op>() : Members(g.KeyMembers).Where(m => Sees(g, viewer, m.Key)).Select(m => NewOp("GroupMembers", "POST", g.IdTypeGroup, m.Value)))
                 .Concat(g.Annexes.Values.Select(j => NewOp("Groups", "POSTANNEXE", g.IdTypeGroup, j)))
                 .Concat(Messages(g.KeyGroup).Select(m => NewOp("Messages", "POST", g.IdTypeGroup, m.Json)))
                 .ToList();
+        }
+
+        /// <summary>
+        /// Whether viewer gets the member row of keyUser: always, unless the object keeps its
+        /// member list private; then the administrators' rows go to everyone, the others' only
+        /// to the administrators and the member themself.
+        /// </summary>
+        bool Sees(GroupRec? g, string viewer, string keyUser)
+        {
+            return !Private(g) || viewer == keyUser || new[] { viewer, keyUser }.Any(k => B(Parse(Members(g!.KeyMembers).GetValueOrDefault(k) ?? ""), "IsAdmin"));
+        }
+
+        static bool Private(GroupRec? g)
+        {
+            return g != null && B(Parse(g.Json), "MembershipListIsPrivate");
         }
 
         Dictionary<string, string> Members(string km)
