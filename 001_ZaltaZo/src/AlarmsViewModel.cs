@@ -61,8 +61,6 @@ namespace ZaltaZo
                 string[] alarmArray = _alarmParam.IdAlarms.Split(new char[] { ',' });
                 foreach (string id in alarmArray)
                 {
-                    // FirstOrDefault matters because Id "11" appears twice in the catalogue; only
-                    // the first entry ("at the time") is ever matched.
                     Alarm findGroup = Alarms.Where(a => a.Id == id).FirstOrDefault();
                     if (findGroup != null)
                     {
@@ -149,7 +147,7 @@ namespace ZaltaZo
             list.Add(new Alarm() { Id = "6", Title = $"6 {AppResources.Hours} {AppResources.Before}", IsChecked = false, IsSelected = "1", AlarmTypeCount = AlarmEnum.Hours, Count = 6 });
             list.Add(new Alarm() { Id = "7", Title = $"12 {AppResources.Hours} {AppResources.Before}", IsChecked = false, IsSelected = "2", AlarmTypeCount = AlarmEnum.Hours, Count = 12 });
             list.Add(new Alarm() { Id = "8", Title = $"1 {AppResources.Day.ToLower()} {AppResources.Before}", IsChecked = false, IsSelected = "1", AlarmTypeCount = AlarmEnum.Days, Count = 1 });
-            list.Add(new Alarm() { Id = "11", Title = $"2 {AppResources.Day.ToLower()} {AppResources.Before}", IsChecked = false, IsSelected = "1", AlarmTypeCount = AlarmEnum.Days, Count = 2 });
+            list.Add(new Alarm() { Id = "13", Title = $"2 {AppResources.Day.ToLower()} {AppResources.Before}", IsChecked = false, IsSelected = "1", AlarmTypeCount = AlarmEnum.Days, Count = 2 });
             list.Add(new Alarm() { Id = "12", Title = $"3 {AppResources.Day.ToLower()} {AppResources.Before}", IsChecked = false, IsSelected = "1", AlarmTypeCount = AlarmEnum.Days, Count = 3 });
             // One week is stored as 7 days, so it is scheduled through AddDays.
             list.Add(new Alarm() { Id = "9", Title = $"1 {AppResources.Week.ToLower()} {AppResources.Before}", IsChecked = false, IsSelected = "2", AlarmTypeCount = AlarmEnum.Days, Count = 7 });

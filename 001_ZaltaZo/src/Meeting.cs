@@ -731,12 +731,11 @@ namespace ZaltaZo
                 // shows zero days left and is never finished.
                 DateTime when = WhenDateTime != null && WhenDateTime.HasValue ? WhenDateTime.Value : DateTime.Now;
                 DateTime dateReference = new DateTime(when.Year, when.Month, when.Day, 0, 0, 0);
-                // Time of day is dropped, and only dates before yesterday count as finished: a
-                // meeting yesterday shows -1 days through the singular text.
-                if (dateReference < DateTime.Today.AddDays(-1))
+                // Time of day is dropped, and dates before today count as finished.
+                if (dateReference < DateTime.Today)
                     return StateMeetingEnum.GetStateFinishedText();
                 TimeSpan ts = dateReference - DateTime.Today;
-                // The singular text covers 1, 0 and -1: a meeting two days ahead shows "2" through
+                // The singular text covers 1 and 0: a meeting two days ahead shows "2" through
                 // the plural text, tomorrow shows "1" through the singular text.
                 if (ts.Days <= 1)
                     return string.Format(AppResources.MeetingDayLeft, ts.Days);

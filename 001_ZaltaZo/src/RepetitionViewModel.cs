@@ -143,6 +143,7 @@ namespace ZaltaZo
         /// <param name="idRepeat"></param>
         public RepetitionViewModel(string idRepeat)
         {
+            _dateStart = AppShellViewModel.GetParameterDateTime() ?? DateTime.Today;
             LoadRepetions();
             LoadDays();
             SetInterface(idRepeat);

@@ -384,6 +384,13 @@ namespace ZaltaZo.Host
             object parameter = space < 0 ? null : Value(rest.Substring(space + 1));
             var (context, property) = Member(name, p => typeof(ICommand).IsAssignableFrom(p.PropertyType));
             var command = (ICommand)property.GetValue(context);
+            // A Command<T> gets its parameter as a T, as the control that runs it would give it.
+            var typed = command?.GetType().IsGenericType == true ? command.GetType().GetGenericArguments()[0] : typeof(object);
+            if (parameter is string text && typed != typeof(string) && typed != typeof(object))
+            {
+                parameter = TypeDescriptor.GetConverter(typed).ConvertFromInvariantString(text);
+            }
+
             if (command == null || !command.CanExecute(parameter))
             {
                 _out.WriteLine($"{property.Name} can't run now (its button is disabled)");

@@ -84,6 +84,7 @@ namespace Plugin.LocalNotification
                     {
                         entry.Timer.Dispose();
                         _pending.Remove(id);
+                        Console.WriteLine($"[device] notification {id} cancelled");
                     }
                 }
             }
