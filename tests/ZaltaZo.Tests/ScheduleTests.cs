@@ -16,11 +16,153 @@ namespace ZaltaZo.Tests
     /// </summary>
     public class ScheduleTests
     {
+        private const string Scheduled = "MeetingsTasks.Scheduled.MeetingsTasks";
+
         private static readonly Lazy<string> _signedUp = new Lazy<string>(() =>
         {
             using var phone = Users.Register("Dana");
             return phone.DataDir;
         });
+
+        [Fact]
+        public void MeetingInvitationReachesTheGuest()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            alice.Do("go //MainPage");
+            bob.Do("go //MainPage");
+            NewMeeting(alice, "Party", DateTime.Today.AddDays(3).AddHours(20), "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1",
+                "set Contacts[0].IsChecked true", "run AddCommand", "run AddCommand");
+            string party = Find(bob, Scheduled, "Party");
+            Assert.Equal("False", bob.Value(party + ".Accepted"));
+            Assert.Equal("Invitation", bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + party).Split('\n').First(l => l.StartsWith("page: ")).Split('"')[1]);
+        }
+
+        [Fact]
+        public void GuestAnswersTheInvitationAndChangesTheAnswer()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            alice.Do("go //MainPage");
+            bob.Do("go //MainPage");
+            NewMeeting(alice, "Party", DateTime.Today.AddDays(3).AddHours(20), "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1",
+                "set Contacts[0].IsChecked true", "run AddCommand", "run AddCommand");
+            bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Party"), "answer Yes", "run AcceptCommand");
+            alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(alice, Scheduled, "Party"), "run TabSelectedCommand 2");
+            Expect(alice, "MembersGroup.LabelCount1", "2");
+
+            bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Party"), "run TabSelectedCommand 2",
+                "run MembersGroup.ChangeCommand", "set IsDoubt true", "run SaveCommand");
+            Expect(alice, "MembersGroup.LabelCount2", "1");
+            Assert.Equal("1", alice.Value("MembersGroup.LabelCount1"));
+        }
+
+        [Fact]
+        public void WeeklyTaskComesBackEveryWeek()
+        {
+            using var alice = Users.Register("Alice");
+            DateTime start = DateTime.Today.AddDays(2).AddHours(9);
+            alice.Do("run NewCommand", "set SelectedItem OptionsList[2]", "set Params.TaskObj.Name Water plants",
+                "set Params.TaskObj.WhenStart " + Text(start), "answer High", "run Params.TappedPriorityCommand",
+                "run Params.TappedRepeatCommand", "set RepeatList[2].IsChecked true", "run NextCommand", "run SaveCommand");
+            alice.ExpectRoute("//MainPage");
+
+            string first = Find(alice, Scheduled, "Water plants");
+            string key = alice.Value(first + ".KeyGroup");
+            string days = string.Join(" ", Enumerable.Range(1, 4).Select(i => alice.Value(Find(alice, Scheduled, "Water plants", key + "_" + i) + ".WhenStart")));
+            Assert.Equal(string.Join(" ", Enumerable.Range(1, 4).Select(i => start.AddDays(7 * i).ToString("MM/dd/yyyy HH:mm:ss"))), days);
+            string page = alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + first);
+            Assert.Contains($"label: Every week ({start.DayOfWeek.ToString().ToLowerInvariant()}). Until ", page);
+            Assert.Contains("label: High", page);
+        }
+
+        [Fact]
+        public void AssignedTaskIsAcceptedDoneAndApproved()
+        {
+            using var bob = Users.Register("Bob");
+            using var alice = Users.Register("Alice");
+            Users.AddContact(alice, bob);
+            bob.Do("go //MainPage");
+            alice.Do("go //MainPage", "run NewCommand", "set SelectedItem OptionsList[2]", "set Params.TaskObj.Name Buy bread",
+                "set Params.TaskObj.WhenStart " + Text(DateTime.Today.AddDays(2).AddHours(18)), "run Params.OpenProfileAssignedPageCommand");
+            alice.Do("set SelectedItem " + Find(alice, "Contacts", "Bob Tester", field: "Description"), "run SaveCommand");
+
+            bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Buy bread"), "run NextCommand");
+            bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Buy bread"));
+            string done = bob.Do("set TaskInfo.Params.IsCheckedFinish true");
+            Assert.Contains("cancelled", done);
+            string task = Find(alice, Scheduled, "Buy bread");
+            Expect(alice, task + ".StateTaskObjText", "In control");
+
+            alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + task, "run TaskInfo.Params.FinalizeCommand");
+            Expect(bob, Find(bob, Scheduled, "Buy bread") + ".StateTaskObjText", "Ended");
+        }
+
+        [Fact]
+        public void DefaultAlarmRingsAndComesToTheInbox()
+        {
+            string dataDir;
+            using (var alice = Users.Register("Alice"))
+            {
+                dataDir = alice.DataDir;
+                alice.Do("go SettingPage", "run TappedAlarmsMeetingCommand", "set Alarms[3].IsChecked false", "set Alarms[1].IsChecked true", "run NextCommand", "run SaveCommand");
+                NewMeeting(alice, "Standup", DateTime.Now.AddSeconds(15));
+                alice.WaitFor("notification 1: Standup - Event on ", 40);
+            }
+
+            using var again = PhoneProcess.Reopen(dataDir);
+            again.Do("run TabSelectedCommand 1");
+            Assert.StartsWith("Added automatically: Event on ", again.Value(Find(again, "Inbox.Groups", "Standup") + ".LastMessage"));
+        }
+
+        [Fact]
+        public void CalendarShowsTheEventsOfTheChosenDay()
+        {
+            using var alice = Users.Register("Alice");
+            DateTime day = DateTime.Today.AddDays(2);
+            NewMeeting(alice, "Gym", day.AddHours(10));
+            alice.Do("run CalendarCommand", "run TabSelectedCommand 0", "run ForMonth.CalendarVM.MonthChangedCommand " + Text(day),
+                "run ForMonth.CalendarVM.DateSelectedCommand " + Text(day));
+
+            // Hour rows from 08:00, the event after the row of its hour.
+            Assert.Equal("Gym", alice.Value("ForMonth.MeetingsTasks.MeetingsTasks[3].Name"));
+            int cell = ((int)new DateTime(day.Year, day.Month, 1).DayOfWeek + 6) % 7 + day.Day - 1;
+            Assert.Equal("True", alice.Value($"ForMonth.CalendarVM.ThereIsData[{cell}].HasData"));
+            Assert.Equal("False", alice.Value($"ForMonth.CalendarVM.ThereIsData[{cell + 1}].HasData"));
+        }
+
+        [Fact]
+        public void PhoneCalendarFollowsTheEvent()
+        {
+            using var alice = Users.Register("Alice");
+            alice.Do("go SettingPage", "set Setting.UpdateLocalCalendar true", "run SaveCommand");
+            DateTime when = DateTime.Today.AddDays(3).AddHours(10);
+            NewMeeting(alice, "Dentist", when);
+            Assert.Contains($"calendar: added #1 {when:g}-{when.AddHours(1):t} Dentist", alice.Output);
+
+            alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(alice, Scheduled, "Dentist"), "run EditGroupCommand",
+                "set Params.Meeting.WhenDateTime " + Text(when.AddHours(2)), "run SaveCommand");
+            alice.WaitFor("calendar: added #2");
+            Assert.Contains("calendar: deleted #1", alice.Output);
+        }
+
+        [Fact]
+        public void PastTaskAndEventGoToTheFinishedLists()
+        {
+            using var alice = Users.Register("Alice");
+            DateTime yesterday = DateTime.Today.AddDays(-1).AddHours(10);
+            alice.Do("run NewCommand", "set SelectedItem OptionsList[2]", "set Params.TaskObj.Name Old report",
+                "set Params.TaskObj.WhenStart " + Text(yesterday), "answer Yes", "run SaveCommand");
+            NewMeeting(alice, "Old party", yesterday, "answer Yes");
+
+            alice.Do("go //FinishedPage");
+            Assert.Equal("Old report", alice.Value("MeetingsTasks.MeetingsTasks[1].Name"));
+            Assert.Equal("Ended", alice.Value("MeetingsTasks.MeetingsTasks[1].StateTaskObjText"));
+            alice.Do("go //Finished2Page");
+            Assert.Equal("Old party", alice.Value("MeetingsTasks.MeetingsTasks[1].Name"));
+        }
 
         [Theory]
         [InlineData("2,2030-02-07-09-00", "01-31 02-01 02-02 02-03 02-04 02-05 02-06 02-07")]
@@ -135,6 +277,60 @@ namespace ZaltaZo.Tests
             Assert.True(ds.DataServiceGroups.GetMeeting(old.KeyGroup).IsDeletedFromServer);
             Assert.False(ds.DataServiceGroups.GetMeeting(recent.KeyGroup).IsDeletedFromServer);
             Assert.Equal("Delete local and server", ds.DataServiceGroups.GetMeeting(old.KeyGroup).DaysLeft);
+        }
+
+        /// <summary>
+        /// Creates an event from the schedule's new button, as the user fills the editor; more
+        /// commands run before it is saved.
+        /// </summary>
+        private static void NewMeeting(PhoneProcess phone, string name, DateTime when, params string[] more)
+        {
+            phone.Do("run NewCommand", "set SelectedItem OptionsList[0]", "set Params.Meeting.Name " + name, "set Params.Meeting.WhenDateTime " + Text(when));
+            phone.Do(more);
+            phone.Do("run SaveCommand");
+            phone.ExpectRoute("//MainPage");
+        }
+
+        private static string Text(DateTime when)
+        {
+            return when.ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
+        /// <summary>
+        /// The path of the item of the list with that name (and key), waiting for it to come.
+        /// </summary>
+        private static string Find(PhoneProcess phone, string list, string name, string key = null, string field = "Name")
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (true)
+            {
+                int count = int.Parse(phone.Value(list).Trim('[', ']').Split(' ')[0]);
+                for (int i = 0; i < count; i++)
+                {
+                    string listed = phone.Do($"list {list}[{i}]");
+                    if (listed.Contains($"  {field} (String, settable) = \"{name}\"") && (key == null || listed.Contains($"  KeyGroup (String, settable) = \"{key}\"")))
+                    {
+                        return $"{list}[{i}]";
+                    }
+                }
+
+                Assert.True(DateTime.UtcNow < until, $"no {name} in {list}:\n{phone.Output}");
+                Thread.Sleep(300);
+            }
+        }
+
+        /// <summary>
+        /// Waits until the value at path shows on the phone (changes of other users come through
+        /// the server).
+        /// </summary>
+        private static void Expect(PhoneProcess phone, string path, string value)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (phone.Value(path) != value)
+            {
+                Assert.True(DateTime.UtcNow < until, $"{path} isn't {value}:\n{phone.Output}");
+                Thread.Sleep(300);
+            }
         }
 
         /// <summary>
