@@ -29,14 +29,10 @@ namespace ZaltaZo.Tests
         {
             using var bob = Users.Register("Bob");
             using var alice = Users.Register("Alice");
-            Users.AddContact(alice, bob);
-            alice.Do("go //MainPage");
-            bob.Do("go //MainPage");
-            NewMeeting(alice, "Party", DateTime.Today.AddDays(3).AddHours(20), "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1",
-                "set Contacts[0].IsChecked true", "run AddCommand", "run AddCommand");
+            InviteToParty(alice, bob);
             string party = Find(bob, Scheduled, "Party");
             Assert.Equal("False", bob.Value(party + ".Accepted"));
-            Assert.Equal("Invitation", bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + party).Split('\n').First(l => l.StartsWith("page: ")).Split('"')[1]);
+            Assert.Contains("page: ZaltaZo.MeetingInvitationPage \"Invitation\"", bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + party));
         }
 
         [Fact]
@@ -44,11 +40,7 @@ namespace ZaltaZo.Tests
         {
             using var bob = Users.Register("Bob");
             using var alice = Users.Register("Alice");
-            Users.AddContact(alice, bob);
-            alice.Do("go //MainPage");
-            bob.Do("go //MainPage");
-            NewMeeting(alice, "Party", DateTime.Today.AddDays(3).AddHours(20), "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1",
-                "set Contacts[0].IsChecked true", "run AddCommand", "run AddCommand");
+            InviteToParty(alice, bob);
             bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Party"), "answer Yes", "run AcceptCommand");
             alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(alice, Scheduled, "Party"), "run TabSelectedCommand 2");
             Expect(alice, "MembersGroup.LabelCount1", "2");
@@ -277,6 +269,18 @@ namespace ZaltaZo.Tests
             Assert.True(ds.DataServiceGroups.GetMeeting(old.KeyGroup).IsDeletedFromServer);
             Assert.False(ds.DataServiceGroups.GetMeeting(recent.KeyGroup).IsDeletedFromServer);
             Assert.Equal("Delete local and server", ds.DataServiceGroups.GetMeeting(old.KeyGroup).DaysLeft);
+        }
+
+        /// <summary>
+        /// Alice adds Bob to her contacts and creates the event "Party" with him as guest.
+        /// </summary>
+        private static void InviteToParty(PhoneProcess alice, PhoneProcess bob)
+        {
+            Users.AddContact(alice, bob);
+            alice.Do("go //MainPage");
+            bob.Do("go //MainPage");
+            NewMeeting(alice, "Party", DateTime.Today.AddDays(3).AddHours(20), "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1",
+                "set Contacts[0].IsChecked true", "run AddCommand", "run AddCommand");
         }
 
         /// <summary>
