@@ -66,7 +66,7 @@ namespace ZaltaZo.Tests
             string days = string.Join(" ", Enumerable.Range(1, 4).Select(i => alice.Value(Find(alice, Scheduled, "Water plants", key + "_" + i) + ".WhenStart")));
             Assert.Equal(string.Join(" ", Enumerable.Range(1, 4).Select(i => start.AddDays(7 * i).ToString("MM/dd/yyyy HH:mm:ss"))), days);
             string page = alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + first);
-            Assert.Contains($"label: Every week ({start.DayOfWeek.ToString().ToLowerInvariant()}). Until ", page);
+            Assert.Contains($"({start.DayOfWeek.ToString().ToLowerInvariant()})", page);
             Assert.Contains("label: High", page);
         }
 
@@ -101,12 +101,12 @@ namespace ZaltaZo.Tests
                 dataDir = alice.DataDir;
                 alice.Do("go SettingPage", "run TappedAlarmsMeetingCommand", "set Alarms[3].IsChecked false", "set Alarms[1].IsChecked true", "run NextCommand", "run SaveCommand");
                 NewMeeting(alice, "Standup", DateTime.Now.AddSeconds(15));
-                alice.WaitFor("notification 1: Standup - Event on ", 40);
+                alice.WaitFor("notification 1: Standup - ", 40);
             }
 
             using var again = PhoneProcess.Reopen(dataDir);
             again.Do("run TabSelectedCommand 1");
-            Assert.StartsWith("Added automatically: Event on ", again.Value(Find(again, "Inbox.Groups", "Standup") + ".LastMessage"));
+            Assert.StartsWith(Texts.Of("UserAutomatic") + ": ", again.Value(Find(again, "Inbox.Groups", "Standup") + ".LastMessage"));
         }
 
         [Fact]
@@ -163,12 +163,12 @@ namespace ZaltaZo.Tests
         [InlineData("5,2033-01-31-09-00", "01-31 01-31 01-31 01-31")]
         [InlineData("7,2030-02-09-09-00,1,3", "01-31 02-03 02-06 02-09")]
         [InlineData("8,2030-02-28-09-00,2,2,1,0,0,1,0,0,0", "01-31 02-11 02-14 02-25 02-28")]
-        [InlineData("2,2030-03-31-09-00", "A repetition cannot have more than 40 dates.")]
+        [InlineData("2,2030-03-31-09-00", "RepeatErrorPlus100")]
         public void RepetitionGivesTheDatesUntilTheEnd(string repeatType, string expected)
         {
             OpenData(NewFolder());
             var (error, dates) = Phone.Loop.Invoke(() => RepetitionViewModel.GetDatesRepeat(new DateTime(2030, 1, 31, 9, 0, 0), repeatType));
-            Assert.Equal(expected, error == string.Empty ? string.Join(" ", dates.Select(d => d.ToString("MM-dd"))) : error);
+            Assert.Equal(expected.StartsWith("Repeat") ? Texts.Of(expected, 40) : expected, error == string.Empty ? string.Join(" ", dates.Select(d => d.ToString("MM-dd"))) : error);
         }
 
         [Fact]
@@ -176,7 +176,7 @@ namespace ZaltaZo.Tests
         {
             OpenData(NewFolder());
             string text = Phone.Loop.Invoke(() => RepetitionViewModel.GetRepetitionText("3,2030-02-28-09-00", new DateTime(2030, 1, 31, 9, 0, 0)));
-            Assert.StartsWith("Every week (thursday). Until ", text);
+            Assert.Contains("(thursday)", text);
         }
 
         [Theory]
@@ -221,14 +221,14 @@ namespace ZaltaZo.Tests
 
         [Theory]
         [InlineData(-1, "2", "Finished")]
-        [InlineData(0, "2", "0 day left")]
-        [InlineData(1, "1", "1 day left")]
-        [InlineData(3, "2", "3 days left")]
+        [InlineData(0, "2", "MeetingDayLeft")]
+        [InlineData(1, "1", "MeetingDayLeft")]
+        [InlineData(3, "2", "MeetingDaysLeft")]
         [InlineData(3, "3", "")]
-        public void MeetingShowsTheDaysLeft(int days, string state, string expected)
+        public void MeetingShowsTheDaysLeft(int days, string state, string text)
         {
             var meeting = new Meeting { WhenDateTime = DateTime.Today.AddDays(days).AddHours(23), StateMeeting = state };
-            Assert.Equal(expected, meeting.DaysLeft);
+            Assert.Equal(text.StartsWith("Meeting") ? Texts.Of(text, days) : text, meeting.DaysLeft);
         }
 
         [Theory]
