@@ -75,9 +75,11 @@ namespace ZaltaZo.Tests
             bob.Do("run Params.OpenProfilePageCommand", "set SelectedItem Profiles[0]", "run NextCommand");
             bob.ExpectRoute("//MainPage");
 
-            ann.Do("run Groups.TabSelectedCommand 0");
-            WaitUntil(ann, () => ann.Value("Groups.Persons.Groups[0].LastMessage").Contains("You have been added to the contact Bob Tester."));
-            ann.Do("set Groups.Persons.SelectedItem Groups.Persons.Groups[0]", "set Messages.TextToSend Hi Bob", "run Messages.SendCommand");
+            ann.Do("run Groups.TabSelectedCommand 0", "set Groups.Persons.SelectedItem Groups.Persons.Groups[0]");
+            ann.ExpectRoute("//MainPage/GroupDialog2Page");
+            string accepted = Texts.Of("GroupDialog2MemberAccept", Texts.Of("Contact").ToLower(), "Bob Tester").Replace("\r", string.Empty).Replace("\n", " ");
+            WaitUntil(ann, () => Bodies(ann).Contains(accepted));
+            ann.Do("set Messages.TextToSend Hi Bob", "run Messages.SendCommand");
             WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Ann Tester")}].LastMessage").EndsWith("Hi Bob"));
         }
 
@@ -90,19 +92,19 @@ namespace ZaltaZo.Tests
             Subscribe(bob, theme);
             bob.Do("run TabSelectedCommand 1");
             int row = Find(bob, "Inbox.Groups", "Cooking", true);
-            Assert.Equal("Pending acceptance", bob.Value($"Inbox.Groups[{row}].AcceptedText"));
+            Assert.Equal(Texts.Of("MemberWaiting"), bob.Value($"Inbox.Groups[{row}].AcceptedText"));
             bob.Do($"set Inbox.SelectedItem Inbox.Groups[{row}]");
             bob.ExpectRoute("//MainPage/SubscriptionInvitationPage");
-            Assert.Contains("page: ZaltaZo.SubscriptionInvitationPage \"Pending acceptance\"", bob.Output);
+            Assert.Equal("True", bob.Value("IsWaiting"));
 
             OpenChannelMembers(ann);
             WaitUntil(ann, () => ann.Value("MembersSubscription.GroupMembers.Members") == "[2 items]");
             Assert.Equal("4", ann.Value("MembersSubscription.GroupMembers.Members[1].StateAccepted"));
-            Assert.Equal("Pending acceptance", ann.Value("MembersSubscription.GroupMembers.Members[1].Role"));
+            Assert.Equal(Texts.Of("MembersWaiting"), ann.Value("MembersSubscription.GroupMembers.Members[1].Role"));
             ann.Do("run MembersSubscription.GroupMembers.Members[1].AcceptMemberCommand MembersSubscription.GroupMembers.Members[1]");
 
             bob.Do("back");
-            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking")}].LastMessage").EndsWith("Accepted"));
+            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking")}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")));
         }
 
         [Fact]
@@ -120,7 +122,7 @@ namespace ZaltaZo.Tests
             ann.Do($"run MembersSubscription.GroupMembers.Members[{row}].AcceptMemberCommand MembersSubscription.GroupMembers.Members[{row}]");
 
             bob.Do("run TabSelectedCommand 1");
-            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking", true)}].LastMessage").EndsWith("Accepted"));
+            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking", true)}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")));
             bob.Do($"set Inbox.SelectedItem Inbox.Groups[{Index(bob, "Inbox.Groups", "Cooking")}]", "run TabSelectedCommand 2");
             Assert.Equal("[2 items]", bob.Value("MembersSubscription.GroupMembers.Members"));
             Assert.Equal("Ann Tester", bob.Value("MembersSubscription.GroupMembers.Members[0].Member.Nickname"));
@@ -139,12 +141,12 @@ namespace ZaltaZo.Tests
             ann.Do("run TabSelectedCommand 2", "set MembersGroup.SelectedItem MembersGroup.Members[0]");
             ann.ExpectRoute("//MainPage/GroupPage/ProfileChangePage");
             string profile = ann.Value("Profiles[2].Key");
-            ann.Do("set SelectedItem Profiles[2]", "run SaveCommand", "run TabSelectedCommand 1", "tool 1", "answer Change administrator");
+            ann.Do("set SelectedItem Profiles[2]", "run SaveCommand", "run TabSelectedCommand 1", "tool 1", "answer " + Texts.Of("GroupChangeAdmin"));
             ann.ExpectRoute("//MainPage/GroupPage/GroupMembersSelectPage");
             ann.Do("set SelectedItem Members[0]", "run ChangeCommand");
 
             bob.Do("run TabSelectedCommand 2", "run Groups.TabSelectedCommand 1");
-            WaitUntil(bob, () => bob.Value($"Groups.Groups.Groups[{Find(bob, "Groups.Groups.Groups", "Club")}].LastMessage").EndsWith("You have the role of administrator within the group."));
+            WaitUntil(bob, () => bob.Value($"Groups.Groups.Groups[{Find(bob, "Groups.Groups.Groups", "Club")}].LastMessage").EndsWith(Texts.Of("GroupMemberNewAdmin")));
             Open(bob, "Club");
             bob.Do("run TabSelectedCommand 2");
             Assert.Equal("True", bob.Value("MembersGroup.Members[0].IsAdmin"));
