@@ -806,7 +806,7 @@ namespace ZaltaZo
                 // member has accepted.
                 if ((Group.IdTypeGroup == "5") && (_memberDouble != null && !_memberDouble.Accepted))
                 {
-                    DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, Group.Name));
+                    DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, AppResources.Contact.ToLower(), Group.Name));
                     return false;
                 }
 
@@ -933,7 +933,7 @@ namespace ZaltaZo
             {
                 if ((Group.IdTypeGroup == "5") && (_memberDouble != null && !_memberDouble.Accepted))
                 {
-                    DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, Group.Name));
+                    DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, AppResources.Contact.ToLower(), Group.Name));
                     return false;
                 }
 

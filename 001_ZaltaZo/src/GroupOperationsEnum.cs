@@ -416,7 +416,7 @@ namespace ZaltaZo
 
         public string GetReSendInvitationText()
         {
-            return string.Format(AppResources.GroupDialog2ResendInvitation, _nameGroup);
+            return string.Format(AppResources.GroupDialog2ResendInvitation, AppResources.Contact.ToLower(), _nameGroup);
         }
 
         public string GetReenterText()

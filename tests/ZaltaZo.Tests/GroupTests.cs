@@ -68,6 +68,8 @@ namespace ZaltaZo.Tests
             ann.Do($"set SelectedItem Contacts[{Find(ann, "Contacts", "Bob Tester")}]", "run Params.OpenProfilePageCommand",
                 "set SelectedItem Profiles[0]", "set Params.Group.Description Hello Bob", "run SaveCommand");
             ann.ExpectRoute("//MainPage");
+            ann.Do("run Groups.TabSelectedCommand 0", "set Groups.Persons.SelectedItem Groups.Persons.Groups[0]", "set Messages.TextToSend Hi");
+            Assert.Contains(Texts.Of("GroupDialog2Blocked", Texts.Of("Contact").ToLower(), "Bob Tester"), ann.Do("run Messages.SendCommand"));
 
             bob.Do("go //MainPage", "run TabSelectedCommand 1");
             bob.Do($"set Inbox.SelectedItem Inbox.Groups[{Find(bob, "Inbox.Groups", "Ann Tester", true)}]");
@@ -75,11 +77,9 @@ namespace ZaltaZo.Tests
             bob.Do("run Params.OpenProfilePageCommand", "set SelectedItem Profiles[0]", "run NextCommand");
             bob.ExpectRoute("//MainPage");
 
-            ann.Do("run Groups.TabSelectedCommand 0", "set Groups.Persons.SelectedItem Groups.Persons.Groups[0]");
-            ann.ExpectRoute("//MainPage/GroupDialog2Page");
             string accepted = Texts.Of("GroupDialog2MemberAccept", Texts.Of("Contact").ToLower(), "Bob Tester").Replace("\r", string.Empty).Replace("\n", " ");
             WaitUntil(ann, () => Bodies(ann).Contains(accepted));
-            ann.Do("set Messages.TextToSend Hi Bob", "run Messages.SendCommand");
+            ann.Do("back", "set Groups.Persons.SelectedItem Groups.Persons.Groups[0]", "set Messages.TextToSend Hi Bob", "run Messages.SendCommand");
             WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Ann Tester")}].LastMessage").EndsWith("Hi Bob"));
         }
 
