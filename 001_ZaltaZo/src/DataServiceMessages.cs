@@ -95,13 +95,16 @@ namespace ZaltaZo
         }
 
         /// <summary>
-        /// Sets the state of a message, and of its group's preview when it is the last message.
+        /// Raises the state of a message, and of its group's preview when it is the last message;
+        /// like a member's state it never goes back (a receipt may come before the send's reply).
         /// </summary>
         public void SetStateMessageGroup(string nameTable, string keyGroup, string keyMessage, int state)
         {
-            _database.Execute("UPDATE Messages SET State = ? WHERE Key = ?", state, keyMessage);
-            _database.Execute("UPDATE " + nameTable + " SET StateMessage = ? WHERE KeyGroup = ? AND KeyMessage = ?",
-                state.ToString(), keyGroup, keyMessage);
+            if (_database.Execute("UPDATE Messages SET State = ? WHERE Key = ? AND State < ?", state, keyMessage, state) > 0)
+            {
+                _database.Execute("UPDATE " + nameTable + " SET StateMessage = ? WHERE KeyGroup = ? AND KeyMessage = ?",
+                    state.ToString(), keyGroup, keyMessage);
+            }
         }
 
         /// <summary>

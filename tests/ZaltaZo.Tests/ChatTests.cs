@@ -198,8 +198,8 @@ namespace ZaltaZo.Tests
 
         /// <summary>
         /// "P," and "R," notices pushed through the hub to the installation's channel raise a
-        /// message of the user, and the group's preview, to Received (2) then Read (3), and a
-        /// member's state the same; each receipt is kept for the server to forget.
+        /// message of the user, and the group's preview, to Received (2) then Read (3), never back,
+        /// and a member's state the same; each receipt is kept for the server to forget.
         /// </summary>
         [Fact]
         public async Task HubReceiptsRaiseTheStates()
@@ -221,6 +221,9 @@ namespace ZaltaZo.Tests
                 await hub.SendMessageAsync(channel, "server", $"R,t2,Messages,{message.Key}");
                 await Until(() => ds.DataServiceMessages.GetMessage(message.Key).State == 3);
                 Assert.Equal("3", ds.DataServiceGroups.GetGroup(group.KeyGroup).StateMessage);
+                await hub.SendMessageAsync(channel, "server", $"P,t4,Messages,{message.Key}");
+                await Until(() => ds.DataServiceSync.GetOperationsProcessedToDelete(ds.CurrentUser.CodeInstall).Contains("t4"));
+                Assert.Equal(3, ds.DataServiceMessages.GetMessage(message.Key).State);
                 await hub.SendMessageAsync(channel, "server", $"R,t3,GroupMembers,{member}");
                 await Until(() => ds.DataServiceGroups.GetGroupMember(group.KeyMembers, ds.CurrentUser.KeyUser).State == 3);
                 await Until(() => ds.DataServiceSync.GetOperationsReadToDelete(ds.CurrentUser.CodeInstall).Contains("t3"));
