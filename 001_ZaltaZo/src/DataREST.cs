@@ -1139,6 +1139,7 @@ namespace ZaltaZo
                     {
                         msg.State = (int)MessageStates.Sent;
                         _database.DataServiceMessages.SetStateMessageGroup(TypeGroupViewModel.GetNameTable(opeToSend.IdTypeGroup), opeToSend.KeyGroup, opeToSend.KeyObject, msg.State);
+                        msg.State = _database.DataServiceMessages.GetMessage(opeToSend.KeyObject)?.State ?? msg.State;
                     }
                     _database.TransactionCommit();
                 }
