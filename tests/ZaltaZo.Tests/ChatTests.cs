@@ -63,9 +63,9 @@ namespace ZaltaZo.Tests
             var bob = Users.Register("Bob");
             try
             {
-                AddContact(alice, bob);
+                Users.AddContact(alice, bob);
                 CreateGroup(alice, "Crew");
-                bob.Do("run TabSelectedCommand 1");
+                bob.Do("go //MainPage", "run TabSelectedCommand 1");
                 Eventually(() => Find(bob, "Inbox.Groups", "Crew") >= 0, bob);
 
                 OpenGroup(alice, "Crew");
@@ -77,6 +77,7 @@ namespace ZaltaZo.Tests
                 string photo = Photo();
                 alice.Do("pick " + photo, "run Messages.PlusCommand", "answer 1");
                 Eventually(() => State(alice, "Image") == "1", alice);
+                string sentPhoto = alice.Value($"Messages.Messages[{Find(alice, "Messages.Messages", "Image", "Body")}].ImageSourceLocal");
 
                 bob = PhoneProcess.Reopen(bob.DataDir);
                 bob.ExpectRoute("//MainPage");
@@ -90,7 +91,7 @@ namespace ZaltaZo.Tests
                 bob.ExpectRoute("//MainPage/GroupPage");
                 Assert.True(Find(bob, "Messages.Messages", "Hello Bob", "Body") >= 0);
                 string received = bob.Value($"Messages.Messages[{Find(bob, "Messages.Messages", "Image", "Body")}].ImageSourceLocal");
-                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(received));
+                Assert.Equal(File.ReadAllBytes(sentPhoto), File.ReadAllBytes(received));
 
                 Eventually(() => State(alice, "Hello Bob") == "3" && State(alice, "Image") == "3", alice);
             }
@@ -352,21 +353,11 @@ namespace ZaltaZo.Tests
         }
 
         /// <summary>
-        /// The user finds the other by identifier and adds them as a contact.
-        /// </summary>
-        private static void AddContact(PhoneProcess phone, PhoneProcess contact)
-        {
-            string identifier = new string(contact.Email.Split('@')[0].Where(char.IsLetterOrDigit).ToArray());
-            phone.Do("go ContactAddPage", "set Identifier " + identifier, "run SearchCommand", "set SelectedItem Contacts[0]", "run AddCommand");
-            phone.ExpectRoute("//MainPage");
-        }
-
-        /// <summary>
-        /// From the main page: a new group with this name and the user's only contact as member.
+        /// A new group with this name and the user's only contact as member, from the main page.
         /// </summary>
         private static void CreateGroup(PhoneProcess phone, string name)
         {
-            phone.Do("run TabSelectedCommand 1", "run NewCommand", "set SelectedItem OptionsList[0]", "set Params.Group.Name " + name,
+            phone.Do("go //MainPage", "run TabSelectedCommand 1", "run NewCommand", "set SelectedItem OptionsList[0]", "set Params.Group.Name " + name,
                 "run Params.OpenMembersPageCommand", "run AddPersonsCommand 1", "set SelectedItem Contacts[0]", "run AddCommand", "run AddCommand");
             Assert.Equal("2", phone.Value("Params.CountMembers"));
             phone.Do("run SaveCommand");
@@ -379,9 +370,9 @@ namespace ZaltaZo.Tests
         /// </summary>
         private static void GroupWithMember(PhoneProcess admin, PhoneProcess member, string name)
         {
-            AddContact(admin, member);
+            Users.AddContact(admin, member);
             CreateGroup(admin, name);
-            member.Do("run TabSelectedCommand 1");
+            member.Do("go //MainPage", "run TabSelectedCommand 1");
             Eventually(() => Find(member, "Inbox.Groups", name) >= 0, member);
             member.Do($"set Inbox.SelectedItem Inbox.Groups[{Find(member, "Inbox.Groups", name)}]", "run NextCommand");
             member.ExpectRoute("//MainPage");
