@@ -122,6 +122,7 @@ namespace ZaltaZo.Tests
             string audio = bob.Value($"Messages.Messages[{Find(bob, "Messages.Messages", "Audio", "TypeMessage")}].ImageSourceLocal");
             Assert.Equal(File.ReadAllBytes(sentAudio), File.ReadAllBytes(audio));
             string place = bob.Value($"Messages.Messages[{Find(bob, "Messages.Messages", "Location", "TypeMessage")}].VideoSource");
+            Assert.Contains("#40#4168", place);
             Assert.Equal(alice.Value($"Messages.Messages[{Find(alice, "Messages.Messages", "Location", "TypeMessage")}].VideoSource"), place);
         }
 
