@@ -212,6 +212,9 @@ namespace ZaltaZo
                     {
                         VersionsService versionsService = new VersionsService();
 
+                        // The migrations that ask the server (step 27) need the services;
+                        // InitServices makes them again on the migrated database.
+                        InitDB();
                         await versionsService.IsVersionOK();
 
                         await InitServices();

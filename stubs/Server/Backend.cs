@@ -98,7 +98,6 @@ namespace ZaltaZo.Server
         readonly HashSet<(string, string)> _blocks = new HashSet<(string, string)>();
         readonly HashSet<(string, string)> _permissions = new HashSet<(string, string)>();
         readonly HashSet<string> _authorised = new HashSet<string>();
-        readonly Dictionary<string, string> _authorisationRequests = new Dictionary<string, string>();
         readonly List<(string Channel, string Message)> _pushes = new List<(string, string)>();
         long _lastUser, _lastInstall, _lastEntry, _lastSeq;
 
@@ -383,7 +382,6 @@ namespace ZaltaZo.Server
                 return Reply("9");
             }
             c.Account.Comments = S(b, "Comments");
-            _authorisationRequests[c.Account.Email] = c.Account.KeyUser;
             string who = string.Join(", ", new[] { (S(b, "Name1") + " " + S(b, "Name2")).Trim(), S(b, "Country"), S(b, "PhoneNumber1") }.Where(t => t != ""));
             Outbox.Send(admin.Email, "Authorisation asked", c.Account.Identifier + " <" + c.Account.Email + "> " + who + ": " + c.Account.Comments);
             return Reply("");
@@ -402,7 +400,8 @@ namespace ZaltaZo.Server
             }
             _authorised.Add(email);
             Outbox.Send(email, "Account authorised", S(b, "Description"));
-            return Reply("", email + (_authorisationRequests.ContainsKey(email) ? " authorised; the request is answered" : " authorised"));
+            // The app reads an empty text as a new user, else the text as the existing user's code.
+            return Reply("", _accounts.Values.FirstOrDefault(a => a.Email == email)?.KeyUser ?? "");
         }
 
         object ValidEmail(Caller c, JsonNode b)
