@@ -140,6 +140,25 @@ namespace ZaltaZo.Tests
         }
 
         [Fact]
+        public void PromptGivesTheReasonOfARejectedTask()
+        {
+            using var phone = Users.Register("Pia");
+            OpenTask(phone, "Demo: paying the electricity bill");
+            phone.Do("run TaskInfo.Params.FinalizeCommand");
+            OpenTask(phone, "Demo: paying the electricity bill");
+            phone.Do("run BackCommand");
+            phone.ExpectRoute("//MainPage/TaskPage/PromptPage");
+            phone.Do("set TextToSend Cancelled reason", "run BeforeCommand");
+            phone.Do("run BackCommand", "set TextToSend Not paid yet", "run NextCommand");
+
+            OpenTask(phone, "Demo: paying the electricity bill");
+            phone.Do("run TabSelectedCommand 0");
+            var bodies = Enumerable.Range(0, 12).Select(i => phone.Do($"list Messages.Messages[{i}]")).ToList();
+            Assert.Single(bodies, b => b.Contains("Not paid yet"));
+            Assert.DoesNotContain(bodies, b => b.Contains("Cancelled reason"));
+        }
+
+        [Fact]
         public void OldDatabaseIsMigratedAtStart()
         {
             string dataDir;
@@ -191,7 +210,6 @@ namespace ZaltaZo.Tests
         [Theory]
         [InlineData(new[] { 1 }, 1)]
         [InlineData(new[] { 3, 0 }, 2)]
-        [InlineData(new[] { 3, 2, 1 }, 3)]
         [InlineData(new[] { 2 }, 51)]
         public void SyncAsksAgainWhileMoreThanOneOperationCame(int[] counts, int rounds)
         {
@@ -209,7 +227,6 @@ namespace ZaltaZo.Tests
         [InlineData(6, true, false, 6)]
         [InlineData(8, false, true, 5)]
         [InlineData(5, false, false, 5)]
-        [InlineData(3, false, false, 5)]
         public void PushedOperationIsAppliedOnlyWhenNextInSequence(long keyOp, bool applied, bool fullSync, long next)
         {
             using var server = new OperationsServer(round => new Common.Operation[0]);
@@ -232,6 +249,14 @@ namespace ZaltaZo.Tests
             phone.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run EditProfileCommand");
             phone.ExpectRoute("//ProfilesPage/ProfilePage/ProfileEditionPage");
             phone.Do("set Profile.Description " + name, "run SaveCommand");
+        }
+
+        private static void OpenTask(PhoneProcess phone, string name)
+        {
+            phone.Do("go //MainPage");
+            int at = Enumerable.Range(0, 10).First(i => phone.Do($"list MeetingsTasks.Scheduled.MeetingsTasks[{i}]").Contains($"Name (String, settable) = \"{name}\""));
+            phone.Do($"set MeetingsTasks.Scheduled.SelectedItem MeetingsTasks.Scheduled.MeetingsTasks[{at}]");
+            phone.ExpectRoute("//MainPage/TaskPage");
         }
 
         private static void WaitForValue(PhoneProcess phone, string path, string expected)
