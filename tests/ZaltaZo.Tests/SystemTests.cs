@@ -12,6 +12,8 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using ZaltaZo.Host;
@@ -244,6 +246,35 @@ namespace ZaltaZo.Tests
             Assert.Equal(next, data.DataServiceSync.GetNextOperation());
         }
 
+        [Theory]
+        [InlineData("SYNC", false, 2)]
+        [InlineData("O,{\"KeyOp\":\"1\",\"ObjectName\":\"UserProfiles\",\"TypeOperation\":\"POSTUSERPROFILEUSER\",\"JsonOperation\":\"u1_1#u7\"}", true, 1)]
+        public void ChannelNoticeSyncsOrAppliesTheOperation(string notice, bool applied, int asked)
+        {
+            using var server = new OperationsServer(round => new Common.Operation[0]);
+            var (data, rest) = NewPhoneData(server.Url);
+            AppShellViewModel.IPSIGNALR = new Uri(server.Url).Authority;
+            AppShellViewModel.IPSIGNALRSECURE = false;
+            var global = new GlobalService(rest, data);
+            Assert.Equal(0, Run(() => global.Connect()));
+
+            server.Push(notice);
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (server.Asked.Count < asked || Applied(data).Contains("u7") != applied)
+            {
+                Assert.True(DateTime.UtcNow < until, "the notice wasn't handled");
+                Thread.Sleep(100);
+            }
+
+            Thread.Sleep(500);
+            Assert.Equal(asked, server.Asked.Count);
+            Run(async () =>
+            {
+                await global.Disconnect();
+                return true;
+            });
+        }
+
         private static void Rename(PhoneProcess phone, string name)
         {
             phone.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run EditProfileCommand");
@@ -321,7 +352,9 @@ namespace ZaltaZo.Tests
                 var builder = WebApplication.CreateBuilder();
                 builder.WebHost.UseUrls(Url);
                 builder.Logging.ClearProviders();
+                builder.Services.AddSignalR();
                 _app = builder.Build();
+                _app.MapHub<ChatHub>(ServerHost.HubPath);
                 // An unsigned token that stays valid: the app only reads its expiry.
                 string token = Base64("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Base64("{\"exp\":4102444800}") + ".";
                 _app.MapPost("/auth/login2", () => Results.Json(new { Token = token }));
@@ -343,6 +376,14 @@ namespace ZaltaZo.Tests
             }
 
             public string Url { get; }
+
+            /// <summary>
+            /// Pushes a notice to the channel of user u1's installation i1.
+            /// </summary>
+            public void Push(string notice)
+            {
+                _app.Services.GetRequiredService<IHubContext<ChatHub>>().Clients.Group("u1_i1").SendAsync("ReceiveMessage", "server", notice).Wait();
+            }
 
             public List<long> Asked { get; } = new List<long>();
 
