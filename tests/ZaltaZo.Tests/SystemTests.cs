@@ -70,9 +70,7 @@ namespace ZaltaZo.Tests
         {
             using var ann = Users.Register("Ann");
             using var ben = Users.Register("Ben");
-            ben.Do("go //UserPage");
-            ann.Do("go ContactAddPage", "set Identifier " + ben.Value("User.User.Identifier"), "run SearchCommand",
-                "set Contacts[0].IsChecked true", "run AddCommand", "go //ContactsPage");
+            Users.AddContact(ann, ben);
 
             Rename(ben, "Ben Live");
             WaitForValue(ann, "Contacts[0].Description", "Ben Live");
