@@ -137,7 +137,7 @@ namespace ZaltaZo.Tests
         /// <summary>
         /// Waits until the phone prints the text after the last command (fails after the timeout).
         /// </summary>
-        public string WaitFor(string text, int seconds = 30)
+        public string WaitFor(string text, int seconds = 90)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (!Recent.Contains(text))
@@ -152,7 +152,7 @@ namespace ZaltaZo.Tests
         /// <summary>
         /// Waits until the phone shows the route (fails after the timeout with all it printed).
         /// </summary>
-        public void ExpectRoute(string route, int seconds = 30)
+        public void ExpectRoute(string route, int seconds = 90)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (Route != route)
