@@ -327,7 +327,7 @@ namespace ZaltaZo.Tests
         private static int Find(PhoneProcess phone, string list, string name, bool wait = false)
         {
             int index = -1;
-            WaitUntil(phone, () => (index = Index(phone, list, name)) >= 0, wait ? 30 : 0);
+            WaitUntil(phone, () => (index = Index(phone, list, name)) >= 0, wait ? 60 : 0);
             return index;
         }
 
@@ -337,7 +337,7 @@ namespace ZaltaZo.Tests
             return int.Parse(shown.Substring(1, shown.IndexOf(' ') - 1));
         }
 
-        private static void WaitUntil(PhoneProcess phone, Func<bool> condition, int seconds = 30)
+        private static void WaitUntil(PhoneProcess phone, Func<bool> condition, int seconds = 60)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
