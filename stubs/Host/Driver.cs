@@ -374,7 +374,7 @@ namespace ZaltaZo.Host
                     return "null";
                 case string text:
                     text = text.Replace("\r", string.Empty).Replace("\n", " ");
-                    return "\"" + (text.Length > 80 ? text.Substring(0, 80) + "…" : text) + "\"";
+                    return "\"" + (text.Length > 300 ? text.Substring(0, 300) + "…" : text) + "\"";
                 case IEnumerable items:
                     return $"[{items.Cast<object>().Count()} items]";
                 default:
