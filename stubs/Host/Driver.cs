@@ -181,6 +181,8 @@ namespace ZaltaZo.Host
             Interlocked.Exchange(ref _changed, 0);
             var (route, page, texts) = Phone.Loop.Invoke(() =>
             {
+                // The route and the page are read together: a navigation that has begun shows its page.
+                Phone.ShowContent();
                 var current = Phone.CurrentPage;
                 var found = new List<string>();
                 if (current != null)

@@ -151,7 +151,7 @@ namespace ZaltaZo.Host
         /// <summary>
         /// Creates the current ShellContent's page when nothing has shown it yet; true when it did.
         /// </summary>
-        private static bool ShowContent()
+        internal static bool ShowContent()
         {
             if (Shell.Current?.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content && content.Page == null)
             {

@@ -119,8 +119,9 @@ namespace ZaltaZo.Tests
             }
 
             _process.StandardInput.WriteLine(command);
-            WaitFor("\nready");
-            return Recent;
+            string printed = WaitFor("\nready");
+            Assert.False(printed.Contains("error: InvalidOperationException"), $"the phone couldn't do \"{command}\":\n{Output}");
+            return printed;
         }
 
         /// <summary>
