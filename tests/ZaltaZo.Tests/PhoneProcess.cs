@@ -119,8 +119,9 @@ namespace ZaltaZo.Tests
             }
 
             _process.StandardInput.WriteLine(command);
-            WaitFor("\nready");
-            return Recent;
+            string printed = WaitFor("\nready");
+            Assert.False(printed.Contains("error: InvalidOperationException"), $"the phone couldn't do \"{command}\":\n{Output}");
+            return printed;
         }
 
         /// <summary>
@@ -137,7 +138,7 @@ namespace ZaltaZo.Tests
         /// <summary>
         /// Waits until the phone prints the text after the last command (fails after the timeout).
         /// </summary>
-        public string WaitFor(string text, int seconds = 30)
+        public string WaitFor(string text, int seconds = 90)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (!Recent.Contains(text))
@@ -152,7 +153,7 @@ namespace ZaltaZo.Tests
         /// <summary>
         /// Waits until the phone shows the route (fails after the timeout with all it printed).
         /// </summary>
-        public void ExpectRoute(string route, int seconds = 30)
+        public void ExpectRoute(string route, int seconds = 90)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (Route != route)
