@@ -533,8 +533,7 @@ namespace ZaltaZo
                 }
                 else
                 {
-                    // Errors here are mapped from result.Text and not from CodeReply.
-                    return (false, _serverErrors.GetTextError(result.Text));
+                    return (false, _serverErrors.GetTextError(result.CodeReply));
                 }
             }
             return (false, string.Empty);

@@ -25,7 +25,7 @@ namespace ZaltaZo.Host
         /// </summary>
         public const string Help =
             "commands: list [path] | set <path> <value> | run <path> [parameter] | go <route> | back | "
-            + "sleep | resume | pick <file> | answer <text> | quit   (an empty line just shows the screen; "
+            + "tap <x:Name or text> | sleep | resume | pick <file> | answer <text> | quit   (an empty line just shows the screen; "
             + "a path names a property of the page's binding context, e.g. Inbox.Groups[0], and may stand for a value)";
 
         private readonly TextWriter _out;
@@ -120,6 +120,9 @@ namespace ZaltaZo.Host
                         break;
                     case "run":
                         Phone.Loop.Invoke(() => Run(rest));
+                        break;
+                    case "tap":
+                        Phone.Loop.Invoke(() => Tap(rest));
                         break;
                     case "go":
                         Phone.Loop.Post(async () =>
@@ -375,6 +378,39 @@ namespace ZaltaZo.Host
                 : TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
             property.SetValue(context, value);
             _out.WriteLine($"{property.Name} = {Show(property.GetValue(context))}");
+        }
+
+        /// <summary>
+        /// Taps the page's view of that x:Name, or else the shown label or button of that text: a
+        /// button is clicked, another view's tap gestures fire.
+        /// </summary>
+        private static void Tap(string name)
+        {
+            var element = Phone.CurrentPage.FindByName(name) as View ?? Find(Phone.CurrentPage, name) ?? throw new InvalidOperationException($"no view {name}");
+            if (element is Button button)
+            {
+                ((IButtonController)button).SendClicked();
+            }
+
+            foreach (var tap in element.GestureRecognizers.OfType<TapGestureRecognizer>())
+            {
+                tap.SendTapped(element);
+            }
+        }
+
+        private static View Find(Element element, string text)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return null;
+            }
+
+            if ((element as Label)?.Text == text || (element as Button)?.Text == text)
+            {
+                return (View)element;
+            }
+
+            return ((IElementController)element).LogicalChildren.Select(child => Find(child, text)).FirstOrDefault(found => found != null);
         }
 
         private void Run(string rest)

@@ -28,7 +28,12 @@ namespace ZaltaZo.Tests
         /// </summary>
         public string Email { get; set; }
 
-        private PhoneProcess(string dataDir)
+        /// <summary>
+        /// The user name and password of the user signed up on this phone, if any.
+        /// </summary>
+        public (string Identifier, string Password) Account { get; set; }
+
+        private PhoneProcess(string dataDir, string server)
         {
             Backend.Ensure();
             DataDir = dataDir;
@@ -43,6 +48,12 @@ namespace ZaltaZo.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
+            if (server != null)
+            {
+                start.Environment["ZALTAZO_URL"] = server;
+                start.Environment["ZALTAZO_SIGNALR_HOST"] = new Uri(server).Authority;
+            }
+
             _process = Process.Start(start);
             _process.OutputDataReceived += (sender, e) => Append(e.Data);
             _process.ErrorDataReceived += (sender, e) => Append(e.Data);
@@ -52,19 +63,19 @@ namespace ZaltaZo.Tests
         }
 
         /// <summary>
-        /// Starts a phone on a new, empty data folder.
+        /// Starts a phone on a new, empty data folder (pointed at another server's address when given).
         /// </summary>
-        public static PhoneProcess Fresh(string name)
+        public static PhoneProcess Fresh(string name, string server = null)
         {
-            return new PhoneProcess(Path.Combine(Path.GetTempPath(), "zaltazo-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8)));
+            return new PhoneProcess(Path.Combine(Path.GetTempPath(), "zaltazo-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8)), server);
         }
 
         /// <summary>
         /// Starts the phone again on a data folder used before (the app was closed and reopened).
         /// </summary>
-        public static PhoneProcess Reopen(string dataDir)
+        public static PhoneProcess Reopen(string dataDir, string server = null)
         {
-            return new PhoneProcess(dataDir);
+            return new PhoneProcess(dataDir, server);
         }
 
         /// <summary>

@@ -69,7 +69,8 @@ namespace ZaltaZo.Common
                 using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                 {
                     byte[] fromEncrypt = new byte[data.Length];
-                    int read = csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length);
+                    int read = 0, count;
+                    while ((count = csDecrypt.Read(fromEncrypt, read, fromEncrypt.Length - read)) > 0) read += count;
                     if (read < fromEncrypt.Length)
                     {
                         byte[] clearBytes = new byte[read];
