@@ -29,7 +29,7 @@ namespace ZaltaZo.Host
         public static Application App { get; private set; }
 
         /// <summary>
-        /// Raised when the Shell has navigated or a dialog, sound or error was noted.
+        /// Raised when the Shell navigates or has navigated, or a dialog, sound or error was noted.
         /// </summary>
         public static event Action Changed;
 
@@ -98,6 +98,9 @@ namespace ZaltaZo.Host
                 app.PageAppearing += (sender, page) => page.IsPlatformEnabled = true;
                 if (app.MainPage is Shell shell)
                 {
+                    // A new ShellContent's page is only made when the phone is next idle, so the
+                    // screen must be looked at again when a navigation starts.
+                    shell.Navigating += (sender, e) => Changed?.Invoke();
                     shell.Navigated += (sender, e) => Changed?.Invoke();
                 }
 

@@ -132,6 +132,7 @@ namespace ZaltaZo.Tests
 
             // The server refuses every token while the new phone logs in, so the code it got back
             // isn't checked; the user closes the app.
+            var lifetime = ServerBackend.TokenLifetime;
             ServerBackend.TokenLifetime = TimeSpan.FromMinutes(-5);
             try
             {
@@ -142,7 +143,7 @@ namespace ZaltaZo.Tests
             }
             finally
             {
-                ServerBackend.TokenLifetime = TimeSpan.FromHours(1);
+                ServerBackend.TokenLifetime = lifetime;
             }
 
             int mails = Outbox.Mails.Count(m => m.To == email);
