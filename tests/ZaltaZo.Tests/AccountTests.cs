@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -275,10 +276,10 @@ namespace ZaltaZo.Tests
         }
 
         [Theory]
-        [InlineData("expired", true)]
-        [InlineData("refused", true)]
-        [InlineData("wrong password", false)]
-        public void TokenIsRenewedWhenExpiredOrRefused(string token, bool works)
+        [InlineData("expired", true, 1)]
+        [InlineData("refused", true, 2)]
+        [InlineData("wrong password", false, 1)]
+        public void TokenIsRenewedWhenExpiredOrRefused(string token, bool works, int posts)
         {
             var (rest, user) = SignUp(NewDevice());
             Assert.Equal(string.Empty, rest.RegisterCodeAsync(user, user.Code, false).Result);
@@ -295,7 +296,16 @@ namespace ZaltaZo.Tests
                 AppShellViewModel.DatabaseInstance.UpdateUser(user);
             }
 
+            var sent = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using var listener = new ActivityListener
+            {
+                ShouldListenTo = source => source.Name == "System.Net.Http",
+                Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
+                ActivityStopped = activity => sent.Enqueue(activity.GetTagItem("url.full") as string),
+            };
+            ActivitySource.AddActivityListener(listener);
             var (reply, error) = service.PostAsyncObj<ReplyObj>(new { EmailUser = "x@example.org" }, "user/ValidEmail", false).Result;
+            Assert.Equal(posts, sent.Count(url => url.EndsWith("user/ValidEmail")));
             Assert.Equal(works ? string.Empty : "4", error);
             Assert.Equal(works, reply != null && reply.CodeReply == string.Empty);
             Assert.Equal(works, service.GetTokenJWT() != stored);
