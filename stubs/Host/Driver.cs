@@ -24,7 +24,7 @@ namespace ZaltaZo.Host
         /// The commands, as printed by help.
         /// </summary>
         public const string Help =
-            "commands: list [path] | set <path> <value> | run <path> [parameter] | go <route> | back | "
+            "commands: list [path] | set <path> <value> | run <path> [parameter] | tool <n> | go <route> | back | "
             + "tap <x:Name or text> | sleep | resume | pick <file> | answer <text> | quit   (an empty line just shows the screen; "
             + "a path names a property of the page's binding context, e.g. Inbox.Groups[0], and may stand for a value)";
 
@@ -124,6 +124,9 @@ namespace ZaltaZo.Host
                     case "tap":
                         Phone.Loop.Invoke(() => Tap(rest));
                         break;
+                    case "tool":
+                        Phone.Loop.Invoke(() => Tool(int.Parse(rest, CultureInfo.InvariantCulture)));
+                        break;
                     case "go":
                         Phone.Loop.Post(async () =>
                         {
@@ -181,6 +184,8 @@ namespace ZaltaZo.Host
             Interlocked.Exchange(ref _changed, 0);
             var (route, page, texts) = Phone.Loop.Invoke(() =>
             {
+                // The route and the page are read together: a navigation that has begun shows its page.
+                Phone.ShowContent();
                 var current = Phone.CurrentPage;
                 var found = new List<string>();
                 if (current != null)
@@ -345,6 +350,25 @@ namespace ZaltaZo.Host
             }
 
             _out.WriteLine("commands: " + string.Join(" ", commands));
+            if (path == string.Empty)
+            {
+                _out.WriteLine("toolbar: " + string.Join(" ", Phone.CurrentPage.ToolbarItems.Select((t, i) => $"{i}:{t.Text ?? (t.IconImageSource as FontImageSource)?.Glyph}")));
+            }
+        }
+
+        /// <summary>
+        /// Taps the page's toolbar item at the index, as its icon would.
+        /// </summary>
+        private void Tool(int index)
+        {
+            var item = Phone.CurrentPage.ToolbarItems[index];
+            if (!item.IsEnabled)
+            {
+                _out.WriteLine("the toolbar item can't run now");
+                return;
+            }
+
+            ((IMenuItemController)item).Activate();
         }
 
         private static string Show(object value)
@@ -355,7 +379,7 @@ namespace ZaltaZo.Host
                     return "null";
                 case string text:
                     text = text.Replace("\r", string.Empty).Replace("\n", " ");
-                    return "\"" + (text.Length > 80 ? text.Substring(0, 80) + "…" : text) + "\"";
+                    return "\"" + (text.Length > 300 ? text.Substring(0, 300) + "…" : text) + "\"";
                 case IEnumerable items:
                     return $"[{items.Cast<object>().Count()} items]";
                 default:
@@ -420,6 +444,13 @@ namespace ZaltaZo.Host
             object parameter = space < 0 ? null : Value(rest.Substring(space + 1));
             var (context, property) = Member(name, p => typeof(ICommand).IsAssignableFrom(p.PropertyType));
             var command = (ICommand)property.GetValue(context);
+            // A Command<T> gets its parameter as a T, as the control that runs it would give it.
+            var typed = command?.GetType().IsGenericType == true ? command.GetType().GetGenericArguments()[0] : typeof(object);
+            if (parameter is string text && typed != typeof(string) && typed != typeof(object))
+            {
+                parameter = TypeDescriptor.GetConverter(typed).ConvertFromInvariantString(text);
+            }
+
             if (command == null || !command.CanExecute(parameter))
             {
                 _out.WriteLine($"{property.Name} can't run now (its button is disabled)");

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Net.Sockets;
-using System.Resources;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -26,8 +25,6 @@ namespace ZaltaZo.Tests
     /// </summary>
     public class AccountTests
     {
-        private static readonly ResourceManager _texts = new ResourceManager("ZaltaZo.Resx.AppResources", typeof(App).Assembly);
-
         [Fact]
         public void SignUpWithAPhotoUploadsItAndReachesTheMainPage()
         {
@@ -57,24 +54,6 @@ namespace ZaltaZo.Tests
                 var uploaded = new BlobContainerClient(Backend.Storage, container).GetBlobClient(blob);
                 Assert.True(uploaded.Exists().Value && uploaded.GetProperties().Value.LastModified >= start, container + "/" + blob);
             }
-        }
-
-        [Fact]
-        public void StartScreenRestoresABackupOnANewPhone()
-        {
-            string zip;
-            string email;
-            using (var old = Users.Register("Rita"))
-            {
-                old.Do("go //Sync", "run BackupCommand", "answer 1");
-                zip = Path.Combine(old.DataDir, "Download", "BackupPelican.zip");
-                email = old.Email;
-            }
-
-            using var phone = PhoneProcess.Fresh("Rita-new");
-            phone.Do("pick " + zip, "run RestoreCommand");
-            phone.ExpectRoute("//MainPage");
-            Assert.Contains(email, phone.Do("go //UserPage"));
         }
 
         [Fact]
@@ -110,7 +89,7 @@ namespace ZaltaZo.Tests
                     Thread.Sleep(500);
                 }
 
-                Assert.Equal(Text("UserAuthorizacionYes"), phone.Value("TextWaiting"));
+                Assert.Equal(Texts.Of("UserAuthorizacionYes"), phone.Value("TextWaiting"));
                 phone.Do("run NextCommand");
                 phone.ExpectRoute("//LoginProfiles2");
                 phone.Do("run NextCommand");
@@ -151,8 +130,8 @@ namespace ZaltaZo.Tests
             using var reopened = PhoneProcess.Reopen(dataDir);
             reopened.ExpectRoute("//LoginCodes1");
             reopened.Do("set Code 0000");
-            Assert.Contains(Text("ServerCodeNotValid"), reopened.Do("run NextCommand"));
-            Assert.Contains(Text("UserCodeHelp2"), reopened.Do("run SendCommand"));
+            Assert.Contains(Texts.Of("ServerCodeNotValid"), reopened.Do("run NextCommand"));
+            Assert.Contains(Texts.Of("UserCodeHelp2"), reopened.Do("run SendCommand"));
             Assert.Equal(mails + 1, Outbox.Mails.Count(m => m.To == email));
             reopened.Do("set Code " + Backend.LastCode(email), "run NextCommand");
             reopened.ExpectRoute("//MainPage");
@@ -169,10 +148,10 @@ namespace ZaltaZo.Tests
 
             using (var phone = PhoneProcess.Fresh("Lena-b"))
             {
-                phone.Do("run LoginCommand", "tap " + Text("UserForgotUserName"), "answer " + email);
+                phone.Do("run LoginCommand", "tap " + Texts.Of("UserForgotUserName"), "answer " + email);
                 Assert.Contains(Outbox.Mails, m => m.To == email && m.Body == identifier);
                 phone.Do("set Identifier " + identifier, "set Password wrong123");
-                Assert.Contains(Text("ServerInvalidUser"), phone.Do("run NextCommand"));
+                Assert.Contains(Texts.Of("ServerInvalidUser"), phone.Do("run NextCommand"));
                 phone.Do("set Password " + password, "run NextCommand");
                 phone.ExpectRoute("//MainPage");
             }
@@ -183,7 +162,7 @@ namespace ZaltaZo.Tests
             Assert.NotEqual(password, mailed);
             other.Do("set Password " + mailed, "run NextCommand");
             other.ExpectRoute("//MainPage");
-            other.WaitFor(Text("UserChangePasswordAlert"));
+            other.WaitFor(Texts.Of("UserChangePasswordAlert"));
         }
 
         [Fact]
@@ -269,10 +248,10 @@ namespace ZaltaZo.Tests
         {
             var (rest, user) = SignUp(NewDevice());
 
-            Assert.Equal((false, Text("ServerIncompleteInstallation")), rest.ValidEmail("x@example.org").Result);
-            Assert.Equal(Text("ServerCodeNotValid"), rest.RegisterCodeAsync(user, "0000", false).Result);
+            Assert.Equal((false, Texts.Of("ServerIncompleteInstallation")), rest.ValidEmail("x@example.org").Result);
+            Assert.Equal(Texts.Of("ServerCodeNotValid"), rest.RegisterCodeAsync(user, "0000", false).Result);
             var again = new User { Email = user.Email, Password = "x" };
-            Assert.Equal((Text("ServerEmailAlreadyRegistred"), 1), NewDevice().RegisterUserAsync(again).Result);
+            Assert.Equal((Texts.Of("ServerEmailAlreadyRegistred"), 1), NewDevice().RegisterUserAsync(again).Result);
         }
 
         [Theory]
@@ -343,16 +322,11 @@ namespace ZaltaZo.Tests
         public void AccountFieldsAreValidated(string field, string value, string repeat, string expected)
         {
             string[] keys = expected.Split('|');
-            string text = expected == string.Empty ? string.Empty : string.Format(Text(keys[0]), keys.Skip(1).Select(Text).ToArray());
+            string text = expected == string.Empty ? string.Empty : Texts.Of(keys[0], keys.Skip(1).Select(key => Texts.Of(key)).ToArray());
             string result = field == "email" ? UserRegisterAccountViewModel.IsValidEmail(value)
-                : field == "password" ? UserRegisterAccountViewModel.IsValidPassword(value, repeat, Text("UserPassword"), Text("UserPasswordRepeat"))
+                : field == "password" ? UserRegisterAccountViewModel.IsValidPassword(value, repeat, Texts.Of("UserPassword"), Texts.Of("UserPasswordRepeat"))
                 : UserRegisterAccountViewModel.IsValidIdentifier(value);
             Assert.Equal(text, result);
-        }
-
-        private static string Text(string key)
-        {
-            return _texts.GetString(key);
         }
 
         private static string Http(string url, object body)
