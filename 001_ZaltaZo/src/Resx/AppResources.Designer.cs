@@ -1391,7 +1391,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} and {1} are different.
+        ///   Looks up a localized string similar to Different emails.
         /// </summary>
         internal static string FieldNotEqual {
             get {
@@ -1409,7 +1409,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} is not valid.
+        ///   Looks up a localized string similar to Not valid.
         /// </summary>
         internal static string FieldNotValid {
             get {
@@ -1436,7 +1436,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} is mandatory.
+        ///   Looks up a localized string similar to is mandatory.
         /// </summary>
         internal static string FieldRequired {
             get {
@@ -6132,7 +6132,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Your password was reset. Change it in My data..
+        ///   Looks up a localized string similar to You will need this Code to log in from another device..
         /// </summary>
         internal static string UserChangePasswordAlert {
             get {
@@ -6178,7 +6178,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The code is required..
+        ///   Looks up a localized string similar to The &apos;&apos; field is required..
         /// </summary>
         internal static string UserCodeEmpty {
             get {
@@ -6205,7 +6205,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to We have sent a code to {0}.{1}Type it here to validate this device..
+        ///   Looks up a localized string similar to You have already verified this account..
         /// </summary>
         internal static string UserCodeHelp3 {
             get {
@@ -6304,7 +6304,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you really want to delete the user?.
+        ///   Looks up a localized string similar to Do you really want to delete the user {0}?.
         /// </summary>
         internal static string UserDeleteQuestion {
             get {
@@ -6322,7 +6322,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Email.
+        ///   Looks up a localized string similar to New email.
         /// </summary>
         internal static string UserEmail2 {
             get {
@@ -6427,7 +6427,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Looking for the answer….
+        ///   Looks up a localized string similar to Search</Answer>. It may be because the screen orientation has changed or the virtual keyboard has been activated..
         /// </summary>
         internal static string UserLookingForAnswer {
             get {
@@ -6454,7 +6454,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Name.
+        ///   Looks up a localized string similar to New login username.
         /// </summary>
         internal static string UserName2 {
             get {
@@ -6535,7 +6535,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The password needs at least 8 characters, with letters and digits only..
+        ///   Looks up a localized string similar to Remember the password you use in the app because it is confidential information. If you forget it, we recommend that you change it from the user profile..
         /// </summary>
         internal static string UserPasswordHelp {
             get {
@@ -6762,7 +6762,7 @@ namespace ZaltaZo.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to If you have already completed the registration process, tap here to log in..
+        ///   Looks up a localized string similar to If you have already completed the registration process, please click &apos;&apos; to log in..
         /// </summary>
         internal static string UserYouAreRegistered {
             get {
