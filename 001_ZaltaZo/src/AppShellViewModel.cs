@@ -117,6 +117,9 @@ namespace ZaltaZo
                 IsVisibleTopics = true;
                 IsVisibleNews = false;
             }
+            // The flyout binds both, so it is told of the choice.
+            NotifyPropertyChanged(nameof(IsVisibleTopics));
+            NotifyPropertyChanged(nameof(IsVisibleNews));
 
             // A user who is not yet valid resumes the login step saved in IsLoginStep. Steps 4 and
             // 5 both resume at LoginCodes1, and any step without a branch restarts at LoginInit.

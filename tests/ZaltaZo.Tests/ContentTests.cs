@@ -29,7 +29,7 @@ namespace ZaltaZo.Tests
             using var bob = Users.Register("Bob");
             using var alice = Users.Register("Alice");
             Users.AddContact(alice, bob);
-            bob.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "answer Users", "run OpProfileCommand", "run SearchCommand");
+            bob.Do("set SelectedItem " + Users.PublicProfile(bob), "answer Users", "run OpProfileCommand", "run SearchCommand");
             Expect(bob, "Users", "[1 items]");
             Assert.Equal("Alice Tester", bob.Value("Users[0].Nickname"));
 
@@ -61,7 +61,7 @@ namespace ZaltaZo.Tests
             using var bob = Users.Register("Bob");
             using var alice = Users.Register("Alice");
             Users.AddContact(alice, bob);
-            bob.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run TabSelectedCommand 1");
+            bob.Do("set SelectedItem " + Users.PublicProfile(bob), "run TabSelectedCommand 1");
             foreach (var (allowed, name) in new[] { ("false", "Refused"), ("true", "Taken") })
             {
                 alice.Do("set SelectedItem Contacts[0]", "run EditProfileCommand", "set Profile.SendFolders " + allowed, "run SaveCommand", "back");
@@ -80,7 +80,7 @@ namespace ZaltaZo.Tests
             using var alice = Users.Register("Alice");
             Users.AddContact(alice, bob);
             string photo = Users.Photo();
-            bob.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run EditProfileCommand", "set Profile.City Madrid", "set ImageProfile " + photo, "run SaveCommand");
+            bob.Do("set SelectedItem " + Users.PublicProfile(bob), "run EditProfileCommand", "set Profile.City Madrid", "set ImageProfile " + photo, "run SaveCommand");
             Expect(alice, "Contacts[0].City", "Madrid");
             Assert.True(File.Exists(alice.Value("Contacts[0].PhotoUserLocal")));
         }

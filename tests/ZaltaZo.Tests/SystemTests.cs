@@ -275,7 +275,7 @@ namespace ZaltaZo.Tests
 
         private static void Rename(PhoneProcess phone, string name)
         {
-            phone.Do("go //ProfilesPage", "set SelectedItem Profiles[0]", "run EditProfileCommand");
+            phone.Do("set SelectedItem " + Users.PublicProfile(phone), "run EditProfileCommand");
             phone.ExpectRoute("//ProfilesPage/ProfilePage/ProfileEditionPage");
             phone.Do("set Profile.Description " + name, "run SaveCommand");
         }

@@ -89,5 +89,23 @@ namespace ZaltaZo.Tests
 
             return path;
         }
+
+        /// <summary>
+        /// Opens the user's profiles and gives the path of the public one (_1), the profile
+        /// contacts hold; the list keeps the order the profiles came in.
+        /// </summary>
+        public static string PublicProfile(PhoneProcess phone)
+        {
+            phone.Do("go //ProfilesPage");
+            for (int i = 0; i < 4; i++)
+            {
+                if (phone.Value($"Profiles[{i}].Key").EndsWith("_1"))
+                {
+                    return $"Profiles[{i}]";
+                }
+            }
+
+            throw new Xunit.Sdk.XunitException("no public profile:\n" + phone.Output);
+        }
     }
 }
