@@ -39,6 +39,8 @@ namespace ZaltaZo.Tests
         public void NewOffersWhatTheTabCreates()
         {
             using var alice = Users.Register("Alice");
+            // Each tab shows its own list only: the inbox hides under the others.
+            Assert.Single(Regex.Matches(alice.Do("run TabSelectedCommand 2"), @"^\s*list: ", RegexOptions.Multiline));
             alice.Do("run TabSelectedCommand 3", "run NewCommand");
             Assert.Equal("4", alice.Value("OptionsList.Count"));
             alice.Do("set SelectedItem OptionsList[0]");
