@@ -65,7 +65,7 @@ namespace ZaltaZo
             AddListToUpdate(string.Empty, string.Empty, GroupTypeOperation.Init);
         }
 
-        string _idTopic = string.Empty;
+        protected string _idTopic = string.Empty;
 
         public override void SubcribedEvents()
         {
@@ -137,7 +137,7 @@ namespace ZaltaZo
             return sources;
         }
 
-        int _stateGroup = 0;
+        protected int _stateGroup = 0;
         List<IGroup> _listInit;
         /// <summary>
         /// Reloads from storage into _listInit. When a sender is given, the list is either shown

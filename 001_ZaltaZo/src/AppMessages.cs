@@ -128,13 +128,13 @@ namespace ZaltaZo
         public const string DOUBT_INVITATION_ICON  = "\uF2D6";
         public const string WAIT_INVITATION_ICON   = "肋";//cwWaitTimeline
         /// <summary>
-        /// Fill colours of the state circles, the LightTheme values ColorNotAccept, ColorAccept,
-        /// ColorDoubt and Gray40.
+        /// Fill colours of the state circles: the theme's ColorNotAccept, ColorAccept, ColorDoubt
+        /// and Gray40.
         /// </summary>
-        public static readonly Xamarin.Forms.Color REJECT_INVITATION_COLOR = Xamarin.Forms.Color.FromHex("#FF0000");
-        public static readonly Xamarin.Forms.Color ACCEPT_INVITATION_COLOR = Xamarin.Forms.Color.FromHex("#14CD74");
-        public static readonly Xamarin.Forms.Color DOUBT_INVITATION_COLOR  = Xamarin.Forms.Color.FromHex("#FDB72E");
-        public static readonly Xamarin.Forms.Color WAIT_INVITATION_COLOR   = Xamarin.Forms.Color.FromHex("#888888");
+        public static Xamarin.Forms.Color REJECT_INVITATION_COLOR => ResourceHelper.FindResource<Xamarin.Forms.Color>("ColorNotAccept");
+        public static Xamarin.Forms.Color ACCEPT_INVITATION_COLOR => ResourceHelper.FindResource<Xamarin.Forms.Color>("ColorAccept");
+        public static Xamarin.Forms.Color DOUBT_INVITATION_COLOR  => ResourceHelper.FindResource<Xamarin.Forms.Color>("ColorDoubt");
+        public static Xamarin.Forms.Color WAIT_INVITATION_COLOR   => ResourceHelper.FindResource<Xamarin.Forms.Color>("Gray40");
 
     }
     /// <summary>

@@ -13,8 +13,6 @@ namespace ZaltaZo
     {
         private readonly string _idTypeGroup;
         private readonly string _idTypeGroup2;
-        private readonly string _idTopic;
-        private readonly int _stateGroup;
         private readonly bool _hasRecentMessage;
         private readonly int _typeGroup;
         private readonly string _admin;
@@ -28,8 +26,6 @@ namespace ZaltaZo
         {
             _idTypeGroup = idTypeGroup;
             _idTypeGroup2 = idTypeGroup2;
-            _idTopic = idTopic;
-            _stateGroup = stateGroup;
             _hasRecentMessage = hasRecentMessage;
             _typeGroup = typeGroup;
             _admin = admin;
