@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Azure.Storage.Blobs;
 using Newtonsoft.Json;
-using SkiaSharp;
 using XamChat.Core;
 using Xunit;
 
@@ -68,23 +67,23 @@ namespace ZaltaZo.Tests
                 Users.AddContact(alice, bob);
                 CreateGroup(alice, "Crew");
                 bob.Do("go //MainPage", "run TabSelectedCommand 1");
-                Eventually(() => Find(bob, "Inbox.Groups", "Crew") >= 0, bob);
+                bob.Eventually(() => Find(bob, "Inbox.Groups", "Crew") >= 0);
 
                 OpenGroup(alice, "Crew");
                 alice.Do("set Messages.TextToSend Hello Bob", "run Messages.SendCommand");
-                Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Crew")}].LastMessage").EndsWith("Hello Bob"), bob);
-                Eventually(() => State(alice, "Hello Bob") == "2", alice);
+                bob.Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Crew")}].LastMessage").EndsWith("Hello Bob"));
+                alice.Eventually(() => State(alice, "Hello Bob") == "2");
 
                 bob.Dispose();
-                string photo = Photo();
+                string photo = Users.Photo();
                 alice.Do("pick " + photo, "run Messages.PlusCommand", "answer 1");
-                Eventually(() => State(alice, "Image") == "1", alice);
+                alice.Eventually(() => State(alice, "Image") == "1");
                 string sentPhoto = alice.Value($"Messages.Messages[{Find(alice, "Messages.Messages", "Image", "Body")}].ImageSourceLocal");
 
                 bob = PhoneProcess.Reopen(bob.DataDir);
                 bob.ExpectRoute("//MainPage");
                 bob.Do("run TabSelectedCommand 1");
-                Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Crew")}].LastMessage").EndsWith("Image"), bob);
+                bob.Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Crew")}].LastMessage").EndsWith("Image"));
                 bob.Do($"set Inbox.SelectedItem Inbox.Groups[{Find(bob, "Inbox.Groups", "Crew")}]");
                 bob.ExpectRoute("//MainPage/GroupInvitationPage");
                 bob.Do("run NextCommand");
@@ -95,7 +94,7 @@ namespace ZaltaZo.Tests
                 string received = bob.Value($"Messages.Messages[{Find(bob, "Messages.Messages", "Image", "Body")}].ImageSourceLocal");
                 Assert.Equal(File.ReadAllBytes(sentPhoto), File.ReadAllBytes(received));
 
-                Eventually(() => State(alice, "Hello Bob") == "3" && State(alice, "Image") == "3", alice);
+                alice.Eventually(() => State(alice, "Hello Bob") == "3" && State(alice, "Image") == "3");
             }
             finally
             {
@@ -120,7 +119,7 @@ namespace ZaltaZo.Tests
             string sentAudio = alice.Value($"Messages.Messages[{Find(alice, "Messages.Messages", "Audio", "TypeMessage")}].ImageSourceLocal");
 
             OpenGroup(bob, "Walk");
-            Eventually(() => Find(bob, "Messages.Messages", "Location", "TypeMessage") >= 0, bob);
+            bob.Eventually(() => Find(bob, "Messages.Messages", "Location", "TypeMessage") >= 0);
             string audio = bob.Value($"Messages.Messages[{Find(bob, "Messages.Messages", "Audio", "TypeMessage")}].ImageSourceLocal");
             Assert.Equal(File.ReadAllBytes(sentAudio), File.ReadAllBytes(audio));
             string place = bob.Value($"Messages.Messages[{Find(bob, "Messages.Messages", "Location", "TypeMessage")}].VideoSource");
@@ -138,7 +137,7 @@ namespace ZaltaZo.Tests
             alice.Do("run TabSelectedCommand 1", "run EditGroupCommand", "set Params.Group.Name Team Two", "run SaveCommand");
             alice.ExpectRoute("//MainPage/GroupPage");
             Assert.Equal("Team Two", alice.Value("Title"));
-            Eventually(() => Find(bob, "Inbox.Groups", "Team Two") >= 0, bob);
+            bob.Eventually(() => Find(bob, "Inbox.Groups", "Team Two") >= 0);
         }
 
         /// <summary>
@@ -154,7 +153,7 @@ namespace ZaltaZo.Tests
             var unknown = new OperationToSend { ObjectName = "Nothing", TypeOperation = "POST" };
             unknown.SetKey(group.KeyGroup, ds);
             ds.Insert(unknown);
-            Message photo = QueueMessage(ds, group, MessageEnum.Image, Photo());
+            Message photo = QueueMessage(ds, group, MessageEnum.Image, Users.Photo());
             var rejected = new OperationToSend { ObjectName = "Groups", TypeOperation = "POST", IdTypeGroup = "1", JsonOperation = "{\"KeyGroup\":\"\",\"IdTypeGroup\":\"1\"}" };
             rejected.SetKey(group.KeyGroup, ds);
             ds.Insert(rejected);
@@ -317,42 +316,11 @@ namespace ZaltaZo.Tests
         }
 
         /// <summary>
-        /// Waits until the condition holds (fails after the timeout with what the phone printed).
-        /// </summary>
-        private static void Eventually(Func<bool> condition, PhoneProcess phone, int seconds = 30)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < until, "the condition didn't hold:\n" + phone.Output);
-                Thread.Sleep(300);
-            }
-        }
-
-        /// <summary>
         /// State of the chat message with this text on the group page shown.
         /// </summary>
         private static string State(PhoneProcess phone, string body)
         {
             return phone.Value($"Messages.Messages[{Find(phone, "Messages.Messages", body, "Body")}].State");
-        }
-
-        /// <summary>
-        /// A small JPEG, as the camera would give it.
-        /// </summary>
-        private static string Photo()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "zaltazo-tests", "photo-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".jpg");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using var bitmap = new SKBitmap(40, 30);
-            using (var canvas = new SKCanvas(bitmap))
-            {
-                canvas.Clear(SKColors.Orange);
-            }
-
-            using var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 80);
-            File.WriteAllBytes(path, data.ToArray());
-            return path;
         }
 
         /// <summary>
@@ -376,7 +344,7 @@ namespace ZaltaZo.Tests
             Users.AddContact(admin, member);
             CreateGroup(admin, name);
             member.Do("go //MainPage", "run TabSelectedCommand 1");
-            Eventually(() => Find(member, "Inbox.Groups", name) >= 0, member);
+            member.Eventually(() => Find(member, "Inbox.Groups", name) >= 0);
             member.Do($"set Inbox.SelectedItem Inbox.Groups[{Find(member, "Inbox.Groups", name)}]", "run NextCommand");
             member.ExpectRoute("//MainPage");
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 using ZaltaZo.Host;
 
@@ -30,13 +29,13 @@ namespace ZaltaZo.Tests
             using var alice = Users.Register("Alice");
             Users.AddContact(alice, bob);
             bob.Do("set SelectedItem " + Users.PublicProfile(bob), "answer Users", "run OpProfileCommand", "run SearchCommand");
-            Expect(bob, "Users", "[1 items]");
+            bob.ExpectValue("Users", "[1 items]");
             Assert.Equal("Alice Tester", bob.Value("Users[0].Nickname"));
 
             alice.Do("set SelectedItem Contacts[0]", "answer Delete", "run OpProfileCommand");
-            Expect(alice, "Contacts", "[0 items]");
+            alice.ExpectValue("Contacts", "[0 items]");
             bob.Do("run SearchCommand");
-            Expect(bob, "Users", "[0 items]");
+            bob.ExpectValue("Users", "[0 items]");
         }
 
         [Fact]
@@ -51,7 +50,7 @@ namespace ZaltaZo.Tests
             {
                 alice.Do("set SelectedItem Contacts[0]", "run EditProfileCommand", "set Profile.Blocked " + blocked, "run SaveCommand", "back");
                 Assert.Equal(blocked, alice.Value("Contacts[0].Blocked"));
-                Expect(bob, "Contacts[0].BlockedBy", blocked);
+                bob.ExpectValue("Contacts[0].BlockedBy", blocked);
             }
         }
 
@@ -69,7 +68,7 @@ namespace ZaltaZo.Tests
             }
 
             alice.Do("set SelectedItem Contacts[0]", "run TabSelectedCommand 1");
-            Expect(alice, "Folders.Folders", "[1 items]");
+            alice.ExpectValue("Folders.Folders", "[1 items]");
             Assert.Equal("Taken", alice.Value("Folders.Folders[0].Name"));
         }
 
@@ -81,7 +80,7 @@ namespace ZaltaZo.Tests
             Users.AddContact(alice, bob);
             string photo = Users.Photo();
             bob.Do("set SelectedItem " + Users.PublicProfile(bob), "run EditProfileCommand", "set Profile.City Madrid", "set ImageProfile " + photo, "run SaveCommand");
-            Expect(alice, "Contacts[0].City", "Madrid");
+            alice.ExpectValue("Contacts[0].City", "Madrid");
             Assert.True(File.Exists(alice.Value("Contacts[0].PhotoUserLocal")));
         }
 
@@ -100,12 +99,12 @@ namespace ZaltaZo.Tests
             alice.Do("go //NewsMyPage", "set SelectedItem Folders[0]");
 
             bob.Do("go //NewsPage");
-            Expect(bob, "Folders", "[1 items]");
+            bob.ExpectValue("Folders", "[1 items]");
             bob.Do("set SelectedItem Folders[0]");
             Assert.Equal("Day one", bob.Value("ItemsList[0].ItemSource"));
             Assert.True(File.Exists(bob.Value("ItemsList[1].ItemSourceLocal")));
             bob.Do("run ViewCommentsCommand", "set TextToSend Looks great", "run SendCommand");
-            Expect(alice, "CountMessages", "Comments 1");
+            alice.ExpectValue("CountMessages", "Comments 1");
         }
 
         [Fact]
@@ -117,7 +116,7 @@ namespace ZaltaZo.Tests
             alice.Do("go //TopicsMenuPage");
             Assert.Equal("[1 items]", alice.Value("Topics"));
             alice.Do("set SelectedItem Topics[0]", "run TabSelectedCommand 2");
-            Expect(alice, "Groups.Groups", "[1 items]");
+            alice.ExpectValue("Groups.Groups", "[1 items]");
             Assert.Equal("Demonstration group", alice.Value("Groups.Groups[0].Name"));
         }
 
@@ -231,20 +230,6 @@ namespace ZaltaZo.Tests
                 AppShellViewModel.InitDB();
                 return AppShellViewModel.DatabaseInstance;
             });
-        }
-
-        /// <summary>
-        /// Waits until the value at path shows on the phone (changes from other users come
-        /// through the server).
-        /// </summary>
-        private static void Expect(PhoneProcess phone, string path, string value)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (phone.Value(path) != value)
-            {
-                Assert.True(DateTime.UtcNow < until, $"{path} isn't {value}:\n{phone.Output}");
-                Thread.Sleep(300);
-            }
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -37,7 +36,7 @@ namespace ZaltaZo.Tests
 
             ann.Do("run EditGroupCommand", "run Members[1].IconCommand Members[1]", "run AddCommand");
             bob.Do("back");
-            WaitUntil(bob, () => Index(bob, "Groups.Groups.Groups", "Club") < 0);
+            bob.Eventually(() => Index(bob, "Groups.Groups.Groups", "Club") < 0, 60);
         }
 
         [Fact]
@@ -52,9 +51,9 @@ namespace ZaltaZo.Tests
             bob.ExpectRoute("//MainPage");
 
             Open(ann, "Club");
-            WaitUntil(ann, () => Bodies(ann).Contains("Too busy"));
+            ann.Eventually(() => Bodies(ann).Contains("Too busy"), 60);
             ann.Do("run TabSelectedCommand 2");
-            WaitUntil(ann, () => ann.Value("MembersGroup.Members") == "[1 items]");
+            ann.Eventually(() => ann.Value("MembersGroup.Members") == "[1 items]", 60);
             Assert.True(Index(bob, "Inbox.Groups", "Club") < 0);
         }
 
@@ -78,9 +77,9 @@ namespace ZaltaZo.Tests
             bob.ExpectRoute("//MainPage");
 
             string accepted = Texts.Of("GroupDialog2MemberAccept", Texts.Of("Contact").ToLower(), "Bob Tester").Replace("\r", string.Empty).Replace("\n", " ");
-            WaitUntil(ann, () => Bodies(ann).Contains(accepted));
+            ann.Eventually(() => Bodies(ann).Contains(accepted), 60);
             ann.Do("back", "set Groups.Persons.SelectedItem Groups.Persons.Groups[0]", "set Messages.TextToSend Hi Bob", "run Messages.SendCommand");
-            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Ann Tester")}].LastMessage").EndsWith("Hi Bob"));
+            bob.Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Ann Tester")}].LastMessage").EndsWith("Hi Bob"), 60);
         }
 
         [Fact]
@@ -98,13 +97,13 @@ namespace ZaltaZo.Tests
             Assert.Equal("True", bob.Value("IsWaiting"));
 
             OpenChannelMembers(ann);
-            WaitUntil(ann, () => ann.Value("MembersSubscription.GroupMembers.Members") == "[2 items]");
+            ann.Eventually(() => ann.Value("MembersSubscription.GroupMembers.Members") == "[2 items]", 60);
             Assert.Equal("4", ann.Value("MembersSubscription.GroupMembers.Members[1].StateAccepted"));
             Assert.Equal(Texts.Of("MembersWaiting"), ann.Value("MembersSubscription.GroupMembers.Members[1].Role"));
             ann.Do("run MembersSubscription.GroupMembers.Members[1].AcceptMemberCommand MembersSubscription.GroupMembers.Members[1]");
 
             bob.Do("back");
-            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking")}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")));
+            bob.Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking")}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")), 60);
         }
 
         [Fact]
@@ -117,12 +116,12 @@ namespace ZaltaZo.Tests
             Subscribe(carl, theme);
             Subscribe(bob, theme);
             OpenChannelMembers(ann);
-            WaitUntil(ann, () => ann.Value("MembersSubscription.GroupMembers.Members") == "[3 items]");
+            ann.Eventually(() => ann.Value("MembersSubscription.GroupMembers.Members") == "[3 items]", 60);
             int row = ann.Value("MembersSubscription.GroupMembers.Members[1].Member.Nickname") == "Bob Tester" ? 1 : 2;
             ann.Do($"run MembersSubscription.GroupMembers.Members[{row}].AcceptMemberCommand MembersSubscription.GroupMembers.Members[{row}]");
 
             bob.Do("run TabSelectedCommand 1");
-            WaitUntil(bob, () => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking", true)}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")));
+            bob.Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking", true)}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")), 60);
             bob.Do($"set Inbox.SelectedItem Inbox.Groups[{Index(bob, "Inbox.Groups", "Cooking")}]", "run TabSelectedCommand 2");
             Assert.Equal("[2 items]", bob.Value("MembersSubscription.GroupMembers.Members"));
             Assert.Equal("Ann Tester", bob.Value("MembersSubscription.GroupMembers.Members[0].Member.Nickname"));
@@ -146,7 +145,7 @@ namespace ZaltaZo.Tests
             ann.Do("set SelectedItem Members[0]", "run ChangeCommand");
 
             bob.Do("run TabSelectedCommand 2", "run Groups.TabSelectedCommand 1");
-            WaitUntil(bob, () => bob.Value($"Groups.Groups.Groups[{Find(bob, "Groups.Groups.Groups", "Club")}].LastMessage").EndsWith(Texts.Of("GroupMemberNewAdmin")));
+            bob.Eventually(() => bob.Value($"Groups.Groups.Groups[{Find(bob, "Groups.Groups.Groups", "Club")}].LastMessage").EndsWith(Texts.Of("GroupMemberNewAdmin")), 60);
             Open(bob, "Club");
             bob.Do("run TabSelectedCommand 2");
             Assert.Equal("True", bob.Value("MembersGroup.Members[0].IsAdmin"));
@@ -327,7 +326,7 @@ namespace ZaltaZo.Tests
         private static int Find(PhoneProcess phone, string list, string name, bool wait = false)
         {
             int index = -1;
-            WaitUntil(phone, () => (index = Index(phone, list, name)) >= 0, wait ? 60 : 0);
+            phone.Eventually(() => (index = Index(phone, list, name)) >= 0, wait ? 60 : 0, "the phone didn't show it in time");
             return index;
         }
 
@@ -335,16 +334,6 @@ namespace ZaltaZo.Tests
         {
             string shown = phone.Value(list);
             return int.Parse(shown.Substring(1, shown.IndexOf(' ') - 1));
-        }
-
-        private static void WaitUntil(PhoneProcess phone, Func<bool> condition, int seconds = 60)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < until, "the phone didn't show it in time:\n" + phone.Output);
-                Thread.Sleep(300);
-            }
         }
     }
 }

@@ -175,6 +175,28 @@ namespace ZaltaZo.Tests
         }
 
         /// <summary>
+        /// Waits until the condition holds (fails after the timeout with all the phone printed).
+        /// </summary>
+        public void Eventually(Func<bool> condition, int seconds = 30, string what = "the condition didn't hold")
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, what + ":\n" + Output);
+                Thread.Sleep(300);
+            }
+        }
+
+        /// <summary>
+        /// Waits until the value at path shows on the phone (changes of other users come through
+        /// the server).
+        /// </summary>
+        public void ExpectValue(string path, string value)
+        {
+            Eventually(() => Value(path) == value, 20, $"{path} isn't {value}");
+        }
+
+        /// <summary>
         /// The value of a property of the page's binding context, as the driver lists it.
         /// </summary>
         public string Value(string path)

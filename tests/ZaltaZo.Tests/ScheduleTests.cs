@@ -43,11 +43,11 @@ namespace ZaltaZo.Tests
             InviteToParty(alice, bob);
             bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Party"), "answer Yes", "run AcceptCommand");
             alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(alice, Scheduled, "Party"), "run TabSelectedCommand 2");
-            Expect(alice, "MembersGroup.LabelCount1", "2");
+            alice.ExpectValue("MembersGroup.LabelCount1", "2");
 
             bob.Do("set MeetingsTasks.Scheduled.SelectedItem " + Find(bob, Scheduled, "Party"), "run TabSelectedCommand 2",
                 "run MembersGroup.ChangeCommand", "set IsDoubt true", "run SaveCommand");
-            Expect(alice, "MembersGroup.LabelCount2", "1");
+            alice.ExpectValue("MembersGroup.LabelCount2", "1");
             Assert.Equal("1", alice.Value("MembersGroup.LabelCount1"));
         }
 
@@ -86,10 +86,10 @@ namespace ZaltaZo.Tests
             string done = bob.Do("set TaskInfo.Params.IsCheckedFinish true");
             Assert.Contains("cancelled", done);
             string task = Find(alice, Scheduled, "Buy bread");
-            Expect(alice, task + ".StateTaskObjText", "In control");
+            alice.ExpectValue(task + ".StateTaskObjText", "In control");
 
             alice.Do("set MeetingsTasks.Scheduled.SelectedItem " + task, "run TaskInfo.Params.FinalizeCommand");
-            Expect(bob, Find(bob, Scheduled, "Buy bread") + ".StateTaskObjText", "Ended");
+            bob.ExpectValue(Find(bob, Scheduled, "Buy bread") + ".StateTaskObjText", "Ended");
         }
 
         [Fact]
@@ -319,20 +319,6 @@ namespace ZaltaZo.Tests
                 }
 
                 Assert.True(DateTime.UtcNow < until, $"no {name} in {list}:\n{phone.Output}");
-                Thread.Sleep(300);
-            }
-        }
-
-        /// <summary>
-        /// Waits until the value at path shows on the phone (changes of other users come through
-        /// the server).
-        /// </summary>
-        private static void Expect(PhoneProcess phone, string path, string value)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (phone.Value(path) != value)
-            {
-                Assert.True(DateTime.UtcNow < until, $"{path} isn't {value}:\n{phone.Output}");
                 Thread.Sleep(300);
             }
         }

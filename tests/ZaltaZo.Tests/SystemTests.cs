@@ -73,14 +73,14 @@ namespace ZaltaZo.Tests
             Users.AddContact(ann, ben);
 
             Rename(ben, "Ben Live");
-            WaitForValue(ann, "Contacts[0].Description", "Ben Live");
+            ann.ExpectValue("Contacts[0].Description", "Ben Live");
 
             ann.Do("sleep");
             Rename(ben, "Ben Later");
             Thread.Sleep(1000);
             Assert.Equal("Ben Live", ann.Value("Contacts[0].Description"));
             ann.Do("resume");
-            WaitForValue(ann, "Contacts[0].Description", "Ben Later");
+            ann.ExpectValue("Contacts[0].Description", "Ben Later");
         }
 
         [Fact]
@@ -286,16 +286,6 @@ namespace ZaltaZo.Tests
             int at = Enumerable.Range(0, 10).First(i => phone.Do($"list MeetingsTasks.Scheduled.MeetingsTasks[{i}]").Contains($"Name (String, settable) = \"{name}\""));
             phone.Do($"set MeetingsTasks.Scheduled.SelectedItem MeetingsTasks.Scheduled.MeetingsTasks[{at}]");
             phone.ExpectRoute("//MainPage/TaskPage");
-        }
-
-        private static void WaitForValue(PhoneProcess phone, string path, string expected)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (phone.Value(path) != expected)
-            {
-                Assert.True(DateTime.UtcNow < until, $"{path} isn't {expected}:\n{phone.Output}");
-                Thread.Sleep(300);
-            }
         }
 
         private static int FreePort()
