@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -340,10 +338,7 @@ namespace ZaltaZo.Tests
         /// </summary>
         private static (WebApplication, string) StartServer(bool requireAuthorisation)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = Backend.FreePort();
             return (ServerHost.StartAsync($"http://127.0.0.1:{port}", requireAuthorisation, Backend.Storage).Result, $"http://127.0.0.1:{port}/");
         }
 

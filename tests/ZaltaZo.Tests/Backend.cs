@@ -19,10 +19,7 @@ namespace ZaltaZo.Tests
     {
         private static readonly Lazy<WebApplication> _server = new Lazy<WebApplication>(() =>
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             Url = $"http://127.0.0.1:{port}/";
             Environment.SetEnvironmentVariable("ZALTAZO_URL", Url);
             Environment.SetEnvironmentVariable("ZALTAZO_SIGNALR_HOST", $"127.0.0.1:{port}");
@@ -40,6 +37,18 @@ namespace ZaltaZo.Tests
         /// The server's address.
         /// </summary>
         public static string Url { get; private set; }
+
+        /// <summary>
+        /// A loopback port nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         /// <summary>
         /// Starts the server when it isn't running yet.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -163,10 +161,7 @@ namespace ZaltaZo.Tests
         public async Task MemberAnswerGoesToTheServerAsItsOperation(int typeOperation, bool accepted, int operation)
         {
             var bodies = new List<JObject>();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-            free.Stop();
+            string url = $"http://127.0.0.1:{Backend.FreePort()}/";
             var server = WebApplication.Create();
             server.Urls.Add(url);
             server.MapPost("/auth/login2", () => Results.Json(new { Token = Token() }));

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -101,7 +99,7 @@ namespace ZaltaZo.Tests
         public async Task AdministratorInvitesAnEmailThatCanThenRegister()
         {
             Backend.Ensure();
-            int port = FreePort();
+            int port = Backend.FreePort();
             string url = $"http://127.0.0.1:{port}/";
             var server = await ServerHost.StartAsync(url.TrimEnd('/'), true, Backend.Storage);
             var saved = new[] { "ZALTAZO_URL", "ZALTAZO_SIGNALR_HOST" }.Select(v => (v, Environment.GetEnvironmentVariable(v))).ToList();
@@ -288,15 +286,6 @@ namespace ZaltaZo.Tests
             phone.ExpectRoute("//MainPage/TaskPage");
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static Common.Operation Op(long keyOp, string keys)
         {
             return new Common.Operation { KeyOp = keyOp.ToString(), ObjectName = "UserProfiles", TypeOperation = "POSTUSERPROFILEUSER", JsonOperation = keys };
@@ -336,7 +325,7 @@ namespace ZaltaZo.Tests
 
             public OperationsServer(Func<int, Common.Operation[]> operations)
             {
-                Url = $"http://127.0.0.1:{FreePort()}/";
+                Url = $"http://127.0.0.1:{Backend.FreePort()}/";
                 var builder = WebApplication.CreateBuilder();
                 builder.WebHost.UseUrls(Url);
                 builder.Logging.ClearProviders();
