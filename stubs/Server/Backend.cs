@@ -1,11 +1,14 @@
 // Stands in for the app's backend: accounts, installations, profiles, groups, messages and the
 // per-installation operation queues, all in memory, answering each uri the way the client reads it.
+using System.IdentityModel.Tokens.Jwt;
+using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.SignalR;
+using Microsoft.IdentityModel.Tokens;
 
 namespace ZaltaZo.Server
 {
@@ -86,7 +89,8 @@ namespace ZaltaZo.Server
         readonly object _gate = new object();
         readonly bool _requireAuthorisation;
         readonly IHubContext<ChatHub> _hub;
-        readonly byte[] _jwtKey = RandomNumberGenerator.GetBytes(32);
+        readonly SymmetricSecurityKey _jwtKey = new SymmetricSecurityKey(RandomNumberGenerator.GetBytes(32));
+        static readonly JwtSecurityTokenHandler Tokens = new JwtSecurityTokenHandler { MapInboundClaims = false };
         readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
         readonly Dictionary<string, Install> _installs = new Dictionary<string, Install>();
         readonly Dictionary<string, JsonObject> _profiles = new Dictionary<string, JsonObject>();
@@ -1055,42 +1059,22 @@ namespace ZaltaZo.Server
 
         string IssueToken(Install ins)
         {
-            string head = Base64Url(JsonSerializer.SerializeToUtf8Bytes(new { alg = "HS256", typ = "JWT" }));
-            string claims = Base64Url(JsonSerializer.SerializeToUtf8Bytes(new { sub = ins.KeyUser, ins = ins.Code, exp = DateTimeOffset.UtcNow.Add(TokenLifetime).ToUnixTimeSeconds() }));
-            return head + "." + claims + "." + Base64Url(HMACSHA256.HashData(_jwtKey, Encoding.ASCII.GetBytes(head + "." + claims)));
+            return Tokens.WriteToken(new JwtSecurityToken(claims: new[] { new Claim("sub", ins.KeyUser), new Claim("ins", ins.Code) },
+                expires: DateTime.UtcNow.Add(TokenLifetime), signingCredentials: new SigningCredentials(_jwtKey, SecurityAlgorithms.HmacSha256)));
         }
 
         Caller? Authenticate(string header)
         {
+            var checks = new TokenValidationParameters { ValidateIssuer = false, ValidateAudience = false, IssuerSigningKey = _jwtKey, ClockSkew = TimeSpan.Zero };
             try
             {
-                string[] parts = header.StartsWith("Bearer ") ? header[7..].Trim().Split('.') : Array.Empty<string>();
-                if (parts.Length != 3 || !CryptographicOperations.FixedTimeEquals(FromBase64Url(parts[2]), HMACSHA256.HashData(_jwtKey, Encoding.ASCII.GetBytes(parts[0] + "." + parts[1]))))
-                {
-                    return null;
-                }
-                JsonNode? claims = JsonNode.Parse(FromBase64Url(parts[1]));
-                if (L(claims, "exp") < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
-                {
-                    return null;
-                }
-                return _installs.TryGetValue(S(claims, "ins"), out Install? ins) && ins.KeyUser == S(claims, "sub") ? new Caller(_accounts[ins.KeyUser], ins) : null;
+                ClaimsPrincipal claims = Tokens.ValidateToken(header.StartsWith("Bearer ") ? header[7..].Trim() : "", checks, out _);
+                return _installs.TryGetValue(claims.FindFirst("ins")?.Value ?? "", out Install? ins) && ins.KeyUser == claims.FindFirst("sub")?.Value ? new Caller(_accounts[ins.KeyUser], ins) : null;
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is SecurityTokenException || ex is ArgumentException)
             {
                 return null;
             }
-        }
-
-        static string Base64Url(byte[] data)
-        {
-            return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        }
-
-        static byte[] FromBase64Url(string text)
-        {
-            text = text.Replace('-', '+').Replace('_', '/');
-            return Convert.FromBase64String(text + new string('=', (4 - text.Length % 4) % 4));
         }
 
         /// <summary>
