@@ -79,7 +79,7 @@ namespace ZaltaZo.Tests
             using var alice = Users.Register("Alice");
             Users.AddContact(alice, bob);
             string photo = Users.Photo();
-            bob.Do("set SelectedItem " + Users.PublicProfile(bob), "run EditProfileCommand", "set Profile.City Madrid", "set ImageProfile " + photo, "run SaveCommand");
+            bob.Do("set SelectedItem " + Users.PublicProfile(bob), "run EditProfileCommand", "set Profile.City Madrid", "pick " + photo, "tap \uF100", "run SaveCommand");
             alice.ExpectValue("Contacts[0].City", "Madrid");
             Assert.True(File.Exists(alice.Value("Contacts[0].PhotoUserLocal")));
         }
