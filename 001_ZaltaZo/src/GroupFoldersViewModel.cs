@@ -546,9 +546,10 @@ namespace ZaltaZo
         }
 
         /// <summary>
-        /// Only type "4" folders are listed. When a pubs key is set, the folder must belong to that
-        /// parent, and a key starting with "u" must also match the owner. The source then has to
-        /// match this list's kind: "Pub" for the Pubs list, otherwise the group or profile key.
+        /// Only type "4" folders are listed. When a pubs key is set, a key starting with "u" must
+        /// match the owner and any other key the parent, as GetPublications reads them. The source
+        /// then has to match this list's kind: "Pub" for the Pubs list, otherwise the group or
+        /// profile key.
         /// </summary>
         private bool IsInInbox(Folder folder)
         {
@@ -558,7 +559,7 @@ namespace ZaltaZo
             {
                 if (_keyPubs.StartsWith("u") && folder.Owner != _keyPubs)
                     return false;
-                if (folder.KeyGroupParent != _keyPubs)
+                if (!_keyPubs.StartsWith("u") && folder.KeyGroupParent != _keyPubs)
                     return false;
             }
 

@@ -105,6 +105,8 @@ namespace ZaltaZo.Tests
             Assert.True(File.Exists(bob.Value("ItemsList[1].ItemSourceLocal")));
             bob.Do("run ViewCommentsCommand", "set TextToSend Looks great", "run SendCommand");
             alice.ExpectValue("CountMessages", "Comments 1");
+            alice.Do("back");
+            Assert.Equal("[1 items]", alice.Value("Folders"));
         }
 
         [Fact]
