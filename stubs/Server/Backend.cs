@@ -8,6 +8,8 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.SignalR;
+using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.Extensions.FileProviders;
 using Microsoft.IdentityModel.Tokens;
 
 namespace ZaltaZo.Server
@@ -36,9 +38,11 @@ namespace ZaltaZo.Server
 
         const string Placeholder = "#KEYENTRYSERVER#";
         const int PageSize = 200;
+        const string LibraryPath = "/library";
         static readonly string[] ProfileFields = { "KeyUserProfile", "Address", "Email", "BirthdayDate", "City", "Comments", "Country", "Description", "Name", "PhoneNumber1", "PhoneNumber2", "PhoneNumber3", "PhotoUser", "PostalCode", "Identifier", "Names", "Surnames" };
         static readonly JsonNodeOptions NodeOptions = new JsonNodeOptions { PropertyNameCaseInsensitive = true };
         static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { PropertyNamingPolicy = null };
+        static readonly FileExtensionContentTypeProvider ContentTypes = new FileExtensionContentTypeProvider();
 
         enum Access { Anonymous, Token, Valid }
 
@@ -89,6 +93,7 @@ namespace ZaltaZo.Server
         readonly object _gate = new object();
         readonly bool _requireAuthorisation;
         readonly IHubContext<ChatHub> _hub;
+        readonly string _library;
         readonly SymmetricSecurityKey _jwtKey = new SymmetricSecurityKey(RandomNumberGenerator.GetBytes(32));
         static readonly JwtSecurityTokenHandler Tokens = new JwtSecurityTokenHandler { MapInboundClaims = false };
         readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
@@ -106,19 +111,22 @@ namespace ZaltaZo.Server
         long _lastUser, _lastInstall, _lastEntry, _lastSeq;
 
         /// <summary>
-        /// A fresh, empty backend that pushes through hub.
+        /// A fresh, empty backend that pushes through hub and serves the image library of the
+        /// folder library (one theme a subfolder).
         /// </summary>
-        public Backend(bool requireAuthorisation, IHubContext<ChatHub> hub)
+        public Backend(bool requireAuthorisation, IHubContext<ChatHub> hub, string library)
         {
             _requireAuthorisation = requireAuthorisation;
             _hub = hub;
+            _library = Path.GetFullPath(library);
         }
 
         /// <summary>
-        /// Maps every uri the app posts to.
+        /// Maps every uri the app posts to, and serves the library's files under /library.
         /// </summary>
         public void Map(WebApplication app)
         {
+            app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(_library), RequestPath = LibraryPath });
             Post(app, "auth/login2", Access.Anonymous, Login2);
             Post(app, "user", Access.Anonymous, Register);
             Post(app, "user/Login", Access.Anonymous, Login);
@@ -140,7 +148,7 @@ namespace ZaltaZo.Server
             Post(app, "user/UserProfileDeleteFromUser", Access.Valid, ProfileDeleteFromUser);
             Post(app, "user/GroupSearch2", Access.Valid, GroupSearch);
             Post(app, "user/GetCountMembers", Access.Valid, (c, b) => Reply("", Members(S(b, "Identifier")).Values.Count(j => B(Parse(j), "Accepted")).ToString()));
-            Post(app, "user/GetLibraryPelican", Access.Valid, (c, b) => new List<object>());
+            Post(app, "user/GetLibraryPelican", Access.Valid, (c, b) => Library(app.Urls.First().TrimEnd('/')));
             Post(app, "user/BlockUnlockUser", Access.Valid, BlockUnlock);
             Post(app, "user/SendPermisGroup", Access.Valid, SendPermis);
             Post(app, "user/operations", Access.Valid, Operations);
@@ -1053,6 +1061,25 @@ namespace ZaltaZo.Server
         {
             int i = keyProfile.IndexOf('_');
             return i > 0 ? keyProfile[..i] : keyProfile;
+        }
+
+        // ---- image library ----
+
+        /// <summary>
+        /// The library's catalogue, read from its folder: each image file of each subfolder, in the
+        /// shape of ZaltaZo.Common.ImagePelican, with the subfolder as its theme and as its source
+        /// the address at which this server (origin) serves the file.
+        /// </summary>
+        object Library(string origin)
+        {
+            return Directory.GetDirectories(_library).Order().SelectMany(folder => Directory.GetFiles(folder).Order()
+                .Where(file => ContentTypes.TryGetContentType(file, out string? type) && type.StartsWith("image/"))
+                .Select(file => new
+                {
+                    FileName = Path.GetFileName(file),
+                    Theme = Path.GetFileName(folder),
+                    Source = origin + LibraryPath + "/" + Uri.EscapeDataString(Path.GetFileName(folder)) + "/" + Uri.EscapeDataString(Path.GetFileName(file))
+                })).ToList();
         }
 
         // ---- tokens and passwords ----

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 using ZaltaZo.Host;
+using ZaltaZo.Server;
 
 namespace ZaltaZo.Tests
 {
@@ -154,6 +155,11 @@ namespace ZaltaZo.Tests
             alice.Do("set SelectedItem Images[0]");
             alice.ExpectRoute("//MainPage/NewGroupPage/FolderEditionPubPage");
             Assert.True(File.Exists(alice.Value("ItemsList[0].ItemSourceLocal")));
+            alice.Do("answer 2", "run AddItemsCommand", "answer Travel", "run ThemeCommand");
+            alice.ExpectValue("Theme", "Travel");
+            alice.Do("set SelectedItem Images[0]");
+            alice.ExpectRoute("//MainPage/NewGroupPage/FolderEditionPubPage");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(ServerHost.DefaultLibrary, "Travel", "blank.png")), File.ReadAllBytes(alice.Value("ItemsList[1].ItemSourceLocal")));
         }
 
         [Fact]
