@@ -632,7 +632,8 @@ namespace ZaltaZo.Server
         }
 
         /// <summary>
-        /// Keeps the last value a user gave a permission "instruction;scope;key;0|1".
+        /// Keeps the last value a user gave a permission "instruction;scope;key;0|1", read at
+        /// delivery by Targets and Receiving.
         /// </summary>
         object SendPermis(Caller c, JsonNode b)
         {
@@ -737,7 +738,10 @@ namespace ZaltaZo.Server
                 {
                     g.Annexes[S(a, "KeyGroupAnnexed")] = S(a, "JsonGroup");
                 }
-                Relay(Targets(km), c, u => new[] { NewOp("Groups", "POST", idType, g.Json, g.Admin) }
+                // A folder or an event of a member list (its own, or the parent's it was made from)
+                // goes to the members who take that kind from that list.
+                string kind = idType == "4" ? "sendfolders" : idType == "2" ? "sendmeetings" : "", parent = S(b, "KeyMembersParent");
+                Relay(Receiving(Targets(km), kind, parent != "" ? parent : km, c), c, u => new[] { NewOp("Groups", "POST", idType, g.Json, g.Admin) }
                     .Concat(members.Where(m => Sees(g, u, m.KeyUser)).Select(m => Stamped("GroupMembers", "POST", idType, m.Json, c.Account.KeyUser, u, u == m.KeyUser, km + ";" + m.KeyUser)))
                     .Concat(g.Annexes.Values.Select(j => NewOp("Groups", "POSTANNEXE", idType, j))));
             }
@@ -807,7 +811,9 @@ namespace ZaltaZo.Server
             {
                 messages.Add((key, json.Replace(Placeholder, "")));
             }
-            Relay(Targets(S(b, "KeyMembers")), c, u => new[] { type == "DELETE"
+            // A new message of a list's own conversation goes to the members who take its messages.
+            string km = S(b, "KeyMembers");
+            Relay(Receiving(Targets(km), type == "POST" && kg == km ? "sendmessages" : "", km, c), c, u => new[] { type == "DELETE"
                 ? NewOp("Messages", "DELETE", idType, json, key)
                 : Stamped("Messages", type, idType, json, c.Account.KeyUser, u, u != c.Account.KeyUser, key) });
             return Reply("");
@@ -968,6 +974,17 @@ namespace ZaltaZo.Server
                 users.AddRange(Holders(km).Where(u => _permissions.GetValueOrDefault((u, "sendfolders;profile;" + km)) != "0"));
             }
             return users;
+        }
+
+        /// <summary>
+        /// Those of users who take new objects of that kind ("sendmessages", "sendfolders" or
+        /// "sendmeetings", none when empty) from the member list keyMembers: all but those whose
+        /// last SendPermis for it was "kind;;keyMembers;0". The author always gets their own.
+        /// </summary>
+        IEnumerable<string> Receiving(IEnumerable<string> users, string kind, string keyMembers, Caller author)
+        {
+            string permission = kind + ";;" + keyMembers.ToLowerInvariant();
+            return users.Where(u => kind == "" || u == author.Account.KeyUser || _permissions.GetValueOrDefault((u, permission)) != "0");
         }
 
         IEnumerable<string> Holders(string profile)

@@ -102,6 +102,14 @@ namespace ZaltaZo.Tests
 
             bob.Do("back");
             bob.Eventually(() => bob.Value($"Inbox.Groups[{Find(bob, "Inbox.Groups", "Cooking")}].LastMessage").EndsWith(Texts.Of("SubscriptionAccepted")), 60);
+
+            // The subscriber switches off the channel's messages and back on: only the post sent after comes.
+            bob.Do($"set Inbox.SelectedItem Inbox.Groups[{Index(bob, "Inbox.Groups", "Cooking")}]", "run TabSelectedCommand 1", "answer 1", "set GroupInfo.Params.Group.SendMessages false");
+            ann.Do("run TabSelectedCommand 0", "set Messages.TextToSend Quiet post", "run Messages.SendCommand");
+            bob.Do("set GroupInfo.Params.Group.SendMessages true", "run TabSelectedCommand 0");
+            ann.Do("set Messages.TextToSend Loud post", "run Messages.SendCommand");
+            bob.Eventually(() => Bodies(bob).Contains("Loud post"), 60);
+            Assert.DoesNotContain("Quiet post", Bodies(bob));
         }
 
         [Fact]
