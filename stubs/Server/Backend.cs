@@ -641,7 +641,7 @@ namespace ZaltaZo.Server
 
         /// <summary>
         /// Keeps the last value a user gave a permission "instruction;scope;key;0|1", read at
-        /// delivery by Targets and Receiving.
+        /// delivery by Takes.
         /// </summary>
         object SendPermis(Caller c, JsonNode b)
         {
@@ -979,7 +979,7 @@ namespace ZaltaZo.Server
             if (km != null && _profiles.ContainsKey(km))
             {
                 users.Add(KeyUserOf(km));
-                users.AddRange(Holders(km).Where(u => _permissions.GetValueOrDefault((u, "sendfolders;profile;" + km)) != "0"));
+                users.AddRange(Holders(km).Where(u => Takes(u, "sendfolders;profile;" + km)));
             }
             return users;
         }
@@ -991,8 +991,16 @@ namespace ZaltaZo.Server
         /// </summary>
         IEnumerable<string> Receiving(IEnumerable<string> users, string kind, string keyMembers, Caller author)
         {
-            string permission = kind + ";;" + keyMembers.ToLowerInvariant();
-            return users.Where(u => kind == "" || u == author.Account.KeyUser || _permissions.GetValueOrDefault((u, permission)) != "0");
+            return users.Where(u => kind == "" || u == author.Account.KeyUser || Takes(u, kind + ";;" + keyMembers));
+        }
+
+        /// <summary>
+        /// Whether user takes what the permission "instruction;scope;key" covers: unless the last
+        /// value SendPermis kept for it (lower-cased, as SendPermis keeps it) is "0".
+        /// </summary>
+        bool Takes(string user, string permission)
+        {
+            return _permissions.GetValueOrDefault((user, permission.ToLowerInvariant())) != "0";
         }
 
         IEnumerable<string> Holders(string profile)
