@@ -254,6 +254,9 @@ namespace ZaltaZo
                             case GroupTypeOperation.UpdateGroupCountMessage:
                                 UpdateDataMessageGroup(item.Key.Item1, item.Key.Item2, true, true);
                                 break;
+                            case GroupTypeOperation.Refresh:
+                                OperationInit();
+                                break;
                             default: break;
                         }
                     }
