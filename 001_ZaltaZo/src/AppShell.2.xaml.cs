@@ -181,11 +181,11 @@ namespace ZaltaZo
                     }
 
 
-                    // This runs for every popped page, including ones with no case above, and also
-                    // after a cancelled edit pop, so the view model is unsubscribed even when the
-                    // page stays open.
+                    // This runs for every popped page, including ones with no case above, but not
+                    // after a cancelled edit pop, so a page that stays open keeps its view model
+                    // subscribed.
                     var viewModel = AppShellRoutes.GetPageNowBindingContext();
-                    if(viewModel != null)
+                    if(viewModel != null && !args.Cancelled)
                     {
                         viewModel.UnsubcribedEvents();
                     }
