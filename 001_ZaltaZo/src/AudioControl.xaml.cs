@@ -22,6 +22,7 @@ namespace ZaltaZo
         private int _solution;     // 0 = sin definir, 1 = Plugin.AudioRecorder solo para android, 2 = Plugin.SimpleAudioPlayer para android y ios
 
         private Plugin.SimpleAudioPlayer.ISimpleAudioPlayer _player;
+        private static AudioControl _loadedControl;
         private double _position = -1;
 
         private double _positionInit;
@@ -43,9 +44,14 @@ namespace ZaltaZo
             base.OnParentSet();
 
             // Unhooks when the control leaves the tree, so the shared player no longer holds on to
-            // this control.
-            if (Parent == null && _player != null)
-            { _player.PlaybackEnded -= _player_PlaybackEnded; }
+            // this control, and hooks again when it returns.
+            if (_player != null)
+            {
+                _player.PlaybackEnded -= _player_PlaybackEnded;
+
+                if (Parent != null)
+                { _player.PlaybackEnded += _player_PlaybackEnded; }
+            }
         }
         #endregion
 
@@ -205,10 +211,20 @@ namespace ZaltaZo
         {
             // A negative _position means no source is loaded yet; setting either source resets it
             // to -1 so the next play reloads.
-            if (_position < 0)
+            if (_position < 0 || _loadedControl != this)
             {
+                if (_loadedControl != null && _loadedControl != this)
+                {
+                    _loadedControl._isTimerRunning = false;
+                    _loadedControl._isPlay = false;
+                    _loadedControl.buttonAudio.Text = "\uF40A";
+                }
+                _loadedControl = this;
+
                 if (AudioStream == null)
                 { AudioStream = new FileStream(AudioSourceLocal, FileMode.Open, FileAccess.Read); }
+                else if (AudioStream.CanSeek)
+                { AudioStream.Position = 0; }
 
                 _player.Load(AudioStream);
 
@@ -327,7 +343,10 @@ namespace ZaltaZo
                 if (_player.IsPlaying)
                 { Pause_Clicked(); }
 
-                _position = e.NewValue;
+                if (_position >= 0 && _loadedControl == this)
+                { _position = e.NewValue; }
+                else
+                { _positionInit = e.NewValue; }
             }
             else if (!_changeProcess && _solution == 0)
             { _positionInit = e.NewValue; }
