@@ -14,8 +14,8 @@ namespace ZaltaZo
         }
 
         /// <summary>
-        /// async void handler: exceptions are swallowed below, so a failed finalize leaves no trace
-        /// and the control may already show as checked.
+        /// async void handler: exceptions are caught and written to debug output below; the control
+        /// is checked only after FinalizeTask has returned.
         /// </summary>
         private async void Button_Clicked(object sender, EventArgs e)
         {
@@ -29,17 +29,18 @@ namespace ZaltaZo
                     TaskEditionViewModel oParams = new TaskEditionViewModel(taskWF.KeyGroup, false, false, false);
                     if (oParams.Params.CanFinalize())
                     {
-                        // IsChecked is set before FinalizeTask runs, so CheckedChangedCommand
-                        // fires even if finalizing later fails; setting it again while already
+                        // IsChecked is set only after FinalizeTask returns, so CheckedChangedCommand
+                        // does not fire if finalizing throws; setting it again while already
                         // true raises no change and does not re-run the command.
-                        this.IsChecked = true;
                         await oParams.Params.FinalizeTask(1, false, string.Empty, string.Empty);
+                        this.IsChecked = true;
 
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
 
