@@ -170,9 +170,8 @@ namespace ZaltaZo
 			    int col = _calendarThereIsData.GetColumn(dateSelected);
 			    int dayIndex = _calendarThereIsData.GetDayIndex(dateSelected);
 			    // Builds the displayed week's reference date from the selected day moved back by
-			    // (dayIndex - col). Only the day number of that shifted date is kept; year and
-			    // month still come from dateSelected.
-			    DateTime dateReference = new DateTime(dateSelected.Year, dateSelected.Month, dateSelected.AddDays(-1 * (dayIndex - col)).Day, 0, 0, 0);
+			    // (dayIndex - col). The whole shifted date is kept, with its time of day cleared.
+			    DateTime dateReference = dateSelected.AddDays(-1 * (dayIndex - col)).Date;
 			    
                 for (int i = 0; i < _calendarThereIsData.CountJours; i++)
                 {
