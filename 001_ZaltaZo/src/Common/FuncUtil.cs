@@ -188,6 +188,8 @@ namespace ZaltaZo.Common
             {
                 // substring(posicion(desde donde quiero el substring)).pocisión(del nuevo substring donde comienza).substring()
                 int posiEndHttp = nonAccentToEvaluate.Substring(posiHttp).IndexOf(" ");
+                int posiEndLine = nonAccentToEvaluate.Substring(posiHttp).IndexOf(Environment.NewLine);
+                if (posiEndLine > 0 && (posiEndHttp <= 0 || posiEndLine < posiEndHttp)) { posiEndHttp = posiEndLine; }
                 if (posiEndHttp > 0)
                 {
                     return textToEvaluate.Substring(posiHttp, posiEndHttp);
@@ -203,6 +205,8 @@ namespace ZaltaZo.Common
             if (posiHttp >= 0)
             {
                 int posiEndHttp = textToEvaluate.Substring(posiHttp).IndexOf(" ");
+                int posiEndLine = nonAccentToEvaluate.Substring(posiHttp).IndexOf(Environment.NewLine);
+                if (posiEndLine > 0 && (posiEndHttp <= 0 || posiEndLine < posiEndHttp)) { posiEndHttp = posiEndLine; }
                 if (posiEndHttp > 0)
                 {
                     return textToEvaluate.Substring(posiHttp, posiEndHttp);
