@@ -93,12 +93,12 @@ namespace ZaltaZo
         /// </summary>
         public async Task ProcessAlarmsAndStates()
         {
+            if (_database.CurrentUser == null || !_database.CurrentUser.IsValidCode || _database.CurrentUser.IsLoginStep == 6 || AppShellViewModel.IsBackup)
+            {
+                return;
+            }
             try
             {
-                if (_database.CurrentUser == null || !_database.CurrentUser.IsValidCode || _database.CurrentUser.IsLoginStep == 6 || AppShellViewModel.IsBackup)
-                {
-                    return;
-                }
                 // Waits for any sync pass to finish before taking the busy flag. The finally block
                 // always releases it, including after an early exception.
                 while (IsBusy)
@@ -825,11 +825,12 @@ namespace ZaltaZo
                 GroupMember newAdmin = JsonConvert.DeserializeObject<GroupMember>(operationToSend.JsonOperation);
                 newAdmin.IsAdmin = true;
                 GroupMember oldAdmin = _database.DataServiceGroups.GetGroupMember3(newAdmin.KeyMembers + "_" + newAdmin.KeyAdminOld);
-                // A missing old admin member is treated as done and returns an empty string, but
-                // the queued operation is not deleted here.
+                // A missing old admin member is treated as done: the queued operation is deleted
+                // and an empty string is returned.
                 if (oldAdmin == null)
                 {
                     //Si el usuario se salió y reingreso
+                    _database.DataServiceSync.DeleteOperationToSend(operationToSend.Key);
                     return string.Empty;
                 }
                 oldAdmin.IsAdmin = false;
@@ -1611,16 +1612,16 @@ namespace ZaltaZo
         /// </summary>
         public async Task<(bool, string)> SyncAllLocalAsync(bool mainThread)
         {
+            if (AppShellViewModel.IsBackup)
+            {
+                return (false, "Backup");
+            }
+            if (!InternetAvailable)
+            {
+                return (false, "Not Internet");
+            }
             try
             {
-                if (AppShellViewModel.IsBackup)
-                {
-                    return (false, "Backup");
-                }
-                if (!InternetAvailable)
-                {
-                    return (false, "Not Internet");
-                }
                 if (!mainThread)
                 {
                     // This wait also covers a backup that starts after the check above.
