@@ -119,10 +119,13 @@ namespace ZaltaZo
 
             if (item.TypeOperation == "PUTIMAGE")
             {
-                // For a "3_1" operation with no stored original, group is null here and this
-                // dereference throws; the calendar checks below that test for null come after it.
-                await GroupNewViewModel.DownloadImageAsync(group.IdTypeGroup, group.KeyGroup, group.PhotoGroup, false, jsonItems);
-                Decompress(group);
+                // For a "3_1" operation with no stored original, group is null here, so the
+                // download is skipped, as are the calendar checks below.
+                if (group != null)
+                {
+                    await GroupNewViewModel.DownloadImageAsync(group.IdTypeGroup, group.KeyGroup, group.PhotoGroup, false, jsonItems);
+                    Decompress(group);
+                }
                 if (_database.Settings.UpdateLocalCalendar && group != null)
                 {
                     await CalendarMainService.UpdateInCalendar(_database, null, group);
@@ -139,7 +142,7 @@ namespace ZaltaZo
             }
             else if (item.TypeOperation == "POST")
             {
-                if (!string.IsNullOrEmpty(group.PhotoGroup))
+                if (group != null && !string.IsNullOrEmpty(group.PhotoGroup))
                 {
                     await GroupNewViewModel.DownloadImageAsync(group.IdTypeGroup, group.KeyGroup, group.PhotoGroup, true, jsonItems);
                     Decompress(group);
@@ -180,7 +183,10 @@ namespace ZaltaZo
                 {
                     // Image paths are gathered now, while the rows still exist; they are deleted
                     // in pass three, after the database rows are removed.
-                    _listImagesToDelete.Add(ind, GroupNewViewModel.GetImagesGroup(_database, item.IdTypeGroup, group.KeyGroup, item.TypeOperation == "DELETEANNEXE"));
+                    if (group != null)
+                    {
+                        _listImagesToDelete.Add(ind, GroupNewViewModel.GetImagesGroup(_database, item.IdTypeGroup, group.KeyGroup, item.TypeOperation == "DELETEANNEXE"));
+                    }
                     if (_database.Settings.UpdateLocalCalendar && group != null)
                     {
                         var isAnnexe = item.TypeOperation == "DELETEANNEXE";
@@ -291,6 +297,10 @@ namespace ZaltaZo
                 if (group == null)
                 {
                     group = _database.DataServiceGroups.GetAllTasksRepeat(TaskObjRepeat.GetKeyGroupOriginal(tobj.KeyGroup)).FirstOrDefault();
+                }
+                if (group == null)
+                {
+                    return;
                 }
                 TaskObjRepeat.CopyToTaskObj(tobj, group as TaskObj);
                 _listGroupsToProcess[ind] = group;
