@@ -66,7 +66,7 @@ namespace ZaltaZo
 			// Add throws if the same index is registered twice in one batch, so indexes must be
 			// unique until InitProcess runs again.
 			_listGroupMembersToProcess.Add(ind, obj);
-			return obj.KeyUserProfile;
+			return obj?.KeyUserProfile;
 		}
 
 		/// <summary>
@@ -306,7 +306,7 @@ namespace ZaltaZo
 						if (groupMember.KeyUser != _database.CurrentUser.KeyUser && !firtTime)
 						{ //Is it a member deleted from the groups
 							//Update task if other
-							group.Accepted = false;
+							if (group != null) group.Accepted = false;
 
 							//Add Message
 							string stringMessage = GetMessage(group, groupMemberBefore, groupMember, firtTime, true);
