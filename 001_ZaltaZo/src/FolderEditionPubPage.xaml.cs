@@ -26,8 +26,8 @@ namespace ZaltaZo
         /// <summary>
         /// Builds the page for one of two modes: a new publication (no FolderID and IsPublication)
         /// gets the two-step Next/Publish flow, anything else gets a single save button. Any
-        /// exception during setup is swallowed, so a failure leaves a partly built page instead of
-        /// crashing navigation.
+        /// exception during setup only shows an error message, so a failure leaves a partly built
+        /// page instead of crashing navigation.
         /// </summary>
         public FolderEditionPubPage()
         {
@@ -91,13 +91,14 @@ namespace ZaltaZo
             }
             catch (Exception)
             {
+                DialogService.MessageSimple(Resx.AppResources.ErrorTitle, string.Format(Resx.AppResources.ErrorMessage, "119"));
             }
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            if (_vm.IsPublication)
+            if (_vm != null && _vm.IsPublication)
             {
                 AppShellRoutes.SetGeneralTheme();
             }
