@@ -692,16 +692,6 @@ namespace ZaltaZo
                     //Edition
                     if (this.Folder.ThereWereChanges || _imagesChanged)
                     {
-                        // Files of removed items are deleted before the upload. A failed update
-                        // therefore cannot bring them back.
-                        foreach (var item in _listFileToDelete)
-                        {
-                            if (File.Exists(item))
-                            {
-                                File.Delete(item);
-                            }
-                        }
-                        _listFileToDelete.Clear();
                         this.Folder.DateUpdated = DateTime.Now;
                         // Editing someone else's folder that sits in a group makes the current
                         // user its owner. "*" marks an owner with no member profile.
@@ -725,6 +715,16 @@ namespace ZaltaZo
                             DialogService.MessageSimple(Title, strResult);
                             return;
                         }
+                        // Files of removed items are deleted only after the update succeeded, except
+                        // a file that a saved item now stores under the same name.
+                        foreach (var item in _listFileToDelete)
+                        {
+                            if (File.Exists(item) && !listSelected.Any(fi => fi.HasFileContent() && fi.ItemSource == Path.GetFileName(item)))
+                            {
+                                File.Delete(item);
+                            }
+                        }
+                        _listFileToDelete.Clear();
                         // Change flags are cleared before navigating away so that the exit check
                         // does not ask again.
                         SetExit();
@@ -1235,6 +1235,7 @@ namespace ZaltaZo
                             {
                                 ItemSource = fi.ItemSource,
                                 ItemSourceLocal = fi.ItemSourceLocal,
+                                ItemSourceComplement = fi.ItemSourceComplement,
                                 Order = fi.Order,
                                 OrderItem = fi.OrderItem,
                                 TypeItem = fi.TypeItem
