@@ -9,6 +9,7 @@ namespace ZaltaZo
     {
 		private FolderEditionViewModel _vm;
         private bool _eventAdded;
+        private FolderEditionViewModel _subscribedVm;
 
         public FolderInfoCarouselViewTemplate()
         {
@@ -24,6 +25,7 @@ namespace ZaltaZo
             if(_vm != null && !_vm.IsReadOnly && !_eventAdded && string.IsNullOrEmpty(_vm.Folder.KeyGroup))
             {
                 _vm.ItemAddedEvent += _vm_ItemAddedEvent;
+                _subscribedVm = _vm;
                 _eventAdded = true;
             }
         }
@@ -46,7 +48,8 @@ namespace ZaltaZo
         {
             if (_eventAdded)
             {
-                _vm.ItemAddedEvent -= _vm_ItemAddedEvent;
+                _subscribedVm.ItemAddedEvent -= _vm_ItemAddedEvent;
+                _subscribedVm = null;
                 _eventAdded = false;
             }
         }
