@@ -154,6 +154,7 @@ namespace ZaltaZo
                 // The temperature panel is hidden in both branches, so a view reused from a
                 // temperature item does not keep it showing.
                 TempInfo.IsVisible = false;
+                TypeInfo.IsVisible = false;
                 if (SomethingSomewhere == false)
                 {
                     // A locked item disables the toggle and both editors, then returns early.
@@ -165,6 +166,7 @@ namespace ZaltaZo
                     PR.IsEnabled = false;
                     return;
                 }
+                AddPlusToggler.IsEnabled = true;
                 AddPlusToggler.Text = "Add Plus";
                 YesNoGrid.IsVisible = false;
                 PercentageGrid.IsVisible = false;
@@ -179,6 +181,9 @@ namespace ZaltaZo
                 AddPlusToggler.IsEnabled = true;
                 AddPlusToggler.Text = "Delete Plus";
                 TempInfo.IsVisible = false;
+                TypeInfo.IsVisible = false;
+                YesNoGrid.IsVisible = false;
+                PercentageGrid.IsVisible = false;
                 if (ViewModel.FI.ItemSourceLocal.StartsWith("Yes/No"))
                 {
                     YesNoGrid.IsVisible = true;
@@ -260,15 +265,15 @@ namespace ZaltaZo
                 switch (PressureViewOptions.SelectedItem)
                 {
                     case "psi":
-                        PressureSliderText.Text = Math.Round(double.Parse(original) * 0.0001450377, 2).ToString();
+                        PressureSliderText.Text = Math.Round(double.Parse(original) / 0.0001450377 * 0.00001, 2).ToString();
                         PressureSliderOptions.SelectedItem = "Bar";
                         break;
                     case "Bar":
-                        PressureSliderText.Text = Math.Round(double.Parse(original) * 1 / 0.0001450377, 2).ToString();
+                        PressureSliderText.Text = Math.Round(double.Parse(original) * 1 / 10, 2).ToString();
                         PressureSliderOptions.SelectedItem = "MPa";
                         break;
                     case "MPa":
-                        PressureSliderText.Text = Math.Round(double.Parse(original) * 1 / 0.00001, 2).ToString();
+                        PressureSliderText.Text = Math.Round(double.Parse(original) * 1000000 * 0.0001450377, 2).ToString();
                         PressureSliderOptions.SelectedItem = "psi";
                         break;
                     default:
@@ -285,11 +290,11 @@ namespace ZaltaZo
                         PressureSliderOptions.SelectedItem = "Bar";
                         break;
                     case "Bar":
-                        PressureSliderText.Text = Math.Round(double.Parse(original) * 1 / 100000, 2).ToString();
+                        PressureSliderText.Text = Math.Round(double.Parse(original) * 1 / 10, 2).ToString();
                         PressureSliderOptions.SelectedItem = "MPa";
                         break;
                     case "MPa":
-                        PressureSliderText.Text = Math.Round(double.Parse(original) * 10, 2).ToString();
+                        PressureSliderText.Text = Math.Round(double.Parse(original) * 10 * 14.5, 2).ToString();
                         PressureSliderOptions.SelectedItem = "psi";
                         break;
                     default:
