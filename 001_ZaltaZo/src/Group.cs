@@ -685,12 +685,16 @@ namespace ZaltaZo
         {
             // This is the reverse of the Themes2 part of SetThemes. It splits on ',' and trims, so
             // ", " round-trips. A theme that itself contains a comma is split into two.
+            Theme1 = string.Empty;
+            Theme2 = string.Empty;
+            Theme3 = string.Empty;
+            Theme4 = string.Empty;
             if (!string.IsNullOrEmpty(Themes2))
             {
                 string[] items = Themes2.Split(',');
                 if (items != null && items.Length > 0)
                 {
-                    // Slots beyond the number of parts keep their old values and are not cleared.
+                    // Slots beyond the number of parts stay empty.
                     // More than four parts are ignored.
                     if (items.Length > 0)
                         Theme1 = items[0].Trim();
