@@ -11,7 +11,7 @@ namespace ZaltaZo
     {
         /// <summary>
         /// Created once in the constructor and never replaced; stays null if construction throws,
-        /// so OnAppearing then fails on _vm.Params.
+        /// and OnAppearing then sends no read notice.
         /// </summary>
         private GroupDialog2InvitationViewModel _vm;
 
@@ -43,6 +43,9 @@ namespace ZaltaZo
             // Reapplied on every appearance because another page may have switched the theme.
             AppShellRoutes.SetGroupDialog2Theme();
             
+            if (_vm?.Params?.Group == null)
+                return;
+
             await _vm.Params.SendInvitationRead(_vm.Params.Group.KeyMembers);
         }
     }
