@@ -92,7 +92,7 @@ namespace ZaltaZo
             // Runs on every appearance, but the flag lets the handlers attach only once, so
             // returning to the page does not fire each event twice. _vm is null here if the
             // constructor failed.
-            if (!_isInitEvents && _vm != null)
+            if (!_isInitEvents && _vm != null && _vm.Messages != null)
             {
                 _vm.Messages.MessageAdded += Messages_MessageAdded;
                 _vm.TabChangedEvent += _vm_TabChangedEvent;
