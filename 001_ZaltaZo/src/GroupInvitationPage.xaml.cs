@@ -32,7 +32,8 @@ namespace ZaltaZo
             // Reapplied on every appearance because another page may have switched the theme in
             // between.
             AppShellRoutes.SetGroupTheme();
-            await _vm.Params.SendInvitationRead(_vm.Params.Group.KeyMembers);
+            if (_vm.Params?.Group != null)
+                await _vm.Params.SendInvitationRead(_vm.Params.Group.KeyMembers);
         }
     }
 }
