@@ -1388,38 +1388,42 @@ namespace ZaltaZo
                     // same message and operation run once per flush. An Init entry loads the first
                     // page and only then subscribes to the MessagingCenter events. Events raised
                     // before that point are therefore not received.
-                    foreach (KeyValuePair<(string, MessageTypeOperation), string> keyOp in _listToUpdate)
+                    do
                     {
-                        switch (keyOp.Key.Item2)
+                        foreach (KeyValuePair<(string, MessageTypeOperation), string> keyOp in _listToUpdate.ToList())
                         {
-                            case MessageTypeOperation.Init:
-                                LoadDataInit();
-                                OperationInit();
-                                SubcribedEvents();
+                            _listToUpdate.Remove(keyOp.Key);
+                            switch (keyOp.Key.Item2)
+                            {
+                                case MessageTypeOperation.Init:
+                                    LoadDataInit();
+                                    OperationInit();
+                                    SubcribedEvents();
 
-                                break;
+                                    break;
 
-                            case MessageTypeOperation.Add:
-                                await InsertMessage(keyOp.Key.Item1, false);
-                                break;
+                                case MessageTypeOperation.Add:
+                                    await InsertMessage(keyOp.Key.Item1, false);
+                                    break;
 
-                            case MessageTypeOperation.AddNow:
-                                await InsertMessage(keyOp.Key.Item1, true);
-                                break;
+                                case MessageTypeOperation.AddNow:
+                                    await InsertMessage(keyOp.Key.Item1, true);
+                                    break;
 
-                            case MessageTypeOperation.Update:
-                                UpdateMessageInterface(keyOp.Key.Item1);
-                                break;
+                                case MessageTypeOperation.Update:
+                                    UpdateMessageInterface(keyOp.Key.Item1);
+                                    break;
 
-                            case MessageTypeOperation.ClearChat:
-                                ClearChatUpdateLoad();
-                                break;
+                                case MessageTypeOperation.ClearChat:
+                                    ClearChatUpdateLoad();
+                                    break;
 
-                            case MessageTypeOperation.Delete:
-                                DeleteMessageObj(keyOp.Key.Item1);
-                                break;
+                                case MessageTypeOperation.Delete:
+                                    DeleteMessageObj(keyOp.Key.Item1);
+                                    break;
+                            }
                         }
-                    }
+                    } while (_listToUpdate.Count > 0);
                     // The queue is emptied only after every entry has run. If an entry throws, the
                     // catch below still leaves the remaining entries queued for the next flush.
                     _listToUpdate.Clear();
