@@ -117,13 +117,13 @@ namespace ZaltaZo
 
         public override void UnsubcribedEvents()
         {
-            Messages.UnsubcribedEvents();
-            GroupInfo.UnsubcribedEvents();
+            Messages?.UnsubcribedEvents();
+            GroupInfo?.UnsubcribedEvents();
             if (MembersGroup != null)
                 MembersGroup.UnsubcribedEvents();
             if (MembersSubscription != null)
                 MembersSubscription.UnsubcribedEvents();
-            Folders.UnsubcribedEvents();
+            Folders?.UnsubcribedEvents();
 
             // Unsubscribes "GMChangeAdmin", although this constructor never subscribes to it.
             MessagingCenter.Unsubscribe<object, (string objDb, string objId, string op)>(this, "GMChangeAdmin");
