@@ -107,8 +107,8 @@ namespace ZaltaZo
 
         /// <summary>
         /// Returns the response with an empty string on success. On failure it returns null with
-        /// "4" when no token could be obtained, "2" on a server error, or the bad request body with
-        /// quotes stripped.
+        /// "4" when no token could be obtained, "2" on a server error or any other unexpected
+        /// status, or the bad request body with quotes stripped.
         /// </summary>
         public async Task<(HttpResponseMessage, string)> PostAsyncSimple(Object postData, string uri, bool isAnonymous)
         {
@@ -152,7 +152,7 @@ namespace ZaltaZo
                     }
                     else if (response.StatusCode == HttpStatusCode.BadRequest)
                         isBadRequest = true;
-                    else if (response.StatusCode == HttpStatusCode.InternalServerError)
+                    else
                         return (null, "2");
 
 
