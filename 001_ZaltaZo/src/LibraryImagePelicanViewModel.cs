@@ -75,11 +75,11 @@ namespace ZaltaZo
       }
       private async Task SaveImage()
       {
+         // IsBusy blocks a second save while the first one is still running.
+         if (IsBusy)
+            return ;
          try
          {
-            // IsBusy blocks a second save while the first one is still running.
-            if (IsBusy)
-               return ;
             string error = IsValid();
             if (!string.IsNullOrEmpty(error))
             {
@@ -109,12 +109,16 @@ namespace ZaltaZo
                string uploadingDir = Path.Combine(LibraryViewModel.DirectoryImages(), IdInterl.ToString() + fileExtension);
                ImagePelican imageNew = new ImagePelican() { Key = IdInterl.ToString(), Theme = this.ImagePelican.Theme, Name = string.Empty, IsLocal = true, DateDownload = System.DateTime.Now };
                (string image, bool success) imres = await GroupNewViewModel.CopyImage(this.ImagePelican.PhotoGroupLocal, uploadingDir);
-               // If the copy fails, no record is inserted, but the Add message is still sent with
-               // the new key.
+               // If the copy fails, no record is inserted, an error is shown and the page stays open.
                if (imres.success)
                {
                   imageNew.PhotoGroup = imres.image;
                   _dataService.Insert<ImagePelican>(imageNew);
+               }
+               else
+               {
+                  DialogService.MessageSimple(this.Title, string.Format(AppResources.ErrorMessage, "117"));
+                  return ;
                }
                await Shell.Current.GoToAsync("..");
                MessagingCenter.Send(this, SEND_IMAGEPELICAN, (imageNew.Key, GroupTypeOperation.Add));
