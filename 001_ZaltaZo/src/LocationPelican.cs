@@ -214,9 +214,8 @@ namespace ZaltaZo
 
         public string GetLocation()
         {
-            // Place and address are not escaped, so a ';' in either of them moves every later
-            // field along.
-            return _place + ";" + _address + ";" + ProcessPositon(Latitude) + ";" + ProcessPositon(Longitude) + ";" + Distance.ToString();
+            // A ';' in place or address is written as ',' so that the later fields keep their positions.
+            return _place.Replace(';', ',') + ";" + _address.Replace(';', ',') + ";" + ProcessPositon(Latitude) + ";" + ProcessPositon(Longitude) + ";" + Distance.ToString();
         }
 
         public static (string place, string address) GetBodyMessage(string addressMap)
