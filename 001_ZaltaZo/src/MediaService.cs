@@ -163,6 +163,7 @@ namespace ZaltaZo
                     // disposes it.
                     var adjustedBitmap = AdjustOrientation(bitmap, rotationOrientation);
 
+                    using (adjustedBitmap == bitmap ? null : adjustedBitmap)
                     using (var image = SKImage.FromBitmap(adjustedBitmap))
                     {
                         var encodedImage = image.Encode(SKEncodedImageFormat.Jpeg, quality);
