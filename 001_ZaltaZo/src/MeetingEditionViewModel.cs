@@ -71,14 +71,16 @@ namespace ZaltaZo
         }
 
         /// <summary>
-        /// If no meeting exists for keyGroup the constructor returns before Init, leaving Params
-        /// null; any member that dereferences Params would then throw.
+        /// If no meeting exists for keyGroup the constructor returns before Init, leaving an empty
+        /// Params with no meeting and marked as already loaded.
         /// </summary>
         public MeetingEditionViewModel(string keyGroup, bool isReadOnly)
         {
             var mt = _dataService.DataServiceGroups.GetMeeting(keyGroup);
             if (mt is null)
             {
+                Params = new MeetingParams();
+                Params.IsFirstTime = false;
                 return;
             }
             _typeGroup = mt.TypeGroup;
@@ -166,16 +168,15 @@ namespace ZaltaZo
                    }
 
                     Params.Meeting.IsPublic = false;
-                    // These lines read SubscriptionParent without a null check, so a missing
-                    // navigation parameter throws here even though the title branch above handles
-                    // null.
-                    Params.Meeting.NeedAcceptance = Params.SubscriptionParent.NeedAcceptance;
+                    // When the navigation parameter is missing, these options are false and no
+                    // admin profile is looked up.
+                    Params.Meeting.NeedAcceptance = Params.SubscriptionParent?.NeedAcceptance == true;
                     Params.Meeting.MembershipListIsPrivate = true;
-                    Params.Meeting.OnlyAdminCanWrite = Params.SubscriptionParent.OnlyAdminCanWrite;
+                    Params.Meeting.OnlyAdminCanWrite = Params.SubscriptionParent?.OnlyAdminCanWrite == true;
 
                     // The selected profile is replaced by the parent's admin profile when that
                     // admin is not already the selected user.
-                    var up = _dataService.GetAdminUserProfile(Params.SubscriptionParent.KeyMembers);
+                    var up = Params.SubscriptionParent == null ? null : _dataService.GetAdminUserProfile(Params.SubscriptionParent.KeyMembers);
                     if (up != null && up.Key != Params.UserProfileSelected.Key)
                     {
                         Params.UserProfileSelected.CopyData(up);
