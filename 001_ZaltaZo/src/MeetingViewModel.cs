@@ -170,11 +170,11 @@ namespace ZaltaZo
         /// </summary>
         public override void UnsubcribedEvents()
         {
-            Messages.UnsubcribedEvents();
-            MeetingInfo.UnsubcribedEvents();
+            Messages?.UnsubcribedEvents();
+            MeetingInfo?.UnsubcribedEvents();
             if (MembersGroup != null) MembersGroup.UnsubcribedEvents();
             if (MembersSubscription != null) MembersSubscription.UnsubcribedEvents();
-            Folders.UnsubcribedEvents();
+            Folders?.UnsubcribedEvents();
             // The unsubscribe key and tuple type must match the subscription exactly or it is left
             // in place.
             MessagingCenter.Unsubscribe<object, (string IdTypeGroup, string KeyGroup, string KeyMessage)>(this, "GMChangeAdmin");
