@@ -38,9 +38,12 @@ namespace ZaltaZo
                 {
                     StopUpdate = false;
                     UpdateLoad();
-                    if (_firstTime && Device.RuntimePlatform == Device.iOS)
+                    if (_firstTime)
                     {
-                        Task.Delay(200).Wait();
+                        if (Device.RuntimePlatform == Device.iOS)
+                        {
+                            Task.Delay(200).Wait();
+                        }
                         _firstTime = false;
                     }
                 }
