@@ -362,7 +362,7 @@ namespace ZaltaZo
                 {
                     foreach (GroupMember member in Members)
                     {
-                        if (member.Member.KeyUser != _dataService.CurrentUser.KeyUser)
+                        if (member.Member != null && member.Member.KeyUser != _dataService.CurrentUser.KeyUser)
                         {
                             dictProfiles.TryGetValue(member.Member.KeyUser, out List<UserProfileUser> profilesMember);
                             if (profilesMember != null && profilesMember.Count > i)
@@ -374,7 +374,7 @@ namespace ZaltaZo
                                     Boolean allMembersContainsProfile = true;
                                     foreach (GroupMember m2 in Members)
                                     {
-                                        if (m2.Member.KeyUser != _dataService.CurrentUser.KeyUser && m2.Member.KeyUser != member.Member.KeyUser)
+                                        if (m2.Member != null && m2.Member.KeyUser != _dataService.CurrentUser.KeyUser && m2.Member.KeyUser != member.Member.KeyUser)
                                         {
                                             dictProfiles.TryGetValue(m2.Member.KeyUser, out List<UserProfileUser> profilesM2);
                                             if (profilesM2 != null)
@@ -416,7 +416,7 @@ namespace ZaltaZo
                 // Assign profile to current user in members
                 foreach (GroupMember member in Members)
                 {
-                    if (member.Member.KeyUser == UserProfileSelected.KeyUser && member.Member.IdProfile != UserProfileSelected.IdProfile)
+                    if (member.Member != null && member.Member.KeyUser == UserProfileSelected.KeyUser && member.Member.IdProfile != UserProfileSelected.IdProfile)
                     {
                         member.Member.Key = string.Empty;
                         member.Member.CopyData(UserProfileSelected);
@@ -492,13 +492,13 @@ namespace ZaltaZo
                 UserProfileSelected.Key = string.Empty;
                 UserProfileSelected.CopyData(user);
             }
-            // This assumes Members[1] and Members[2] have Member loaded. SetMembers fills them.
-            if (Members.Count > 1 && Members[1].Member.KeyUser == profileNew.KeyUser)
+            // Members[1] and Members[2] are skipped when their Member is not loaded. SetMembers fills them.
+            if (Members.Count > 1 && Members[1].Member != null && Members[1].Member.KeyUser == profileNew.KeyUser)
             {
                 Members[1].Member.Key = string.Empty;
                 Members[1].Member.CopyData(user);
             }
-            if (Members.Count > 2 && Members[2].Member.KeyUser == profileNew.KeyUser)
+            if (Members.Count > 2 && Members[2].Member != null && Members[2].Member.KeyUser == profileNew.KeyUser)
             {
                 Members[2].Member.Key = string.Empty;
                 Members[2].Member.CopyData(user);
