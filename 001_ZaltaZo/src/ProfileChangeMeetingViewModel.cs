@@ -135,8 +135,8 @@ namespace ZaltaZo
                 StateAccepted = ((int)StateGroupTypeEnum.Rejected).ToString();
             }
             // Nothing is saved when the chosen state equals the stored one, including when no flag
-            // is set and the stored state is empty.
-            if (StateAccepted != groupMember.StateAccepted)
+            // is set and the stored state is empty, unless IsReject2 is chosen.
+            if (StateAccepted != groupMember.StateAccepted || IsReject2)
             {
                 // An admin cannot pick the IsReject2 answer; the state is left unchanged and the
                 // message is returned.
