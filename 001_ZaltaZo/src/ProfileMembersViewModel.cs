@@ -186,6 +186,8 @@ namespace ZaltaZo
         {
             if (IsBusy) return;
 
+            IsBusy = true;
+
             try
             {
                 var listToAdd = new List<UserProfile>();
