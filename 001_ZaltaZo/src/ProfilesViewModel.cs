@@ -265,10 +265,9 @@ namespace ZaltaZo
 
         private void OperationProfileObjUpdateLoad((string, ProfileTypeOperation) profileNew)
         {
-            // Deletes and refreshes are skipped while IsRefreshing is true. Since UpdateLoad sets
-            // that flag before calling here, queued changes reach this branch only when the flag
-            // reads false.
-            if (profileNew.Item2 == ProfileTypeOperation.Delete && Profiles != null && !IsRefreshing)
+            // Called from UpdateLoad while IsRefreshing is true, so queued changes are applied
+            // regardless of that flag.
+            if (profileNew.Item2 == ProfileTypeOperation.Delete && Profiles != null)
             {
                 // A delete for an unknown key gives null, which Remove ignores.
                 var first = Profiles.Where(x => x.Key == profileNew.Item1).FirstOrDefault();
@@ -285,7 +284,7 @@ namespace ZaltaZo
             else
             {
                 var profileObj = _dataService.DataServiceUserProfile.GetUserProfile(profileNew.Item1);
-                if (profileObj != null && Profiles != null && !IsRefreshing)
+                if (profileObj != null && Profiles != null)
                 {
                     // Profiles of other users (contacts) use the same message key and are filtered
                     // out here.
