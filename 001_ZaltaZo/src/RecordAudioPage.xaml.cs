@@ -34,6 +34,9 @@ namespace ZaltaZo
         {
             base.OnAppearing();
 
+            _vm.AudioReadyEvent -= _vm_AudioReadyEvent;
+            _vm.AudioReadyEvent += _vm_AudioReadyEvent;
+
             // Recording starts every time the page appears.
             _vm.ButtonActionCommand.Execute(null);
         }
