@@ -75,6 +75,7 @@ namespace ZaltaZo
 
         AudioRecorderService _recorder;
         bool _isTimerRunning = false;
+        int _timerGeneration = 0;
         GroupMessagesViewModel _parentMessages;
         FolderEditionViewModel _parentFolders;
         string _fileAudio = string.Empty;
@@ -260,10 +261,13 @@ namespace ZaltaZo
             string secondText = "00";
             string minuteText = "00";
             _isTimerRunning = true;
+            int generation = ++_timerGeneration;
             // The tick interval is one second, so each call adds one second to the displayed time,
             // e.g. the 7th tick shows "00:07".
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 seconds++;
 
                 if (seconds.ToString().Length == 1)
