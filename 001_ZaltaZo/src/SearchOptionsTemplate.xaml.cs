@@ -20,7 +20,7 @@ namespace ZaltaZo
             // keeps its earlier value.
             if (BindingContext != null)
             {
-                if (BindingContext.GetType().Name == "IGroupSelectFilterViewModel")
+                if (BindingContext is IGroupSelectFilterViewModel)
                 {
                     _vm = (IGroupSelectFilterViewModel)BindingContext;
                     // Each picker gets its own context, so it binds to its profile instead of
