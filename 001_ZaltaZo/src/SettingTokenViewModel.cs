@@ -71,6 +71,7 @@ namespace ZaltaZo
         /// </summary>
         private async void NewToken(DataREST obj)
         {
+            UnsubcribedEvents();
             IsBusy = false;
             Token = "Token: " + _dataService.CurrentUser.Token;
             await Shell.Current.GoToAsync("..");
@@ -78,6 +79,7 @@ namespace ZaltaZo
 
         private async Task ExitForm()
         {
+            UnsubcribedEvents();
             await Shell.Current.GoToAsync("..");
         }
 
