@@ -45,6 +45,11 @@ namespace ZaltaZo
 
             if (sltBindable != null)
             {
+                foreach (TaskObjSubTask subTask in sltBindable._subTasks)
+                {
+                    subTask.IsReadOnly = (bool) newValue;
+                }
+
                 if ((bool) newValue)
                 {
                     sltBindable.SetReadOnly();
@@ -112,6 +117,15 @@ namespace ZaltaZo
                 {
                     subTask.TypeInterface = newTypeInterface;
                 }
+
+                // Existing checklist views need the checked command as well.
+                foreach (View v in sltBindable.gridSubtasks.Children)
+                {
+                    if (newTypeInterface == 2 && v is SubTaskTemplate subTaskTemplate)
+                    {
+                        subTaskTemplate.CheckedChangedCommand = sltBindable._checkedCommand;
+                    }
+                }
             }
         }
 
@@ -148,9 +162,9 @@ namespace ZaltaZo
         {
             SubTasksListTemplate sltBindable = bindable as SubTasksListTemplate;
 
-            if (sltBindable != null && sltBindable.GetJsonSubTasks() != newValue.ToString())
+            if (sltBindable != null && sltBindable.GetJsonSubTasks() != newValue?.ToString())
             {
-                sltBindable.LoadSubTask(newValue.ToString());
+                sltBindable.LoadSubTask(newValue?.ToString());
             }
         }
         #endregion
@@ -336,7 +350,7 @@ namespace ZaltaZo
                 gridSubtasks.Children.RemoveAt(subTaskIndex + 2);
                 gridSubtasks.RowDefinitions.RemoveAt(subTaskIndex + 1);
 
-                int child_Index_SubTaskTemplate = 2;
+                int child_Index_SubTaskTemplate = 1;
 
                 // After a removal, the remaining subtask views get consecutive rows again, and
                 // every other child is pinned to the last row.
@@ -355,6 +369,8 @@ namespace ZaltaZo
                         Grid.SetRow(gridSubtasks.Children[child_Index], gridSubtasks.Children.Count - 1);
                     }
                 }
+
+                Grid.SetRow(labelNew, gridSubtasks.RowDefinitions.Count - 1);
 
                 // Marcar mudanças
                 HasChanges = true;

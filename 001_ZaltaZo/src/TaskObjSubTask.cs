@@ -49,8 +49,20 @@ namespace ZaltaZo
         }
 
 
+        private bool _isReadOnly;
+
         [JsonIgnore]
-        public bool IsReadOnly { get; set; }
+        public bool IsReadOnly
+        {
+            get
+            {
+                return _isReadOnly;
+            }
+            set
+            {
+                SetPropertyInterface(ref _isReadOnly, value);
+            }
+        }
         [JsonIgnore]
         public Command<TaskObjSubTask> DeleteSubTaskCommand { get; set; }
     }
