@@ -11,7 +11,7 @@ namespace ZaltaZo
     {
         /// <summary>
         /// Created once in the constructor; if the constructor throws before this is set,
-        /// OnAppearing will hit a null view model.
+        /// OnAppearing skips sending the invitation read notice.
         /// </summary>
         GroupInvitationViewModel _vm;
 
@@ -41,6 +41,9 @@ namespace ZaltaZo
             base.OnAppearing();
 
             AppShellRoutes.SetChannelTheme();
+
+            if (_vm == null)
+                return;
 
             // Runs every time the page appears, so returning to the page marks the invitation read
             // again.
