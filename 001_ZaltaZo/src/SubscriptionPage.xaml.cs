@@ -127,9 +127,11 @@ namespace ZaltaZo
             {
                 this._vm.Messages.MessageAdded += Messages_MessageAdded;
                 _vm.TabChangedEvent += _vm_TabChangedEvent;
-                _vm.GroupInfo.Params.TabChangedEvent += GroupInfo_TabChangedEvent;
                 if (this._vm.GroupInfo.Params != null)
+                {
+                    _vm.GroupInfo.Params.TabChangedEvent += GroupInfo_TabChangedEvent;
                     _vm.GroupInfo.Params.NameGroupChangedEvent += Params_NameGroupChangedEvent;
+                }
                 _isInitEvents = true;
             }
             // Scrolls the board to its last item whenever the page appears with the board tab
@@ -146,9 +148,11 @@ namespace ZaltaZo
             {
                 this._vm.Messages.MessageAdded -= Messages_MessageAdded;
                 _vm.TabChangedEvent -= _vm_TabChangedEvent;
-                _vm.GroupInfo.Params.TabChangedEvent -= GroupInfo_TabChangedEvent;
                 if (this._vm.GroupInfo.Params != null)
+                {
+                    _vm.GroupInfo.Params.TabChangedEvent -= GroupInfo_TabChangedEvent;
                     _vm.GroupInfo.Params.NameGroupChangedEvent -= Params_NameGroupChangedEvent;
+                }
             }
         }
 
