@@ -353,6 +353,8 @@ namespace ZaltaZo
                 return;
             }
 
+            var disconnected = false;
+
             try
             {
                 var actions = new List<string> { AppResources.BackupComplete, AppResources.BackupDataOnly };
@@ -375,6 +377,7 @@ namespace ZaltaZo
                 // The chat service and database are closed before the database file is copied, so
                 // the copy is not taken while the file is open. They are reconnected in the same
                 // order.
+                disconnected = true;
                 await AppShellViewModel.GlobalServiceInstance.Disconnect();
                 AppShellViewModel.DatabaseInstance.DisconnectDB();
                 var pathToDB = DataService.GetDBPath();
@@ -387,17 +390,25 @@ namespace ZaltaZo
                     BackupInstallationComplete(pathToDB, dirSync, dirEnd);
                 }
 
-                // Reconnection happens only on the success path. If the copy or zip throws,
-                // finally clears the flags but the database stays disconnected.
+                // Reconnection happens here on the success path. If the copy or zip throws,
+                // the catch block reconnects instead.
                 AppShellViewModel.DatabaseInstance.ConnectDB();
                 AppShellViewModel.IsBackup = false;
                 await AppShellViewModel.GlobalServiceInstance.Connect();
+                disconnected = false;
                 IsBusy = false;
 
                 DialogService.MessageSimple(Title, AppResources.SyncInformationBackup);
             }
             catch (Exception ex)
             {
+                if (disconnected)
+                {
+                    AppShellViewModel.DatabaseInstance.ConnectDB();
+                    AppShellViewModel.IsBackup = false;
+                    await AppShellViewModel.GlobalServiceInstance.Connect();
+                }
+
                 DialogService.MessageSimple(Title, ex.Message);
             }
             finally
@@ -449,6 +460,7 @@ namespace ZaltaZo
         }
         public static async System.Threading.Tasks.Task<bool> RestoreBackup()
         {
+            var disconnected = false;
             try
             {
                 var result = await Xamarin.Essentials.FilePicker.PickAsync();
@@ -461,7 +473,7 @@ namespace ZaltaZo
                     {
                         AppShellViewModel.IsBackup = true;
                         var directorySource = GroupNewViewModel.DirectoryImages();
-                        if (System.IO.Directory.Exists(directorySource))
+                        if (result.FileName.Substring(result.FileName.Length - 4) == ".zip" && System.IO.Directory.Exists(directorySource))
                         {
                             // The images folder is emptied before extraction so the backup's
                             // contents replace it instead of merging with it.
@@ -473,6 +485,7 @@ namespace ZaltaZo
                         if (result.FileName.Substring(result.FileName.Length - 4) == ".zip")
                         {
                             System.IO.Compression.ZipFile.ExtractToDirectory(result.FullPath, directorySource);
+                            disconnected = true;
                             await AppShellViewModel.GlobalServiceInstance.Disconnect();
                             AppShellViewModel.DatabaseInstance.DisconnectDB();
                             var pathEnd = DataService.GetDBPath();
@@ -484,11 +497,15 @@ namespace ZaltaZo
                         }
                         else
                         {
+                            disconnected = true;
+                            await AppShellViewModel.GlobalServiceInstance.Disconnect();
+                            AppShellViewModel.DatabaseInstance.DisconnectDB();
                             var pathEnd = DataService.GetDBPath();
                             System.IO.File.Copy(result.FullPath, pathEnd, true);
                         }
                         AppShellViewModel.DatabaseInstance.ConnectDB();
                         AppShellViewModel.IsBackup = false;
+                        disconnected = false;
                         // The device is registered again after a restore, using null as in
                         // SendSupport.
                         await AppShellViewModel.ServicesRESTInstance.RegisterPhoneAsync(null);
@@ -500,6 +517,12 @@ namespace ZaltaZo
             }
             catch (Exception)
             {
+                if (disconnected)
+                {
+                    AppShellViewModel.DatabaseInstance.ConnectDB();
+                    AppShellViewModel.IsBackup = false;
+                    await AppShellViewModel.GlobalServiceInstance.Connect();
+                }
                 return false;
             }
             finally
