@@ -68,6 +68,7 @@ namespace ZaltaZo
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            if (_vm == null) return;
             // Reapplied on every appearance because another page may have changed the shared
             // theme.
             AppShellRoutes.SetTaskTheme(_vm.Params.TaskObj.TypeWF);
