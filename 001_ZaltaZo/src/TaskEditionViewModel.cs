@@ -328,7 +328,7 @@ namespace ZaltaZo
                     Params.TaskObj.AssignPhotoGroupLocal(false);
                 }
                 Params.ImageGroup = Params.TaskObj.PhotoGroupLocal;
-                InitTypeTask2(Params.TaskObj, true);
+                InitTypeTask2(Params.TaskObj, !string.IsNullOrEmpty(Params.TaskObj.KeyGroup));
                 LoadHistory();
                 Params.SetExit();
                 // statePending forces the pending state for display and for the next save; an item
@@ -796,11 +796,10 @@ namespace ZaltaZo
                 TaskObj taskObjNew = new TaskObj();
                 taskObjNew.Name = text;
                 taskObjNew.AssignedTo = ds.CurrentUser.KeyUser;
-                // The state is computed before TypeWF is set, so GetNextStep sees the default type
-                // of a new TaskObj.
+                // The state is computed after TypeWF is set, so GetNextStep sees the requested type.
+                taskObjNew.TypeWF = typeWFEnum;
                 taskObjNew.StateTaskObj = TaskWF.GetNextStep(ds, taskObjNew, false, false);
                 taskObjNew.StateTaskObjText = StateTaskObjEnum.GetText(taskObjNew.StateTaskObj);
-                taskObjNew.TypeWF = typeWFEnum;
                 taskObjNew.IdTypeGroup = "3";
 
                 taskObjNew.TopicPersonalIds = idTopic;
