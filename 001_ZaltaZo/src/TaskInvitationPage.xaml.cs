@@ -10,8 +10,8 @@ namespace ZaltaZo
     public partial class TaskInvitationPage : ContentPage
     {
         /// <summary>
-        /// Created in the constructor and read again in OnAppearing, so OnAppearing relies on
-        /// construction having got at least this far without throwing.
+        /// Created in the constructor and read again in OnAppearing, which skips its work
+        /// when construction did not get this far without throwing.
         /// </summary>
         private TaskInvitationViewModel _vm;
 
@@ -43,6 +43,8 @@ namespace ZaltaZo
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            if (_vm?.Params?.TaskObj == null)
+                return;
             AppShellRoutes.SetTaskTheme(_vm.Params.TaskObj.TypeWF);
             // Runs on every appearance, so the read notice may be sent more than once.
             await _vm.Params.SendInvitationRead(_vm.Params.TaskObj.KeyMembers);
