@@ -88,9 +88,9 @@ namespace ZaltaZo
                 SubcribedEvents();
 
                 // The badge shows at most 99.
-                if (_listInit.Count < 100)
+                if (_listInit == null || _listInit.Count < 100)
                 {
-                    CountTasks = _listInit.Count;
+                    CountTasks = _listInit?.Count ?? 0;
                 }
                 else
                 {
@@ -446,7 +446,7 @@ namespace ZaltaZo
 
                 if (changeTask)
                 {
-                    SetInterfaceAcceptPending(_dataService, grUpdate);
+                    SetInterfaceAcceptPending(_dataService, grLocal);
                 }
 
                 return true;
