@@ -504,6 +504,10 @@ namespace ZaltaZo
                     {
                         // Es nuevo se tiene que añadir
                         var topicNew = _dataService.DataServiceTopics.GetTopic(s);
+                        if (topicNew == null)
+                        {
+                            continue;
+                        }
                         topicNew.Elements = AllViewModel.Elements(_dataService, _stateGroup, s);
                         if (topicNew.Elements.Count > 0)
                         {
