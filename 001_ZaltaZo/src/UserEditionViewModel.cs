@@ -362,7 +362,8 @@ namespace ZaltaZo
                         await Shell.Current.GoToAsync("..");
                     }
                 }
-                await Shell.Current.GoToAsync("..");
+                else
+                    await Shell.Current.GoToAsync("..");
             }
             catch (Exception)
             { }
