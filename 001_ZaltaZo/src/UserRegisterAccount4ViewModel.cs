@@ -15,6 +15,7 @@ namespace ZaltaZo
         private readonly Command _nextCommand;
         private User _userInit;
         private bool _isNextVisible;
+        private Timer _timer;
 
         private string _textWaiting = string.Empty;
 
@@ -36,9 +37,9 @@ namespace ZaltaZo
                 TimeSpan startTimeSpan = TimeSpan.FromSeconds(5);
                 TimeSpan periodTimeSpan = TimeSpan.FromMinutes(5);
 
-                // First check after 5 seconds, then one every 5 minutes. The timer is kept only in
-                // a local variable and nothing here stops it.
-                var timer = new Timer(async e =>
+                // First check after 5 seconds, then one every 5 minutes. The timer is kept in a
+                // field and stopped once approval is seen or the next step is taken.
+                _timer = new Timer(async e =>
                 {
                     await RequiredAuthorization();
                 }, null, startTimeSpan, periodTimeSpan);
@@ -84,6 +85,7 @@ namespace ZaltaZo
             try
             {
                 // Stores step 3 so that a restart resumes at the profile page.
+                _timer?.Dispose();
                 _userInit.IsLoginStep = 3;
                 _dataService.UpdateUser(_userInit);
                 await Shell.Current.GoToAsync($"//LoginProfiles2");
@@ -117,6 +119,7 @@ namespace ZaltaZo
 
                 if (res)
                 {
+                    _timer?.Dispose();
                     TextWaiting = AppResources.UserAuthorizacionYes;
                     IsNextVisible = true;
                     return;
