@@ -115,6 +115,7 @@ namespace ZaltaZo
 
         private async Task LoginUser()
         {
+            bool ownsBusy = false;
             try
             {
                 // Services are fetched lazily, and only when both are missing; if just one is
@@ -134,12 +135,13 @@ namespace ZaltaZo
                     return;
                 }
 
-                // Blocks a second tap while a request is still running; the finally block always
-                // clears the flag.
+                // Blocks a second tap while a request is still running; only the call that set the
+                // flag clears it in the finally block.
                 if (IsBusy)
                     return;
 
                 IsBusy = true;
+                ownsBusy = true;
 
                 var (Msg, user) = await _dataRest.LoginUserAsync(Identifier , 
                                                                  ActiveCrypt.EncryptData(Password.Trim() , CryptKey), 
@@ -180,12 +182,14 @@ namespace ZaltaZo
             }                
             finally
             {
-                IsBusy = false;
+                if (ownsBusy)
+                    IsBusy = false;
             }            
         }
 
         private async Task ResetPassword()
         {
+            bool ownsBusy = false;
             try
             {
                 if (_dataRest == null && _dataService == null)
@@ -206,6 +210,7 @@ namespace ZaltaZo
                     return;
 
                 IsBusy = true;
+                ownsBusy = true;
                 // Sending the identifier with an empty e-mail asks for a password reset;
                 // SendUserMailAsync does the opposite to get the user name.
                 string Msg = await _dataRest.SendUserDataAsync(Identifier, string.Empty);
@@ -230,7 +235,8 @@ namespace ZaltaZo
             }            
             finally
             {
-                IsBusy = false;
+                if (ownsBusy)
+                    IsBusy = false;
             }            
         }
 
@@ -257,6 +263,7 @@ namespace ZaltaZo
         /// </summary>
         public async Task SendUserMailAsync(string email)
         {
+            bool ownsBusy = false;
             try
             {
                 if (_dataRest == null && _dataService == null)
@@ -277,6 +284,7 @@ namespace ZaltaZo
                     return;
 
                 IsBusy = true;
+                ownsBusy = true;
                 string Msg = await _dataRest.SendUserDataAsync(string.Empty, email);
                 if (string.IsNullOrEmpty(Msg))
                 {
@@ -296,7 +304,8 @@ namespace ZaltaZo
             }            
             finally
             {
-                IsBusy = false;
+                if (ownsBusy)
+                    IsBusy = false;
             }            
         }
     }
