@@ -29,7 +29,7 @@ namespace ZaltaZo
 
             if (control != null)
             {
-                control.labelTitleField.Text = newValue.ToString() + ":";
+                control.labelTitleField.Text = newValue?.ToString() + ":";
             }
         }
 
