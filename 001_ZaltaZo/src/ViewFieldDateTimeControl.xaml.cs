@@ -32,7 +32,7 @@ namespace ZaltaZo
             if (control != null)
             {
                 // field title
-                control.labelTitleField.Text = newValue.ToString() + ":";
+                control.labelTitleField.Text = newValue?.ToString() + ":";
             }
         }
 
