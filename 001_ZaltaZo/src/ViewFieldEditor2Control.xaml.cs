@@ -36,8 +36,8 @@ namespace ZaltaZo
             ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
             if (cardBar != null)
             {
-                cardBar.entryField.Text = newValue.ToString();
-                cardBar.labelEntryField.Text = newValue.ToString();
+                cardBar.entryField.Text = newValue?.ToString();
+                cardBar.labelEntryField.Text = newValue?.ToString();
 			}
         }
 
@@ -92,7 +92,7 @@ namespace ZaltaZo
             ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
             if (cardBar != null)
             {
-                cardBar.entryField.Placeholder = newValue.ToString();
+                cardBar.entryField.Placeholder = newValue?.ToString();
             }
         }
 
