@@ -57,8 +57,8 @@ namespace ZaltaZo
         {
             if (bindable is ViewFieldEditorControl ctrl)
             {
-                ctrl.entryField.Text = newValue.ToString();
-                ctrl.labelEntryField.Text = newValue.ToString();
+                ctrl.entryField.Text = newValue?.ToString();
+                ctrl.labelEntryField.Text = newValue?.ToString();
             }
         }
 
@@ -227,7 +227,7 @@ namespace ZaltaZo
                 }
                 else
                 {
-                    ctrl.entryField.IsReadOnly = true;
+                    ctrl.entryField.IsVisible = true;
                     ctrl.entryField.Placeholder = ctrl.Placeholder;
                     ctrl.labelEntryField.IsVisible = false;
                 }
