@@ -202,7 +202,7 @@ namespace ZaltaZo
         {
             if (bindable is ViewFieldEntryControl view)
             {
-                view.entryField.Placeholder = newValue.ToString();
+                view.entryField.Placeholder = newValue?.ToString();
             }
         }
 
