@@ -31,7 +31,7 @@ namespace ZaltaZo
 
             if (control != null)
             {
-                if (string.IsNullOrEmpty(newValue.ToString()))
+                if (string.IsNullOrEmpty(newValue?.ToString()))
                 {
                     control.labelTitleField.Text = string.Empty;
                     control.labelTitleField.Margin = new Thickness(10, 0, 0, 0);
@@ -158,7 +158,7 @@ namespace ZaltaZo
 
             if (control != null)
             {
-                control.entryField.Placeholder = newValue.ToString();
+                control.entryField.Placeholder = newValue?.ToString();
             }
         }
 
