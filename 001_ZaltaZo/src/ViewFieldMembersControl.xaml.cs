@@ -60,7 +60,7 @@ namespace ZaltaZo
         {
             var control = bindable as ViewFieldMembersControl;
             if (control != null)
-                control.entryField.Text = newValue.ToString();
+                control.entryField.Text = newValue?.ToString();
 
         }
 
@@ -87,7 +87,7 @@ namespace ZaltaZo
         {
             var control = bindable as ViewFieldMembersControl;
             if (control != null)
-                control.avatar1.Source = newValue.ToString();
+                control.avatar1.Source = newValue?.ToString();
 
         }
 
@@ -110,7 +110,7 @@ namespace ZaltaZo
         {
             var control = bindable as ViewFieldMembersControl;
             if (control != null)
-                control.avatar2.Source = newValue.ToString();
+                control.avatar2.Source = newValue?.ToString();
 
         }
 
@@ -133,7 +133,7 @@ namespace ZaltaZo
         {
             var control = bindable as ViewFieldMembersControl;
             if (control != null)
-                control.avatar3.Source = newValue.ToString();
+                control.avatar3.Source = newValue?.ToString();
 
         }
 
