@@ -76,7 +76,7 @@ namespace ZaltaZo
 				// The default "Title: " passes through this callback only if a value is set, since
 				// a default does not raise a change. A set value gets a colon appended, so "Name"
 				// shows as "Name:".
-				uc.labelTitleField.Text = newValue.ToString() + ":";
+				uc.labelTitleField.Text = newValue?.ToString() + ":";
 			}
 		}
 		public string TitleField
