@@ -149,9 +149,9 @@ namespace ZaltaZo
             // Week view fills from the selected day's column to the end of the row, which is 7 -
             // col cells.
             int colOutput = 7-col;
-            // d is built from the year and month of the selected date and a day worked out by
-            // stepping back (indCol - col) days.
-            DateTime d = new DateTime(date.Year,date.Month, date.AddDays(-1 * (indCol - col)).Day);
+            // d is the selected date stepped back (indCol - col) days, with its time of day
+            // cleared.
+            DateTime d = date.AddDays(-1 * (indCol - col)).Date;
             for (int i = col; i < colOutput+col; i++)
             {
                DateTime dateS = d.AddDays(i - col);
