@@ -36,6 +36,9 @@ namespace ZaltaZo
             base.OnAppearing();
             AppShellRoutes.SetMeetingTheme();
             // Send Invitation Read.
+            if (_vm?.Params?.Meeting == null)
+                return;
+
             await _vm.Params.SendInvitationRead(_vm.Params.Meeting.KeyMembers);
         }
     }
