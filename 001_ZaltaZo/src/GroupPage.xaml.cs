@@ -123,7 +123,7 @@ namespace ZaltaZo
             AppShellRoutes.SetGroupTheme();
             // The _isInitEvents flag stops repeated OnAppearing calls from subscribing the
             // handlers twice, since the page can appear many times.
-            if (!_isInitEvents && _vm != null)
+            if (!_isInitEvents && _vm != null && _vm.Messages != null)
             {
                 _vm.Messages.MessageAdded += Messages_MessageAdded;
                 _vm.TabChangedEvent += _vm_TabChangedEvent;
@@ -138,7 +138,7 @@ namespace ZaltaZo
                 _isInitEvents = true;
             }
 
-            if (_vm.Folders.IsVisibleViewModel)
+            if (_vm.Folders != null && _vm.Folders.IsVisibleViewModel)
             {
                 folders.GoToPositionLast();
             }
