@@ -113,7 +113,7 @@ namespace ZaltaZo
 
             // OnAppearing runs every time the page returns to view. The flag stops the handlers
             // being attached more than once, which would make each event fire several times.
-            if (!_isInitEvents && _vm != null)
+            if (!_isInitEvents && _vm != null && _vm.Messages != null)
             {
                 _vm.Messages.MessageAdded += Messages_MessageAdded;
                 _vm.TabChangedEvent += _vm_TabChangedEvent;
@@ -124,7 +124,7 @@ namespace ZaltaZo
 
             // When the page comes back with the billboard tab open, the folder list is moved to
             // its last entry.
-            if (_vm.Folders.IsVisibleViewModel)
+            if (_vm.Folders != null && _vm.Folders.IsVisibleViewModel)
             {
                 folders.GoToPositionLast();
             }
