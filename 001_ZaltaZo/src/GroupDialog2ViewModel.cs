@@ -38,8 +38,8 @@ namespace ZaltaZo
         {
             var (folder, key, parameter) = AppShellViewModel.GetGroup();
             Group = _dataService.DataServiceGroups.GetGroupDialog2(key);
-            // If the group is not found the child view models stay null, so any later call such as
-            // UnsubcribedEvents would throw.
+            // If the group is not found the child view models stay null; UnsubcribedEvents skips
+            // them.
             if (Group == null) return;
             Group.SetData(_dataService);
 
@@ -95,11 +95,11 @@ namespace ZaltaZo
 
         public override void UnsubcribedEvents()
         {
-            Messages.UnsubcribedEvents();
-            Members.UnsubcribedEvents();
-            Profile.UnsubcribedEvents();
-            Folders.UnsubcribedEvents();
-            GroupInfo.UnsubcribedEvents();
+            Messages?.UnsubcribedEvents();
+            Members?.UnsubcribedEvents();
+            Profile?.UnsubcribedEvents();
+            Folders?.UnsubcribedEvents();
+            GroupInfo?.UnsubcribedEvents();
         }
         /// <summary>
         /// Tab 1 shows the profile view; any value outside 0 to 3 only updates PositionNow.
