@@ -107,15 +107,14 @@ namespace ZaltaZo
 
         private async Task DeleteAsync()
         {
+            // IsBusy stops a second tap from deleting or saving again while the first
+            // operation is still running.
+            if (IsBusy)
+            {
+                return;
+            }
             try
             {
-                // IsBusy stops a second tap from deleting or saving again while the first
-                // operation is still running.
-                if (IsBusy)
-                {
-                    return;
-                }
-                
                 if (!await DialogService.MessageQuestionYesNo(Title,
                     AppResources.TopicDeleteQuestion))
                 {
@@ -150,12 +149,12 @@ namespace ZaltaZo
 
         private async Task SaveAsync()
         {
+            if (IsBusy)
+            {
+                return;
+            }
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 var valid = IsValid();
                 if (!string.IsNullOrEmpty(valid))
                 {
