@@ -140,11 +140,10 @@ namespace ZaltaZo
         /// </summary>
         private async Task RegisterUser()
         {
+            // Ignores taps while busy, so a double tap sends one registration.
+            if (IsBusy) return;
             try
             {
-                // Ignores taps while busy, so a double tap sends one registration.
-                if (IsBusy) return;
-
                 string msnError = IsValid();
                 if (msnError != string.Empty)
                 {
