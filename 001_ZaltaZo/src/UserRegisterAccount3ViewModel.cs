@@ -131,11 +131,10 @@ namespace ZaltaZo
         /// </summary>
         private async Task RequiredAuthorization()
         {
+            // Ignores taps while a request is in flight, so a double tap sends one request.
+            if (IsBusy) return;
             try
             {
-                // Ignores taps while a request is in flight, so a double tap sends one request.
-                if (IsBusy) return;
-
                 string msnError = IsValid();
                 if (msnError != string.Empty)
                 {
