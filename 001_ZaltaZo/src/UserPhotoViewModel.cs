@@ -137,11 +137,11 @@ namespace ZaltaZo
 
         private async Task<bool> RegisterUser()
         {
+            // IsBusy stops a second tap from registering twice while the first call is
+            // running.
+            if (IsBusy) return false;
             try
             {                
-                // IsBusy stops a second tap from registering twice while the first call is
-                // running.
-                if (IsBusy) return false;
                 IsBusy = true;
                 _user.Name1 = Name;
                 _user.Name2 = Lastname;
