@@ -132,10 +132,9 @@ namespace ZaltaZo
 
         private async Task DeleteProfileFromContact(UserProfile u)
         {
+            if (IsBusy) return;
             try
             {
-                if (IsBusy) return;
-
                 if (UserProfileAssignedSelected.IdProfile == "1") return;
 
                 if (!await DialogService.MessageQuestionYesNo(Title,
