@@ -1811,12 +1811,12 @@ namespace ZaltaZo
         {
             OperationToSend opSend = null;
             bool enTrans = false;
+            if (IsBusy)
+            {
+                return;
+            }
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
 
                 if (forAll)
