@@ -160,10 +160,9 @@ namespace ZaltaZo
         #region Event methods
         private async Task Save()
         {
+            if (IsBusy) return;
             try
             {
-                if (IsBusy) return;
-
                 bool ok = false;
 
                 UserChange user = new UserChange();
@@ -380,10 +379,9 @@ namespace ZaltaZo
 
         private async Task Delete()
         {
+            if (IsBusy) return;
             try
             {
-                if (IsBusy) return;
-
                 UserChange user = new UserChange();
                 user.Logged = _dataService.CurrentUserCommon;
 
@@ -446,10 +444,9 @@ namespace ZaltaZo
 
         private async Task ResetPassword()
         {
+            if (IsBusy) return;
             try
             {
-                if (IsBusy) return;
-
                 IsBusy = true;
 
                 string txt = AppResources.UserPassword + ": " +
