@@ -127,12 +127,10 @@ namespace ZaltaZo
             {
                 _vm.Messages.MessageAdded += Messages_MessageAdded;
                 _vm.TabChangedEvent += _vm_TabChangedEvent;
-                // Params is dereferenced here before the null check below, so that check only
-                // protects the name event.
-                _vm.GroupInfo.Params.TabChangedEvent += GroupInfo_TabChangedEvent;
                 _vm.Messages.TabChangedEvent += GroupInfo_TabChangedEvent;
                 if (_vm.GroupInfo.Params != null)
                 {
+                    _vm.GroupInfo.Params.TabChangedEvent += GroupInfo_TabChangedEvent;
                     _vm.GroupInfo.Params.NameGroupChangedEvent += Params_NameGroupChangedEvent;
                 }
                 _isInitEvents = true;
@@ -151,10 +149,10 @@ namespace ZaltaZo
             {
                 _vm.Messages.MessageAdded -= Messages_MessageAdded;
                 _vm.TabChangedEvent -= _vm_TabChangedEvent;
-                _vm.GroupInfo.Params.TabChangedEvent -= GroupInfo_TabChangedEvent;
                 _vm.Messages.TabChangedEvent -= GroupInfo_TabChangedEvent;
                 if (_vm.GroupInfo.Params != null)
                 {
+                    _vm.GroupInfo.Params.TabChangedEvent -= GroupInfo_TabChangedEvent;
                     _vm.GroupInfo.Params.NameGroupChangedEvent -= Params_NameGroupChangedEvent;
                 }
             }
