@@ -14,6 +14,7 @@ namespace ZaltaZo
         private Plugin.AudioRecorder.AudioPlayer _audioPlayer;
 
         private bool _isTimerRunning;
+        private int _timerGeneration;
         private bool _changeProcess;
 
         /// <summary>
@@ -257,7 +258,7 @@ namespace ZaltaZo
 
             buttonAudio.Text = "\uF3E4";
             // Stops any running timer callback before RunTime3 starts a new one; the old one ends
-            // on its next tick when it reads the flag.
+            // on its next tick, as RunTime3 gives the new one its own generation.
             _isTimerRunning = false;
             _isPlay = true;
 
@@ -281,11 +282,14 @@ namespace ZaltaZo
         private void RunTime2()
         {
             _isTimerRunning = true;
+            int generation = ++_timerGeneration;
 
             double seconds = 0;
 
             Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 seconds += 0.25;
 
                 if (seconds >= sliderAudio.Maximum)
@@ -316,9 +320,12 @@ namespace ZaltaZo
         private void RunTime3()
         {
             _isTimerRunning = true;
+            int generation = ++_timerGeneration;
 
             Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
             {
+                if (generation != _timerGeneration)
+                    return false;
                 _position = _player.CurrentPosition;
 
                 _changeProcess = true;
