@@ -28,7 +28,7 @@ namespace ZaltaZo
                 // A non-empty title gets a colon appended, so "Name" shows as "Name:". An empty
                 // title clears the label. The callback runs only on a change, so the default never
                 // reaches the label, which starts empty.
-                if (string.IsNullOrEmpty(newValue.ToString()))
+                if (string.IsNullOrEmpty(newValue?.ToString()))
                 {
                     ctrl.labelTitleField.Text = string.Empty;
                 }
@@ -102,7 +102,7 @@ namespace ZaltaZo
         {
             if (bindable is ViewFieldEditorControl ctrl)
             {
-                ctrl.entryField.Placeholder = (string)newValue.ToString();
+                ctrl.entryField.Placeholder = (string)newValue?.ToString();
             }
         }
         public string Placeholder
