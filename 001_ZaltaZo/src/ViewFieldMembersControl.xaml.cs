@@ -33,7 +33,7 @@ namespace ZaltaZo
         {
             var control = bindable as ViewFieldMembersControl;
             if (control != null)
-                control.labelTitleField.Text = newValue.ToString() + ":";
+                control.labelTitleField.Text = newValue?.ToString() + ":";
 
         }
 
