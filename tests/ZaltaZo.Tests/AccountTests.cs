@@ -286,6 +286,10 @@ namespace ZaltaZo.Tests
             Assert.Equal(works ? string.Empty : "4", error);
             Assert.Equal(works, reply != null && reply.CodeReply == string.Empty);
             Assert.Equal(works, service.GetTokenJWT() != stored);
+            if (works)
+            {
+                Assert.Equal("2", service.PostAsyncSimple(new { }, "user/NoSuchCall", false).Result.Item2);
+            }
         }
 
         [Theory]
