@@ -159,7 +159,15 @@ namespace ZaltaZo.Tests
             ds.Insert(rejected);
             Message text = QueueMessage(ds, group, MessageEnum.Text);
 
-            (bool sent, _) = await AppShellViewModel.ServicesRESTInstance.SyncAllLocalAsync(false);
+            var rest = (DataREST)AppShellViewModel.ServicesRESTInstance;
+            rest.IsBusy = true;
+            AppShellViewModel.IsBackup = true;
+            Assert.Equal((false, "Backup"), await rest.SyncAllLocalAsync(false));
+            Assert.True(rest.IsBusy);
+            rest.IsBusy = false;
+            AppShellViewModel.IsBackup = false;
+
+            (bool sent, _) = await rest.SyncAllLocalAsync(false);
 
             Assert.False(sent);
             var waiting = ds.DataServiceSync.GetOperationsToSend(group.KeyGroup);
