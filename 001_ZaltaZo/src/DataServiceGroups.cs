@@ -1208,23 +1208,22 @@ namespace ZaltaZo
                 if (photoGroupOld == photoGroupNew)
                     return photoGroupNew;
 
-                // Despite the names, aNew holds the stored entries and aOld the incoming ones.
                 // Incoming entries not already stored are appended in order. For example, stored
                 // "a,b" with new "b,c" gives "a,b,c". Stored entries are never removed here.
-                string[] aNew = photoGroupOld.Split(',');
-                string[] aOld = photoGroupNew.Split(',');
+                string[] storedEntries = photoGroupOld.Split(',');
+                string[] incomingEntries = photoGroupNew.Split(',');
 
-                string leRe = photoGroupOld;
+                string merged = photoGroupOld;
                 string coma = ",";
-                foreach (string itemOld in aOld)
+                foreach (string incomingEntry in incomingEntries)
                 {
-                    if (!aNew.Contains(itemOld))
+                    if (!storedEntries.Contains(incomingEntry))
                     {
-                        leRe += coma + itemOld;
+                        merged += coma + incomingEntry;
                     }
                 }
 
-                return leRe;
+                return merged;
             }
         }
 
