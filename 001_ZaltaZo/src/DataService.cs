@@ -131,17 +131,17 @@ namespace ZaltaZo
         /// </summary>
         public static string GetVersion()
         {
-            string coderunner = VersionTracking.CurrentVersion;
+            string version = VersionTracking.CurrentVersion;
 
             if (Device.RuntimePlatform == "Android")
             {
-                coderunner = "a" + coderunner;
+                version = "a" + version;
             }
             else if (Device.RuntimePlatform == "iOS")
             {
-                coderunner = "i" + coderunner;
+                version = "i" + version;
             }
-            return coderunner;
+            return version;
         }
 
         public static string GetDBPath()
