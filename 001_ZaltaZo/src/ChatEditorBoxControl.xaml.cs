@@ -93,13 +93,13 @@ namespace ZaltaZo
 
         private static void SetEntryPlaceholder(BindableObject bindable, object oldValue, object newValue)
         {
-            ChatEditorBoxControl sbc = (ChatEditorBoxControl)bindable;
+            ChatEditorBoxControl control = (ChatEditorBoxControl)bindable;
 
-            if (sbc != null)
+            if (control != null)
             {
                 // This overrides the Translate placeholder set in XAML once the property changes.
                 // newValue must not be null here, or ToString throws.
-                sbc.chatTextInput.Placeholder = newValue.ToString();
+                control.chatTextInput.Placeholder = newValue.ToString();
             }
         }
 
@@ -111,23 +111,23 @@ namespace ZaltaZo
 
         private static void SetVisiblePlus(BindableObject bindable, object oldValue, object newValue)
         {
-            ChatEditorBoxControl sbc = (ChatEditorBoxControl)bindable;
+            ChatEditorBoxControl control = (ChatEditorBoxControl)bindable;
 
-            if (sbc != null)
+            if (control != null)
             {
                 if ((bool)newValue)
                 {
                     // Column 0 is 40 wide in XAML. Shrinking it to 10 when hidden widens the
                     // editor, since column 1 is star-sized.
-                    sbc.gridChat.ColumnDefinitions[0].Width = 40;
+                    control.gridChat.ColumnDefinitions[0].Width = 40;
                     // Restores the plus glyph, because the hidden branch clears the text. It has
                     // to match the Text set in XAML for the label's initial state.
-                    sbc.labelPlus.Text = "\ue934";
+                    control.labelPlus.Text = "\ue934";
                 }
                 else
                 {
-                    sbc.gridChat.ColumnDefinitions[0].Width = 10;
-                    sbc.labelPlus.Text = string.Empty;
+                    control.gridChat.ColumnDefinitions[0].Width = 10;
+                    control.labelPlus.Text = string.Empty;
                 }
             }
         }

@@ -85,11 +85,11 @@ namespace ZaltaZo
 
         static void SetEntryPlaceholder(BindableObject bindable, object oldValue, object newValue)
         {
-            ChatEditorControl star = (ChatEditorControl)bindable;
-            if (star != null)
+            ChatEditorControl control = (ChatEditorControl)bindable;
+            if (control != null)
             {
                 // newValue must not be null here, since ToString is called on it directly.
-                star.chatTextInput.Placeholder = newValue.ToString();
+                control.chatTextInput.Placeholder = newValue.ToString();
             }
         }
         #endregion
@@ -106,21 +106,21 @@ namespace ZaltaZo
 
         static void SetVisiblePlus(BindableObject bindable, object oldValue, object newValue)
         {
-            ChatEditorControl star = (ChatEditorControl)bindable;
-            if (star != null)
+            ChatEditorControl control = (ChatEditorControl)bindable;
+            if (control != null)
             {
                 // When hidden, the first column shrinks from 40 to 10 so the message box keeps a
                 // small left margin instead of an empty button slot.
                 if ((bool)newValue)
                 {
-                    star.gridChat.ColumnDefinitions[0].Width = new GridLength(40);
+                    control.gridChat.ColumnDefinitions[0].Width = new GridLength(40);
                     // Restores the same plus glyph the XAML sets, because hiding clears the text.
-                    star.labelPlus.Text = "\ue934";
+                    control.labelPlus.Text = "\ue934";
                 }
                 else
                 {
-                    star.gridChat.ColumnDefinitions[0].Width = new GridLength(10);
-                    star.labelPlus.Text = string.Empty;
+                    control.gridChat.ColumnDefinitions[0].Width = new GridLength(10);
+                    control.labelPlus.Text = string.Empty;
                 }
             }
         }

@@ -43,9 +43,9 @@ namespace ZaltaZo
         /// </summary>
         static void SetState(BindableObject bindable, object oldValue, object newValue)
         {
-            StateMemberControl rating = (StateMemberControl)bindable;
+            StateMemberControl control = (StateMemberControl)bindable;
 
-            if (rating != null)
+            if (control != null)
             {
                 // A null state is drawn as "1", but the stored State stays null, so SetAccepted
                 // then matches no case when Accepted is true.
@@ -57,31 +57,31 @@ namespace ZaltaZo
                     case "1":
                         // State "1" splits on Accepted: when true it uses the doubt colour, when
                         // false the wait colour with a different icon.
-                        if (rating.Accepted)
+                        if (control.Accepted)
                         {
-                            rating.labelState.Text = "\uf2d6";
-                            rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.DOUBT_INVITATION_COLOR);
+                            control.labelState.Text = "\uf2d6";
+                            control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.DOUBT_INVITATION_COLOR);
                         }
                         else
                         {
-                            rating.labelState.Text = "\uf02c";
-                            rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
+                            control.labelState.Text = "\uf02c";
+                            control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
 
                         }
                         break;
                     case "2":
-                        rating.labelState.Text = "\uf12c";
-                        rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.ACCEPT_INVITATION_COLOR);
+                        control.labelState.Text = "\uf12c";
+                        control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.ACCEPT_INVITATION_COLOR);
                         break;
                     case "3":
-                        rating.labelState.Text = "\uf156";
-                        rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.REJECT_INVITATION_COLOR);
+                        control.labelState.Text = "\uf156";
+                        control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.REJECT_INVITATION_COLOR);
                         break;
                     // State "4" ignores Accepted and always uses the wait colour with the same
                     // icon as the accepted branch of "1".
                     case "4":
-                        rating.labelState.Text = "\uf2d6";
-                        rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
+                        control.labelState.Text = "\uf2d6";
+                        control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
                         break;
                 }
             }
@@ -90,27 +90,27 @@ namespace ZaltaZo
         static void SetAccepted(BindableObject bindable, object oldValue, object newValue)
 
         {
-            StateMemberControl rating = (StateMemberControl)bindable;
-            if (rating != null)
+            StateMemberControl control = (StateMemberControl)bindable;
+            if (control != null)
             {
                 // When Accepted becomes true with State "4", nothing changes, so the "4" look
                 // already drawn by SetState remains.
                 if ((bool)newValue)
                 {
                     {
-                        switch (rating.State)
+                        switch (control.State)
                         {
                             case "1":
-                                rating.labelState.Text = "\uf2d6";
-                                rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.DOUBT_INVITATION_COLOR);
+                                control.labelState.Text = "\uf2d6";
+                                control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.DOUBT_INVITATION_COLOR);
                                 break;
                             case "2":
-                                rating.labelState.Text = "\uf12c";
-                                rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.ACCEPT_INVITATION_COLOR);
+                                control.labelState.Text = "\uf12c";
+                                control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.ACCEPT_INVITATION_COLOR);
                                 break;
                             case "3":
-                                rating.labelState.Text = "\uf156";
-                                rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.REJECT_INVITATION_COLOR);
+                                control.labelState.Text = "\uf156";
+                                control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.REJECT_INVITATION_COLOR);
                                 break;
                         }
 
@@ -120,11 +120,11 @@ namespace ZaltaZo
                 {
                     // A false Accepted overrides every state with the wait colour, so even "2" and
                     // "3" lose their own colour until State or Accepted changes again.
-                    if (rating.State == "4")
-                        rating.labelState.Text = "\uf2d6";
+                    if (control.State == "4")
+                        control.labelState.Text = "\uf2d6";
                     else
-                        rating.labelState.Text = "\uf02c";
-                    rating.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
+                        control.labelState.Text = "\uf02c";
+                    control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
                 }
             }
 
@@ -138,31 +138,31 @@ namespace ZaltaZo
 
         static void SetSizeEnum(BindableObject bindable, object oldValue, object newValue)
         {
-            StateMemberControl sizeCtrl = (StateMemberControl)bindable;
+            StateMemberControl control = (StateMemberControl)bindable;
 
-            if (sizeCtrl != null)
+            if (control != null)
             {
                 // Grid and ellipse get equal sizes so the circle fills the grid, and the font
                 // shrinks with them: 20 takes 16, 25 takes 22.
                 switch ((int)newValue)
                 {
                     case 1:
-                        sizeCtrl.gridRB.HeightRequest = 20;
-                        sizeCtrl.gridRB.WidthRequest = 20;
+                        control.gridRB.HeightRequest = 20;
+                        control.gridRB.WidthRequest = 20;
 
-                        sizeCtrl.circleState.HeightRequest = 20;
-                        sizeCtrl.circleState.WidthRequest = 20;
+                        control.circleState.HeightRequest = 20;
+                        control.circleState.WidthRequest = 20;
 
-                        sizeCtrl.labelState.FontSize = 16;
+                        control.labelState.FontSize = 16;
                         break;
                     case 2:
-                        sizeCtrl.gridRB.HeightRequest = 25;
-                        sizeCtrl.gridRB.WidthRequest = 25;
+                        control.gridRB.HeightRequest = 25;
+                        control.gridRB.WidthRequest = 25;
 
-                        sizeCtrl.circleState.HeightRequest = 25;
-                        sizeCtrl.circleState.WidthRequest = 25;
+                        control.circleState.HeightRequest = 25;
+                        control.circleState.WidthRequest = 25;
 
-                        sizeCtrl.labelState.FontSize = 22;
+                        control.labelState.FontSize = 22;
                         break;
 
                 }

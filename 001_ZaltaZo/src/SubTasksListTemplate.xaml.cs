@@ -41,26 +41,26 @@ namespace ZaltaZo
 
         static void SetIsReadOnly(BindableObject bindable, object oldValue, object newValue)
         {
-            SubTasksListTemplate sltBindable = bindable as SubTasksListTemplate;
+            SubTasksListTemplate template = bindable as SubTasksListTemplate;
 
-            if (sltBindable != null)
+            if (template != null)
             {
-                foreach (TaskObjSubTask subTask in sltBindable._subTasks)
+                foreach (TaskObjSubTask subTask in template._subTasks)
                 {
                     subTask.IsReadOnly = (bool) newValue;
                 }
 
                 if ((bool) newValue)
                 {
-                    sltBindable.SetReadOnly();
+                    template.SetReadOnly();
                 }
                 else
                 {
                     // Leaving read-only gives all rows star height again, which makes labelNew
                     // visible.
-                    sltBindable.gridSubtasks.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Star);
-                    sltBindable.gridSubtasks.RowDefinitions[1].Height = new GridLength(1, GridUnitType.Star);
-                    sltBindable.gridSubtasks.RowDefinitions[sltBindable.gridSubtasks.RowDefinitions.Count - 1].Height = new GridLength(1, GridUnitType.Star);
+                    template.gridSubtasks.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Star);
+                    template.gridSubtasks.RowDefinitions[1].Height = new GridLength(1, GridUnitType.Star);
+                    template.gridSubtasks.RowDefinitions[template.gridSubtasks.RowDefinitions.Count - 1].Height = new GridLength(1, GridUnitType.Star);
                 }
             }
         }
@@ -105,25 +105,25 @@ namespace ZaltaZo
 
         static void SetTypeInterface(BindableObject bindable, object oldValue, object newValue)
         {
-            SubTasksListTemplate sltBindable = bindable as SubTasksListTemplate;
+            SubTasksListTemplate template = bindable as SubTasksListTemplate;
 
-            if (sltBindable != null)
+            if (template != null)
             {
                 int newTypeInterface = (int) newValue;
 
                 // The new interface type is pushed to the existing items only. New items read it
                 // from the property when they are created.
-                foreach (TaskObjSubTask subTask in sltBindable._subTasks)
+                foreach (TaskObjSubTask subTask in template._subTasks)
                 {
                     subTask.TypeInterface = newTypeInterface;
                 }
 
                 // Existing checklist views need the checked command as well.
-                foreach (View v in sltBindable.gridSubtasks.Children)
+                foreach (View v in template.gridSubtasks.Children)
                 {
                     if (newTypeInterface == 2 && v is SubTaskTemplate subTaskTemplate)
                     {
-                        subTaskTemplate.CheckedChangedCommand = sltBindable._checkedCommand;
+                        subTaskTemplate.CheckedChangedCommand = template._checkedCommand;
                     }
                 }
             }
@@ -160,11 +160,11 @@ namespace ZaltaZo
         /// </summary>
         static void SetSubtasks(BindableObject bindable, object oldValue, object newValue)
         {
-            SubTasksListTemplate sltBindable = bindable as SubTasksListTemplate;
+            SubTasksListTemplate template = bindable as SubTasksListTemplate;
 
-            if (sltBindable != null && sltBindable.GetJsonSubTasks() != newValue?.ToString())
+            if (template != null && template.GetJsonSubTasks() != newValue?.ToString())
             {
-                sltBindable.LoadSubTask(newValue?.ToString());
+                template.LoadSubTask(newValue?.ToString());
             }
         }
         #endregion

@@ -33,11 +33,11 @@ namespace ZaltaZo
         /// </summary>
         static void SetTextField(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
-            if (cardBar != null)
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
+            if (control != null)
             {
-                cardBar.entryField.Text = newValue?.ToString();
-                cardBar.labelEntryField.Text = newValue?.ToString();
+                control.entryField.Text = newValue?.ToString();
+                control.labelEntryField.Text = newValue?.ToString();
 			}
         }
 
@@ -53,7 +53,7 @@ namespace ZaltaZo
 
         static void SetColorFocused(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
         }
 
         public Color ColorUnfocused
@@ -89,10 +89,10 @@ namespace ZaltaZo
 
         static void SetFieldPlaceholder(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
-            if (cardBar != null)
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
+            if (control != null)
             {
-                cardBar.entryField.Placeholder = newValue?.ToString();
+                control.entryField.Placeholder = newValue?.ToString();
             }
         }
 
@@ -111,18 +111,18 @@ namespace ZaltaZo
 
         static void SetFieldKeyboard(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
-            if (cardBar != null)
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
+            if (control != null)
             {
-                cardBar.entryField.Keyboard = (Keyboard)newValue;
+                control.entryField.Keyboard = (Keyboard)newValue;
                 // Only the Email and Numeric keyboards get a validation behavior. Other checks can
                 // be attached through AddBehavior.
-                if (cardBar.entryField.Keyboard == Keyboard.Email)
+                if (control.entryField.Keyboard == Keyboard.Email)
                 {
-                    cardBar.entryField.Behaviors.Add(new EmailValidationBehavior());
-                }else if (cardBar.entryField.Keyboard == Keyboard.Numeric)
+                    control.entryField.Behaviors.Add(new EmailValidationBehavior());
+                }else if (control.entryField.Keyboard == Keyboard.Numeric)
                 {
-                    cardBar.entryField.Behaviors.Add(new NumericValidationBehavior());
+                    control.entryField.Behaviors.Add(new NumericValidationBehavior());
                 }
             }
         }
@@ -147,10 +147,10 @@ namespace ZaltaZo
 
         static void SetFieldTextTransform(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
-            if (cardBar != null)
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
+            if (control != null)
             {
-                cardBar.entryField.TextTransform = (TextTransform)newValue;
+                control.entryField.TextTransform = (TextTransform)newValue;
             }
         }
 
@@ -195,18 +195,18 @@ namespace ZaltaZo
 
         static void SetFieldShort(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
-            if (cardBar != null)
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
+            if (control != null)
             {
                 // With FieldShort false, the negative margins stretch the underline 20 units past
                 // each side of the grid. With it true, the underline stays inside.
                 if ((bool)newValue)
                 {
-                    cardBar.boxField.Margin = new Thickness(0, 0, 0, 0);
+                    control.boxField.Margin = new Thickness(0, 0, 0, 0);
                 }
                 else
                 {
-                    cardBar.boxField.Margin = new Thickness(-20, 0, -20, 0);
+                    control.boxField.Margin = new Thickness(-20, 0, -20, 0);
                 }
             }
         }
@@ -226,22 +226,22 @@ namespace ZaltaZo
 
         static void SetIsReadOnly(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control cardBar = (ViewFieldEditor2Control)bindable;
-            if (cardBar != null)
+            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
+            if (control != null)
             {
                 // In read-only mode the editor is hidden and its placeholder cleared. Switching
                 // back restores the placeholder from the Placeholder property.
                 if ((bool)newValue)
                 {
-                    cardBar.entryField.IsVisible = false;
-                    cardBar.entryField.Placeholder = String.Empty;
-                    cardBar.labelEntryField.IsVisible = true;
+                    control.entryField.IsVisible = false;
+                    control.entryField.Placeholder = String.Empty;
+                    control.labelEntryField.IsVisible = true;
 				}
                 else
                 {
-                    cardBar.entryField.IsVisible = true;
-                    cardBar.entryField.Placeholder = cardBar.Placeholder;
-                    cardBar.labelEntryField.IsVisible = false;
+                    control.entryField.IsVisible = true;
+                    control.entryField.Placeholder = control.Placeholder;
+                    control.labelEntryField.IsVisible = false;
 				}
             }
         }

@@ -70,13 +70,13 @@ namespace ZaltaZo
 
 		static void SetTitleField(BindableObject bindable, object oldValue, object newValue)
 		{
-			var uc = bindable as ViewFieldSwitchControl;
-			if (uc != null)
+			var control = bindable as ViewFieldSwitchControl;
+			if (control != null)
 			{
 				// The default "Title: " passes through this callback only if a value is set, since
 				// a default does not raise a change. A set value gets a colon appended, so "Name"
 				// shows as "Name:".
-				uc.labelTitleField.Text = newValue?.ToString() + ":";
+				control.labelTitleField.Text = newValue?.ToString() + ":";
 			}
 		}
 		public string TitleField
@@ -93,8 +93,8 @@ namespace ZaltaZo
 
 		static void SetBoolField(BindableObject bindable, object oldValue, object newValue)
 		{
-			var uc = bindable as ViewFieldSwitchControl;
-			if (uc != null)
+			var control = bindable as ViewFieldSwitchControl;
+			if (control != null)
 			{
 				// Each branch sets both the caption and the switch, so a change from a tap, a
 				// bound value or the switch leaves them agreeing. Setting IsToggled raises
@@ -102,20 +102,20 @@ namespace ZaltaZo
 				// unchanged, this callback does not run again.
 				if ((Boolean)newValue)
 				{
-					uc.entryField.Text = Resx.AppResources.Yes;
-					uc.switchField.IsToggled = true;
+					control.entryField.Text = Resx.AppResources.Yes;
+					control.switchField.IsToggled = true;
 				}
 				else
 				{
-					uc.entryField.Text = Resx.AppResources.No;
-					uc.switchField.IsToggled = false;
+					control.entryField.Text = Resx.AppResources.No;
+					control.switchField.IsToggled = false;
 				}
 				// The command runs on every real change of IsChecked, including one pushed in from
 				// the binding. It gets the BindingContext as its parameter, not the new bool
 				// value.
-				if (uc.CheckedChangedCommand != null)
+				if (control.CheckedChangedCommand != null)
 				{
-					uc.CheckedChangedCommand.Execute(uc.BindingContext);
+					control.CheckedChangedCommand.Execute(control.BindingContext);
 				}
 			}
 		}
@@ -128,10 +128,10 @@ namespace ZaltaZo
 
 		static void SetColorFocused(BindableObject bindable, object oldValue, object newValue)
 		{
-			var uc = bindable as ViewFieldSwitchControl;
-			if (uc != null)
+			var control = bindable as ViewFieldSwitchControl;
+			if (control != null)
 			{
-				uc.labelTitleField.TextColor = (Color)newValue;
+				control.labelTitleField.TextColor = (Color)newValue;
 			}
 		}
 
@@ -143,13 +143,13 @@ namespace ZaltaZo
 
 		static void SetFieldShort(BindableObject bindable, object oldValue, object newValue)
 		{
-			var uc = bindable as ViewFieldSwitchControl;
-			if (uc != null)
+			var control = bindable as ViewFieldSwitchControl;
+			if (control != null)
 			{
 				if ((Boolean)newValue)
-					uc.boxField.Margin = new Thickness(0, 0, 0, 0);
+					control.boxField.Margin = new Thickness(0, 0, 0, 0);
 				else
-					uc.boxField.Margin = new Thickness(-20, 0, -20, 0);
+					control.boxField.Margin = new Thickness(-20, 0, -20, 0);
 			}
 		}
 
@@ -161,12 +161,12 @@ namespace ZaltaZo
 
 		static void SetIsReadOnly(BindableObject bindable, object oldValue, object newValue)
 		{
-			var uc = bindable as ViewFieldSwitchControl;
-			if (uc != null)
+			var control = bindable as ViewFieldSwitchControl;
+			if (control != null)
 			{
 				// Read-only hides the switch, and the tap and toggle handlers also ignore input,
 				// so IsChecked can then change only through the binding or code.
-				uc.switchField.IsVisible = !((Boolean)newValue);
+				control.switchField.IsVisible = !((Boolean)newValue);
 			}
 		}
 
