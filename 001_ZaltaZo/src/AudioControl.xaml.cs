@@ -20,7 +20,7 @@ namespace ZaltaZo
         /// <summary>
         /// Picked once on the first tap and kept for the life of the control.
         /// </summary>
-        private int _solution;     // 0 = sin definir, 1 = Plugin.AudioRecorder solo para android, 2 = Plugin.SimpleAudioPlayer para android y ios
+        private int _playerKind;     // 0 = sin definir, 1 = Plugin.AudioRecorder solo para android, 2 = Plugin.SimpleAudioPlayer para android y ios
 
         private Plugin.SimpleAudioPlayer.ISimpleAudioPlayer _player;
         private static AudioControl _loadedControl;
@@ -126,7 +126,7 @@ namespace ZaltaZo
                 if (string.IsNullOrEmpty(AudioSourceLocal))
                 { DialogService.MessageSimple(Resx.AppResources.MessageAttachmentAudio, Resx.AppResources.AudioFileNotFound); return; }
 
-                if (_solution == 0)
+                if (_playerKind == 0)
                 {
                     if (Device.RuntimePlatform == Device.Android)
                     {
@@ -135,15 +135,15 @@ namespace ZaltaZo
                         // Versions below 10 use the recorder plugin's player, which gives no
                         // position, so progress is estimated by the timer.
                         if (versionSdk < 10)
-                        { _solution = 1; }
+                        { _playerKind = 1; }
                         else
-                        { _solution = 2; }
+                        { _playerKind = 2; }
                     }
                     else
-                    { _solution = 2; }
+                    { _playerKind = 2; }
                 }
 
-                if (_solution == 1)
+                if (_playerKind == 1)
                 {
                     if (_audioPlayer == null)
                     {
@@ -157,7 +157,7 @@ namespace ZaltaZo
                         // Duration must read "mm:ss" with two-digit minutes; e.g. "01:30" gives a
                         // maximum of 90 seconds. Any other shape throws and the tap is ignored.
                         sliderAudio.Maximum = Convert.ToDouble(Duration.Substring(0, 2)) * 60 + Convert.ToDouble(Duration.Substring(3, 2));
-                        RunTime2();
+                        StartEstimatedProgressTimer();
                         _audioPlayer.Play(AudioSourceLocal);
                     }
                     else
@@ -172,7 +172,7 @@ namespace ZaltaZo
                         _changeProcess = false;
                     }
                 }
-                else if (_solution == 2)
+                else if (_playerKind == 2)
                 {
                     if (_player == null)
                     {
@@ -257,12 +257,12 @@ namespace ZaltaZo
             }
 
             buttonAudio.Text = "\uF3E4";
-            // Stops any running timer callback before RunTime3 starts a new one; the old one ends
-            // on its next tick, as RunTime3 gives the new one its own generation.
+            // Stops any running timer callback before StartPositionTimer starts a new one; the old one ends
+            // on its next tick, as StartPositionTimer gives the new one its own generation.
             _isTimerRunning = false;
             _isPlay = true;
 
-            RunTime3();
+            StartPositionTimer();
 
             _player.Play();
         }
@@ -279,7 +279,7 @@ namespace ZaltaZo
         /// Counts elapsed time in 250 ms steps from zero instead of reading the player, and stops
         /// itself when the count reaches the slider maximum.
         /// </summary>
-        private void RunTime2()
+        private void StartEstimatedProgressTimer()
         {
             _isTimerRunning = true;
             int generation = ++_timerGeneration;
@@ -317,7 +317,7 @@ namespace ZaltaZo
         /// Copies the player position into the slider every 250 ms until _isTimerRunning turns
         /// false.
         /// </summary>
-        private void RunTime3()
+        private void StartPositionTimer()
         {
             _isTimerRunning = true;
             int generation = ++_timerGeneration;
@@ -345,7 +345,7 @@ namespace ZaltaZo
             // around their own writes so a programmatic update is not taken as a seek. With the
             // streaming player, a drag pauses playback and stores the new spot, which Play_Clicked
             // then seeks to.
-            if (!_changeProcess && _solution == 2 && _player != null)
+            if (!_changeProcess && _playerKind == 2 && _player != null)
             {
                 if (_player.IsPlaying)
                 { Pause_Clicked(); }
@@ -355,7 +355,7 @@ namespace ZaltaZo
                 else
                 { _positionInit = e.NewValue; }
             }
-            else if (!_changeProcess && _solution == 0)
+            else if (!_changeProcess && _playerKind == 0)
             { _positionInit = e.NewValue; }
         }
     }

@@ -254,7 +254,7 @@ namespace ZaltaZo
                 DialogService.MessageSimple(Title, string.Format(AppResources.ErrorMessage, "110"));
             }
         }
-        private void RunTime()
+        private void StartRecordingClock()
         {
             int seconds = 0;
             int minutes = 0;
@@ -323,7 +323,7 @@ namespace ZaltaZo
                 ButtonText = "\uF4DB";
                 // The timer is started before StartRecording is awaited, so the elapsed time
                 // counts from the button press.
-                RunTime();
+                StartRecordingClock();
                 IsRecord = true;
                 await _recorder.StartRecording();
             }
