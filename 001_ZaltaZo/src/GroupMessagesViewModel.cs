@@ -128,7 +128,7 @@ namespace ZaltaZo
         private bool _isVisibleViewModel;
         private string _idTypeGroupWithSubType;
         private UserProfile _authorNow;
-        private GroupMember _memberDouble;
+        private GroupMember _otherMember;
 
         private bool _isNotReadAdded;
 
@@ -144,7 +144,7 @@ namespace ZaltaZo
         /// <summary>
         /// For a two-person conversation (type "5") with exactly two members, the current user's
         /// profile and the other member are taken from the member list. Otherwise the profile comes
-        /// from GetMemberUserProfile and _memberDouble stays null.
+        /// from GetMemberUserProfile and _otherMember stays null.
         /// </summary>
         public GroupMessagesViewModel(IGroup group, Message messageReplyPrivate = null): base()
         {
@@ -163,12 +163,12 @@ namespace ZaltaZo
                     if (mems[0].KeyUser == _dataService.CurrentUser.KeyUser)
                     {
                         _authorNow = _dataService.DataServiceUserProfile.GetUserProfile(mems[0].KeyUserProfile);
-                        _memberDouble = mems[1];
+                        _otherMember = mems[1];
                     }
                     else if (mems[1].KeyUser == _dataService.CurrentUser.KeyUser)
                     {
                         _authorNow = _dataService.DataServiceUserProfile.GetUserProfile(mems[1].KeyUserProfile);
-                        _memberDouble = mems[0];
+                        _otherMember = mems[0];
                     }
                 }
             }
@@ -804,7 +804,7 @@ namespace ZaltaZo
 
                 // In a two-person conversation (type "5"), writing is blocked until the other
                 // member has accepted.
-                if ((Group.IdTypeGroup == "5") && (_memberDouble != null && !_memberDouble.Accepted))
+                if ((Group.IdTypeGroup == "5") && (_otherMember != null && !_otherMember.Accepted))
                 {
                     DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, AppResources.Contact.ToLower(), Group.Name));
                     return false;
@@ -931,7 +931,7 @@ namespace ZaltaZo
         {
             try
             {
-                if ((Group.IdTypeGroup == "5") && (_memberDouble != null && !_memberDouble.Accepted))
+                if ((Group.IdTypeGroup == "5") && (_otherMember != null && !_otherMember.Accepted))
                 {
                     DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, AppResources.Contact.ToLower(), Group.Name));
                     return false;
@@ -1344,7 +1344,7 @@ namespace ZaltaZo
 
         private void UpdateMembers(object objSend, List<GroupMember> members)
         {
-            if (_memberDouble == null || members == null || members.Count == 0)
+            if (_otherMember == null || members == null || members.Count == 0)
             {
                 return;
             }
@@ -1353,10 +1353,10 @@ namespace ZaltaZo
             // conversation.
             if (Group.IdTypeGroup == "5" && Group.KeyMembers == members[0].KeyMembers)
             {
-                GroupMember memberNew = members.Where(m => _memberDouble.Key == m.Key).FirstOrDefault();
+                GroupMember memberNew = members.Where(m => _otherMember.Key == m.Key).FirstOrDefault();
                 if (memberNew != null)
                 {
-                    _memberDouble = memberNew;
+                    _otherMember = memberNew;
                 }
             }
         }
