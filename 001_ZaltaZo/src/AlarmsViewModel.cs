@@ -194,10 +194,10 @@ namespace ZaltaZo
         }
         private string IsValid()
         {
-            Alarm RecurringEvent = Alarms.Where(a => a.IsChecked == true && a.Id == "0").FirstOrDefault();
+            Alarm noAlarm = Alarms.Where(a => a.IsChecked == true && a.Id == "0").FirstOrDefault();
             List<Alarm> listChecked = Alarms.Where(a => a.IsChecked == true).ToList();
             // Selecting "no alarm" together with any other entry is rejected.
-            if (RecurringEvent != null && listChecked.Count > 1)
+            if (noAlarm != null && listChecked.Count > 1)
             {
                 return AppResources.AlarmSelectError;
             }
