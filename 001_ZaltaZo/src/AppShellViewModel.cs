@@ -60,9 +60,9 @@ namespace ZaltaZo
         /// The second set of group fields is a copy that GetGroup does not clear, so IsMessagesOpen
         /// can still see the open group after the page has consumed the first set.
         /// </summary>
-        string _keyGroup2 = string.Empty;
-        string _idTypeGroup2 { get; set; } = string.Empty;
-        string _idSubType2 { get; set; } = string.Empty;
+        string _peekKeyGroup = string.Empty;
+        string _peekIdTypeGroup { get; set; } = string.Empty;
+        string _peekIdSubType { get; set; } = string.Empty;
 
         string _keyObject = string.Empty;
         /// <summary>
@@ -448,7 +448,7 @@ namespace ZaltaZo
 
         /// <summary>
         /// Writes the group to both sets. GetGroup consumes the first set, and the second set
-        /// remains for GetGroup2.
+        /// remains for PeekGroup.
         /// </summary>
         public static void SetGroup(string idTypeGroup, string keyGroup = "", string idSubType = "")
         {
@@ -460,9 +460,9 @@ namespace ZaltaZo
                 shell._keyGroup = keyGroup;
                 shell._idSubType = idSubType;
 
-                shell._idTypeGroup2 = idTypeGroup;
-                shell._keyGroup2 = keyGroup;
-                shell._idSubType2 = idSubType;
+                shell._peekIdTypeGroup = idTypeGroup;
+                shell._peekKeyGroup = keyGroup;
+                shell._peekIdSubType = idSubType;
             }
         }
 
@@ -490,13 +490,13 @@ namespace ZaltaZo
         /// A non-consuming read of the last group set by SetGroup. It is used to tell which group's
         /// messages are on screen.
         /// </summary>
-        static (string, string, string) GetGroup2()
+        static (string, string, string) PeekGroup()
         {
             AppShellViewModel? shell = (AppShellViewModel?)Shell.Current.BindingContext;
 
             if (shell is not null)
             {
-                return ((string, string, string))(shell._idTypeGroup2, shell._keyGroup2, shell._idSubType2);
+                return ((string, string, string))(shell._peekIdTypeGroup, shell._peekKeyGroup, shell._peekIdSubType);
             }
 
             return (string.Empty, string.Empty, string.Empty);
@@ -649,7 +649,7 @@ namespace ZaltaZo
                 {
                     // The comparison uses the key from the non-consuming second group set, so
                     // reading the group earlier on the page does not affect this check.
-                    if (GetGroup2().Item2 == keyGroup)
+                    if (PeekGroup().Item2 == keyGroup)
                         return true;
                     else
                         return false;
