@@ -824,7 +824,7 @@ namespace ZaltaZo
             {
                 GroupMember newAdmin = JsonConvert.DeserializeObject<GroupMember>(operationToSend.JsonOperation);
                 newAdmin.IsAdmin = true;
-                GroupMember oldAdmin = _database.DataServiceGroups.GetGroupMember3(newAdmin.KeyMembers + "_" + newAdmin.KeyAdminOld);
+                GroupMember oldAdmin = _database.DataServiceGroups.GetGroupMemberByKey(newAdmin.KeyMembers + "_" + newAdmin.KeyAdminOld);
                 // A missing old admin member is treated as done: the queued operation is deleted
                 // and an empty string is returned.
                 if (oldAdmin == null)

@@ -130,7 +130,7 @@ namespace ZaltaZo
 			{
 				// The previous row decides between update and insert, and is also passed to
 				// GetMessage and AddRefreshCount to detect acceptance changes.
-				GroupMember groupMemberBefore = _database.DataServiceGroups.GetGroupMember3(groupMember.Key);
+				GroupMember groupMemberBefore = _database.DataServiceGroups.GetGroupMemberByKey(groupMember.Key);
                 if (groupMemberBefore != null)
                 {
                     _database.DataServiceGroups.UpdateGroupMember(groupMember);

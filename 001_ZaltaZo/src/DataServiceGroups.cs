@@ -221,7 +221,7 @@ namespace ZaltaZo
 
         public GroupMember GetGroupMember(string keyMembers, string keyUser)
         {
-            return GetGroupMember3(keyMembers + "_" + keyUser);
+            return GetGroupMemberByKey(keyMembers + "_" + keyUser);
         }
         /// <summary>
         /// The assignee counts as a participant even without a member row.
@@ -246,7 +246,7 @@ namespace ZaltaZo
             _database.Execute("UPDATE TaskObjs SET IsParticipant = ? WHERE KeyMembers = ?", isParticipant, keyMembers);
         }
 
-        public GroupMember GetGroupMember3(string key)
+        public GroupMember GetGroupMemberByKey(string key)
         {
             return _database.Query<GroupMember>("SELECT * FROM GroupMembers WHERE Key = ?", key).FirstOrDefault();
         }
