@@ -222,7 +222,7 @@ namespace ZaltaZo
                 if (groupMember.KeyUser == _database.CurrentUser.KeyUser)
                 {
                     // The current user's own participant flag is copied onto the group.
-                    _database.DataServiceGroups.UpdateIsParticipant2(groupMember.KeyMembers, groupMember.IsParticipant);
+                    _database.DataServiceGroups.UpdateIsParticipantByKeyMembers(groupMember.KeyMembers, groupMember.IsParticipant);
                 }
 
                 //Check for changes in the count

@@ -236,12 +236,12 @@ namespace ZaltaZo
             return gm != null && gm.IsParticipant;
         }
 
-        public void UpdateIsParticipant(string keyGroup, bool isParticipant)
+        public void UpdateIsParticipantByKeyGroup(string keyGroup, bool isParticipant)
         {
             _database.Execute("UPDATE TaskObjs SET IsParticipant = ? WHERE KeyGroup = ?", isParticipant, keyGroup);
         }
 
-        public void UpdateIsParticipant2(string keyMembers, bool isParticipant)
+        public void UpdateIsParticipantByKeyMembers(string keyMembers, bool isParticipant)
         {
             _database.Execute("UPDATE TaskObjs SET IsParticipant = ? WHERE KeyMembers = ?", isParticipant, keyMembers);
         }

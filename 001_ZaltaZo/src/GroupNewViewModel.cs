@@ -1097,7 +1097,7 @@ namespace ZaltaZo
 
                     if (taskOld.IsParticipant != taskNew.IsParticipant)
                     {
-                        AppShellViewModel.DatabaseInstance.DataServiceGroups.UpdateIsParticipant(taskNew.KeyGroup, taskNew.IsParticipant);
+                        AppShellViewModel.DatabaseInstance.DataServiceGroups.UpdateIsParticipantByKeyGroup(taskNew.KeyGroup, taskNew.IsParticipant);
                     }
                 }
 
