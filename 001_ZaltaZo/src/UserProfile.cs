@@ -51,7 +51,7 @@ namespace ZaltaZo
         /// <summary>
         /// Opposite of SetKey: splits a full key back into its parts and keeps the key as given.
         /// </summary>
-        public void SetKey2(string keyUserProfile)
+        public void SetFromFullKey(string keyUserProfile)
         {
             Key = keyUserProfile;
             KeyUser = GetKeyUser(keyUserProfile);
@@ -694,7 +694,7 @@ namespace ZaltaZo
                 Surnames = result.Surnames,
                 Identifier = result.Identifier,
             };
-            user.SetKey2(result.KeyUserProfile);
+            user.SetFromFullKey(result.KeyUserProfile);
             return user;
         }
 
