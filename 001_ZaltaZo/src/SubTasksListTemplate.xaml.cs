@@ -22,7 +22,7 @@ namespace ZaltaZo
         /// </summary>
         public SubTasksListTemplate()
         {
-            _deleteSubtaskCommand = new Command<TaskObjSubTask>((t) => DeleteSubtask2(t));
+            _deleteSubtaskCommand = new Command<TaskObjSubTask>((t) => DeleteSubtaskAndRow(t));
             _checkedCommand = new Command(() => CheckedItem());
 
             InitializeComponent();
@@ -337,7 +337,7 @@ namespace ZaltaZo
         }
 
        
-        void DeleteSubtask2(TaskObjSubTask t)
+        void DeleteSubtaskAndRow(TaskObjSubTask t)
         {
             // Obter indice de _subTasks conforme Order
             int subTaskIndex = DeleteSubtask(t);
