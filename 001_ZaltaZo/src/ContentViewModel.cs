@@ -24,8 +24,8 @@ namespace ZaltaZo
       private bool _isVisibleNext;
       private string _infoExtra = string.Empty;
       private string _infoExtra2 = string.Empty;
-      private int _ind = -1;
-      private List<string> _list1;
+      private int _index = -1;
+      private List<string> _items;
       public string ImageToSend { get { return _imageToSend; } set { SetPropertyInterface(ref _imageToSend, (value == null) ? string.Empty : value.Trim()); } }
       public string InfoExtra { get { return _infoExtra; } set { SetPropertyInterface(ref _infoExtra, (value == null) ? string.Empty : value.Trim()); } }
       public string InfoExtra2 { get { return _infoExtra2; } set { SetPropertyInterface(ref _infoExtra2, (value == null) ? string.Empty : value.Trim()); } }
@@ -34,8 +34,8 @@ namespace ZaltaZo
          _typeItem = typeItem;
          // The list and the starting index come from the navigation parameters. The index text is
          // parsed as a 16-bit integer, so text that is not a number throws here.
-         _list1 = AppShellViewModel.GetParameterObject() as List<string>;
-         _ind = Convert.ToInt16(AppShellViewModel.GetParameterTxt());
+         _items = AppShellViewModel.GetParameterObject() as List<string>;
+         _index = Convert.ToInt16(AppShellViewModel.GetParameterTxt());
          SetContent();
          _optionsCommand = new Command(async () => await ProcessOptions());
          _nextCommand = new Command(() => MoveImage(1));
@@ -69,17 +69,17 @@ namespace ZaltaZo
       private void SetContent()
       {
          // An index outside the list clears everything and hides both arrows. MoveImage does not
-         // clamp _ind, so hiding the arrows is what keeps the user inside the list.
-         if (_ind >= 0 && _list1.Count > _ind)
+         // clamp _index, so hiding the arrows is what keeps the user inside the list.
+         if (_index >= 0 && _items.Count > _index)
          {
-            var item = GetInfo(_list1[_ind]);
+            var item = GetInfo(_items[_index]);
             ImageToSend = item.value1;
             InfoExtra = item.value2;
-            IsVisibleBefore = _ind > 0;
-            IsVisibleNext = _ind < _list1.Count - 1 && _ind >= 0;
+            IsVisibleBefore = _index > 0;
+            IsVisibleNext = _index < _items.Count - 1 && _index >= 0;
             // Only audio items show a position, and it is 1-based; for example, index 2 shows "3".
             if (_typeItem == FolderItemEnum.GetFolderItemAudioId())
-               InfoExtra2 = (_ind+1).ToString();
+               InfoExtra2 = (_index+1).ToString();
             else
                InfoExtra2 = string.Empty;
          }
@@ -94,7 +94,7 @@ namespace ZaltaZo
       }
       private void MoveImage(int move)
       {
-         _ind += move;
+         _index += move;
          SetContent();
       }
       public async Task ProcessOptions()
@@ -119,22 +119,22 @@ namespace ZaltaZo
                // The navigation back happens before the forward, so the copy runs from the
                // previous page.
                await Shell.Current.GoToAsync("..");
-               FolderItem fitemX = new FolderItem();
-               fitemX.TypeItem = _typeItem;
-               fitemX.OrderItem = 0;
-               fitemX.ItemSourceLocal = string.Empty;
+               FolderItem itemToForward = new FolderItem();
+               itemToForward.TypeItem = _typeItem;
+               itemToForward.OrderItem = 0;
+               itemToForward.ItemSourceLocal = string.Empty;
                // Text is forwarded in ItemSource. Other item types are forwarded as a local file
                // path in ItemSourceLocal, with the extra info in ItemSourceComplement.
                if (_typeItem == FolderItemEnum.GetFolderItemTextId())
-                  fitemX.ItemSource = ImageToSend;
+                  itemToForward.ItemSource = ImageToSend;
                else
                {
-                  fitemX.ItemSource = string.Empty;
-                  fitemX.ItemSourceLocal = ImageToSend;
-                  fitemX.ItemSourceComplement = InfoExtra;
+                  itemToForward.ItemSource = string.Empty;
+                  itemToForward.ItemSourceLocal = ImageToSend;
+                  itemToForward.ItemSourceComplement = InfoExtra;
                }
                List<FolderItem> lFitem = new List<FolderItem>();
-               lFitem.Add(fitemX);
+               lFitem.Add(itemToForward);
                await GroupNewViewModel.CopyListFolderItems(lFitem, null, string.Empty, string.Empty);
             }
             else if (result2 == AppResources.ButtonSave2)
@@ -180,8 +180,8 @@ namespace ZaltaZo
          // Keeps the source file name with a prefix, and the copy overwrites any existing file of
          // the same name.
          string fileAudio = "Pelican_" + System.IO.Path.GetFileName(ImageToSend);
-         var destAss = await GroupNewViewModel.GetDirExportFileSystem(fileAudio);
-         System.IO.File.Copy(ImageToSend, destAss, true);
+         var exportPath = await GroupNewViewModel.GetDirExportFileSystem(fileAudio);
+         System.IO.File.Copy(ImageToSend, exportPath, true);
          DialogService.MessageSimple(AppResources.MessageAttachmentAudio, string.Format(AppResources.FolderExportDocument, fileAudio));
       }
    }
