@@ -18,8 +18,8 @@ namespace ZaltaZo
 
         bool _isInitEvents;
 
-        FolderInfoCarouselViewTemplate _folderTemplate1;
-        FolderInfoCollectionViewEdit2Template _folderTemplate2;
+        FolderInfoCarouselViewTemplate _carouselTemplate;
+        FolderInfoCollectionViewEdit2Template _editTemplate;
 
 
 
@@ -262,28 +262,28 @@ namespace ZaltaZo
             // ChangeViewTapped would remove some other child of gridMain.
             if (_vm != null && _vm.Folder.IsCarousel)
             {
-                _folderTemplate1 = new FolderInfoCarouselViewTemplate()
+                _carouselTemplate = new FolderInfoCarouselViewTemplate()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     BindingContext = _vm
                 };
-                _folderTemplate1.SetBinding(IsVisibleProperty, bindingNext2Visible);
-                gridMain.Children.Add(_folderTemplate1, 0, 3);
+                _carouselTemplate.SetBinding(IsVisibleProperty, bindingNext2Visible);
+                gridMain.Children.Add(_carouselTemplate, 0, 3);
                 _toolbarItemView.IconImageSource = new FontImageSource()
                 { FontFamily = "MaterialCommunityIcons", Glyph = "\uF570", Size = 26 };
             }
             else if (_vm != null && _vm.Folder.IsGrid)
             {
-                _folderTemplate2 = new FolderInfoCollectionViewEdit2Template()
+                _editTemplate = new FolderInfoCollectionViewEdit2Template()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     BindingContext = _vm
                 };
 
-                _folderTemplate2.SetBinding(IsVisibleProperty, bindingNext2Visible);
-                gridMain.Children.Add(_folderTemplate2, 0, 3);
+                _editTemplate.SetBinding(IsVisibleProperty, bindingNext2Visible);
+                gridMain.Children.Add(_editTemplate, 0, 3);
                 _toolbarItemView.IconImageSource = new FontImageSource()
                 { FontFamily = "MaterialCommunityIcons", Glyph = "\uF56C", Size = 26 };
             }
@@ -298,13 +298,13 @@ namespace ZaltaZo
             this.gridMain.Children.RemoveAt(this.gridMain.Children.Count - 1);
             if (_vm.Folder.IsCarousel)
             {
-                _folderTemplate1.ClearEvents();
-                _folderTemplate1 = null;
+                _carouselTemplate.ClearEvents();
+                _carouselTemplate = null;
                 _vm.Folder.IsGrid = true;
             }
             else
             {
-                _folderTemplate2 = null;
+                _editTemplate = null;
                 _vm.Folder.IsCarousel = true;
             }
             this.AddView();

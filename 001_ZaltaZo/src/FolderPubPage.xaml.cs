@@ -17,8 +17,8 @@ namespace ZaltaZo
         private bool _isInitEvents = false;
 
         ToolbarItem _toolbarItemView;
-        private FolderInfoCarouselViewTemplate _folderTemplate1;
-        private FolderInfoCollectionViewEdit2Template _folderTemplate2;
+        private FolderInfoCarouselViewTemplate _carouselTemplate;
+        private FolderInfoCollectionViewEdit2Template _editTemplate;
 
         public FolderPubPage()
         {
@@ -147,9 +147,9 @@ namespace ZaltaZo
             {
                 try
                 {
-                    if (_folderTemplate1 != null)
+                    if (_carouselTemplate != null)
                     {
-                        _folderTemplate1.ClearEvents();
+                        _carouselTemplate.ClearEvents();
                     }
 
                     // Relies on the carousel or grid template being the last child of gridMain,
@@ -245,16 +245,16 @@ namespace ZaltaZo
             if (_vm != null && _vm.Folder.IsGrid == false)
             {
                 // Carousel ICONS + TEXT
-                _folderTemplate1 = new FolderInfoCarouselViewTemplate()
+                _carouselTemplate = new FolderInfoCarouselViewTemplate()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     BindingContext = _vm,
                 };
-                Grid.SetColumn(_folderTemplate1, 0);
-                Grid.SetRow(_folderTemplate1, 3);
-                Grid.SetColumnSpan(_folderTemplate1, 2);
-                gridMain.Children.Add(_folderTemplate1);
+                Grid.SetColumn(_carouselTemplate, 0);
+                Grid.SetRow(_carouselTemplate, 3);
+                Grid.SetColumnSpan(_carouselTemplate, 2);
+                gridMain.Children.Add(_carouselTemplate);
 
                 _toolbarItemView.IconImageSource = new FontImageSource
                 {
@@ -266,16 +266,16 @@ namespace ZaltaZo
             else if (_vm != null && _vm.Folder.IsGrid == true)
             {
                 // Grid
-                _folderTemplate2 = new FolderInfoCollectionViewEdit2Template()
+                _editTemplate = new FolderInfoCollectionViewEdit2Template()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     BindingContext = _vm,
                 };
-                Grid.SetColumn(_folderTemplate2, 0);
-                Grid.SetRow(_folderTemplate2, 3);
-                Grid.SetColumnSpan(_folderTemplate2, 2);
-                gridMain.Children.Add(_folderTemplate2);
+                Grid.SetColumn(_editTemplate, 0);
+                Grid.SetRow(_editTemplate, 3);
+                Grid.SetColumnSpan(_editTemplate, 2);
+                gridMain.Children.Add(_editTemplate);
 
                 _toolbarItemView.IconImageSource = new FontImageSource
                 {
@@ -298,13 +298,13 @@ namespace ZaltaZo
             {
                 // Events are cleared before the reference is dropped so the removed carousel no
                 // longer reacts to updates. The grid template has no such call here.
-                _folderTemplate1.ClearEvents();
-                _folderTemplate1 = null;
+                _carouselTemplate.ClearEvents();
+                _carouselTemplate = null;
                 _vm.Folder.IsGrid = true;
             }
             else
             {
-                _folderTemplate2 = null;
+                _editTemplate = null;
                 _vm.Folder.IsCarousel = true;
             }
 
