@@ -8,7 +8,7 @@ namespace ZaltaZo
         /// Builds one audio card: an outer grid that receives drops, holding an inner draggable
         /// grid whose children stack in a single cell, later children drawn over earlier ones.
         /// </summary>
-        private Grid LoadAudioItemTemplate()
+        private Grid CreateAudioItemView()
         {
             var dropGesture = new DropGestureRecognizer { AllowDrop = true };
             // Commands bind through this view's BindingContext (the folder's context), while each

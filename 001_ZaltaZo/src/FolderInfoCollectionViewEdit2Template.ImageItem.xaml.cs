@@ -7,7 +7,7 @@ namespace ZaltaZo
 {
 	public partial class FolderInfoCollectionViewEdit2Template : ContentView
 	{
-		private View CreateFolderItemView()
+		private View CreateImageItemView()
 		{
 			// Fixed 200 height gives every card the same row height, whatever the photo's own
 			// aspect ratio.

@@ -72,12 +72,12 @@ namespace ZaltaZo {
             resources.Add("DragColorConverter", dragColorConverter);
             resources.Add("InvertedBoolConverter", invertedBoolConverter);
 
-            ((IDataTemplate)imageTemplate).LoadTemplate = CreateFolderItemView;
+            ((IDataTemplate)imageTemplate).LoadTemplate = CreateImageItemView;
             selector.FolderItemImageTemplate = imageTemplate;
 
             selector.FolderItemTextTemplate = textTemplate;
 
-            ((IDataTemplate)audioTemplate).LoadTemplate = LoadAudioItemTemplate;
+            ((IDataTemplate)audioTemplate).LoadTemplate = CreateAudioItemView;
             selector.FolderItemAudioTemplate = audioTemplate;
 
             selector.FolderItemMapTemplate = mapTemplate;
