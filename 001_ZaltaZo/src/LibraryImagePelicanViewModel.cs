@@ -104,10 +104,10 @@ namespace ZaltaZo
             {
                // The new id becomes both the record key and the stored file name; for example, id
                // 42 with a .jpg photo gives "42.jpg" in the images directory.
-               long IdInterl = _dataService.DataServiceSync.GetNextId("ImagePelicans", "ImagePelicans");
+               long newId = _dataService.DataServiceSync.GetNextId("ImagePelicans", "ImagePelicans");
                string fileExtension = Path.GetExtension(this.ImagePelican.PhotoGroupLocal);
-               string uploadingDir = Path.Combine(LibraryViewModel.DirectoryImages(), IdInterl.ToString() + fileExtension);
-               ImagePelican imageNew = new ImagePelican() { Key = IdInterl.ToString(), Theme = this.ImagePelican.Theme, Name = string.Empty, IsLocal = true, DateDownload = System.DateTime.Now };
+               string uploadingDir = Path.Combine(LibraryViewModel.DirectoryImages(), newId.ToString() + fileExtension);
+               ImagePelican imageNew = new ImagePelican() { Key = newId.ToString(), Theme = this.ImagePelican.Theme, Name = string.Empty, IsLocal = true, DateDownload = System.DateTime.Now };
                (string image, bool success) imres = await GroupNewViewModel.CopyImage(this.ImagePelican.PhotoGroupLocal, uploadingDir);
                // If the copy fails, no record is inserted, an error is shown and the page stays open.
                if (imres.success)

@@ -38,9 +38,9 @@ namespace ZaltaZo
 
             if (!profile.IsChecked)
             {
-                foreach (UserProfile perfOut in Profiles)
+                foreach (UserProfile other in Profiles)
                 {
-                    perfOut.IsChecked = false;
+                    other.IsChecked = false;
                 }
 
                 profile.IsChecked = true;

@@ -202,15 +202,15 @@ namespace ZaltaZo
                 File.Delete(pathToWrite);
             }
 
-            var objsW = File.CreateText(pathToWrite);
+            var writer = File.CreateText(pathToWrite);
             foreach (var obj in list)
             {
-                objsW.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(obj));
+                writer.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(obj));
             }
 
-            objsW.Close();
-            objsW.Dispose();
-            objsW = null;
+            writer.Close();
+            writer.Dispose();
+            writer = null;
         }
         public async Task RestoreInstallation()
         {

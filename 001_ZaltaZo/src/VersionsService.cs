@@ -33,9 +33,9 @@ namespace ZaltaZo
         /// </summary>
         public async Task IsVersionOK()
         {
-            var PelicanVersionNum = Preferences.Get("PelicanVersion", string.Empty);
+            var storedVersion = Preferences.Get("PelicanVersion", string.Empty);
             //Для текущей версии приложения не существует свойства PelicanVersion
-            if (string.IsNullOrEmpty(PelicanVersionNum))
+            if (string.IsNullOrEmpty(storedVersion))
             {
                 VersionApp versionApp;
                 if (System.IO.File.Exists(DataService.GetDBPath()))
@@ -46,11 +46,11 @@ namespace ZaltaZo
                         versionApp = connectionDB.Query<VersionApp>("SELECT * FROM VersionApp").FirstOrDefault();
                         if (versionApp != null)
                         {
-                            PelicanVersionNum = versionApp.Version.ToString();
+                            storedVersion = versionApp.Version.ToString();
                         }
                         else
                         {
-                            PelicanVersionNum = _versionNow.ToString();
+                            storedVersion = _versionNow.ToString();
                         }
                         // The table row is removed once its value moves into preferences, so later
                         // starts read only the preference.
@@ -62,16 +62,16 @@ namespace ZaltaZo
                     {
                         // If the table cannot be read, no steps run and the database is treated as
                         // current.
-                        PelicanVersionNum = _versionNow.ToString();
+                        storedVersion = _versionNow.ToString();
                     }
                 }
                 else
-                    PelicanVersionNum = _versionNow.ToString();
-                Preferences.Set("PelicanVersion", PelicanVersionNum);
+                    storedVersion = _versionNow.ToString();
+                Preferences.Set("PelicanVersion", storedVersion);
             }
             // Throws if the stored value is not a number. A stored version above _versionNow makes
             // the loop run zero times.
-            int versionNum = Convert.ToInt32(PelicanVersionNum);
+            int versionNum = Convert.ToInt32(storedVersion);
             if (_versionNow != versionNum)
             {
                 await Shell.Current.GoToAsync("//ErrorPage");
