@@ -548,7 +548,7 @@ namespace ZaltaZo
             return null;
         }
 
-        public List<TaskObj> GetTasksWidthDateList(MeetingsTasksTypeViewEnum idList, string idTopic)
+        public List<TaskObj> GetTasksWithDateList(MeetingsTasksTypeViewEnum idList, string idTopic)
         {
             string AddTopicFilter = string.Empty;
             if (!string.IsNullOrEmpty(idTopic))
@@ -574,7 +574,7 @@ namespace ZaltaZo
             }
         }
 
-        public List<TaskObj> GetTasksWidthDateListForDay(DateTime date)
+        public List<TaskObj> GetTasksWithDateListForDay(DateTime date)
         {
             return _database.Query<TaskObj>("SELECT * FROM TaskObjs WHERE (NOT WhenStart IS NULL AND WhenStart < ? AND WhenStart >= ?) ORDER BY WhenStart ASC", date.AddDays(1), date).ToList();
         }

@@ -102,7 +102,7 @@ namespace ZaltaZo
                     _idList == MeetingsTasksTypeViewEnum.HistoricalTasks ||
                     _idList == MeetingsTasksTypeViewEnum.ScheduleTopic)
                 {
-                    tasks = _dataService.DataServiceGroups.GetTasksWidthDateList(_idList, _idTopic);
+                    tasks = _dataService.DataServiceGroups.GetTasksWithDateList(_idList, _idTopic);
                 }
                 _listInit = new List<IGroup>();
                 if (meetings != null)
@@ -390,7 +390,7 @@ namespace ZaltaZo
         public void LoadList(DateTime date)
         {
             List<Meeting> meetings = _dataService.DataServiceGroups.GetMeetingsListForDay(date);
-            List<TaskObj> tasks = _dataService.DataServiceGroups.GetTasksWidthDateListForDay(date);
+            List<TaskObj> tasks = _dataService.DataServiceGroups.GetTasksWithDateListForDay(date);
             MeetingsTasks.Clear();
             foreach (Meeting meeting in meetings)
             {
