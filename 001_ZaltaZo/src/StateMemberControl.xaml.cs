@@ -50,16 +50,16 @@ namespace ZaltaZo
                 // A null state is drawn as "1", but the stored State stays null, so SetAccepted
                 // then matches no case when Accepted is true.
                 if (newValue == null)
-                    newValue = "1";
+                    newValue = StateMemberTextAndColor.DOUBT_INVITATION;
 
                 switch (newValue.ToString())
                 {
-                    case "1":
+                    case StateMemberTextAndColor.DOUBT_INVITATION:
                         // State "1" splits on Accepted: when true it uses the doubt colour, when
                         // false the wait colour with a different icon.
                         if (control.Accepted)
                         {
-                            control.labelState.Text = "\uf2d6";
+                            control.labelState.Text = StateMemberTextAndColor.DOUBT_INVITATION_ICON;
                             control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.DOUBT_INVITATION_COLOR);
                         }
                         else
@@ -69,18 +69,18 @@ namespace ZaltaZo
 
                         }
                         break;
-                    case "2":
-                        control.labelState.Text = "\uf12c";
+                    case StateMemberTextAndColor.ACCEPT_INVITATION:
+                        control.labelState.Text = StateMemberTextAndColor.ACCEPT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.ACCEPT_INVITATION_COLOR);
                         break;
-                    case "3":
-                        control.labelState.Text = "\uf156";
+                    case StateMemberTextAndColor.REJECT_INVITATION:
+                        control.labelState.Text = StateMemberTextAndColor.REJECT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.REJECT_INVITATION_COLOR);
                         break;
                     // State "4" ignores Accepted and always uses the wait colour with the same
                     // icon as the accepted branch of "1".
-                    case "4":
-                        control.labelState.Text = "\uf2d6";
+                    case StateMemberTextAndColor.WAITING_ACCEPTED:
+                        control.labelState.Text = StateMemberTextAndColor.DOUBT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);
                         break;
                 }
@@ -100,16 +100,16 @@ namespace ZaltaZo
                     {
                         switch (control.State)
                         {
-                            case "1":
-                                control.labelState.Text = "\uf2d6";
+                            case StateMemberTextAndColor.DOUBT_INVITATION:
+                                control.labelState.Text = StateMemberTextAndColor.DOUBT_INVITATION_ICON;
                                 control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.DOUBT_INVITATION_COLOR);
                                 break;
-                            case "2":
-                                control.labelState.Text = "\uf12c";
+                            case StateMemberTextAndColor.ACCEPT_INVITATION:
+                                control.labelState.Text = StateMemberTextAndColor.ACCEPT_INVITATION_ICON;
                                 control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.ACCEPT_INVITATION_COLOR);
                                 break;
-                            case "3":
-                                control.labelState.Text = "\uf156";
+                            case StateMemberTextAndColor.REJECT_INVITATION:
+                                control.labelState.Text = StateMemberTextAndColor.REJECT_INVITATION_ICON;
                                 control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.REJECT_INVITATION_COLOR);
                                 break;
                         }
@@ -120,8 +120,8 @@ namespace ZaltaZo
                 {
                     // A false Accepted overrides every state with the wait colour, so even "2" and
                     // "3" lose their own colour until State or Accepted changes again.
-                    if (control.State == "4")
-                        control.labelState.Text = "\uf2d6";
+                    if (control.State == StateMemberTextAndColor.WAITING_ACCEPTED)
+                        control.labelState.Text = StateMemberTextAndColor.DOUBT_INVITATION_ICON;
                     else
                         control.labelState.Text = "\uf02c";
                     control.circleState.Fill = new SolidColorBrush(StateMemberTextAndColor.WAIT_INVITATION_COLOR);

@@ -33,28 +33,24 @@ namespace ZaltaZo
                 {
                     // A null code is treated as "1", so it gets the undecided icon, colour and
                     // text.
-                    newValue = "1";
+                    newValue = DOUBT_INVITATION;
                 }
                 switch (newValue.ToString())
                 {
-                    // 1
-                    case "1":
-                        control.labelState.Text = "\uF2D6";
+                    case DOUBT_INVITATION:
+                        control.labelState.Text = DOUBT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(DOUBT_INVITATION_COLOR);
                         break;
-                    //2
-                    case "2":
-                        control.labelState.Text = "\uF12C";
+                    case ACCEPT_INVITATION:
+                        control.labelState.Text = ACCEPT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(ACCEPT_INVITATION_COLOR);
                         break;
-                    // 3
-                    case "3":
-                        control.labelState.Text = "\uF156";
+                    case REJECT_INVITATION:
+                        control.labelState.Text = REJECT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(REJECT_INVITATION_COLOR);
                         break;
-                    // 4
-                    case "4":
-                        control.labelState.Text = "\uF2D6";
+                    case WAITING_ACCEPTED:
+                        control.labelState.Text = DOUBT_INVITATION_ICON;
                         control.circleState.Fill = new SolidColorBrush(WAIT_INVITATION_COLOR);
                         break;
                     // An unknown code leaves the previous icon and fill in place.
@@ -77,16 +73,13 @@ namespace ZaltaZo
             var outText = string.Empty;
             switch (stateMemberMe)
             {
-                // 1
-                case "1":
+                case DOUBT_INVITATION:
                     return Resx.AppResources.MeetingAnswerIdontknow;
                 
-                //2
-                case "2":
+                case ACCEPT_INVITATION:
                     return Resx.AppResources.MeetingAnswerGo;
                 
-                // 3
-                case "3":
+                case REJECT_INVITATION:
                     return Resx.AppResources.MeetingAnswerNo;
                 default:
                     return string.Empty;
