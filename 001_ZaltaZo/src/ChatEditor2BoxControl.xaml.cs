@@ -123,7 +123,7 @@ namespace ZaltaZo
                 if ((bool)newValue)
                 {
                     control.gridChat.ColumnDefinitions[0].Width = 40;
-                    control.labelPlus.Text = "\ue934";
+                    control.labelPlus.Text = PelicanFonts.Plus;
                 }
                 else
                 {

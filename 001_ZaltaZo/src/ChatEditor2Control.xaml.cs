@@ -113,7 +113,7 @@ namespace ZaltaZo
                     control.gridChat.ColumnDefinitions[0].Width = new GridLength(40);
                     // This is the same glyph the XAML sets, so showing it again restores the first
                     // look.
-                    control.labelPlus.Text = "\ue934";
+                    control.labelPlus.Text = PelicanFonts.Plus;
                 }
                 else
                 {

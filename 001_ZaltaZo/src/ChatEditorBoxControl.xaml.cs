@@ -122,7 +122,7 @@ namespace ZaltaZo
                     control.gridChat.ColumnDefinitions[0].Width = 40;
                     // Restores the plus glyph, because the hidden branch clears the text. It has
                     // to match the Text set in XAML for the label's initial state.
-                    control.labelPlus.Text = "\ue934";
+                    control.labelPlus.Text = PelicanFonts.Plus;
                 }
                 else
                 {

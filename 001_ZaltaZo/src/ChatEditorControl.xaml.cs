@@ -115,7 +115,7 @@ namespace ZaltaZo
                 {
                     control.gridChat.ColumnDefinitions[0].Width = new GridLength(40);
                     // Restores the same plus glyph the XAML sets, because hiding clears the text.
-                    control.labelPlus.Text = "\ue934";
+                    control.labelPlus.Text = PelicanFonts.Plus;
                 }
                 else
                 {

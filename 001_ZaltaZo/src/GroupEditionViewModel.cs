@@ -127,7 +127,7 @@ namespace ZaltaZo
                     Params.ButtonEvent.Description = AppResources.MeetingCreate;
                     Params.ButtonEvent.FontFamilyGroup = "PelicanFonts";
                     Params.ButtonEvent.ColorType =  (System.Drawing.Color)ResourceHelper.FindResource<Xamarin.Forms.Color>("ColorMeeting");
-                    Params.ButtonEvent.Icon = "\ue92b";
+                    Params.ButtonEvent.Icon = PelicanFonts.CalendarStar;
                     Params.ButtonEvent.FontSizeGroup = 24;
                     Params.ButtonPublish.Id = "4";
                     Params.ButtonPublish.Description = AppResources.PublicationCreate;

@@ -105,7 +105,7 @@ namespace ZaltaZo
             _toolOpEvents = new ToolbarItem();
             _toolOpEvents.Order = ToolbarItemOrder.Primary;
             _toolOpEvents.IconImageSource = new FontImageSource()
-                                    { FontFamily = "PelicanFonts", Glyph = "\uE92B", Size = 22 };
+                                    { FontFamily = "PelicanFonts", Glyph = PelicanFonts.CalendarStar, Size = 22 };
             _toolOpEvents.Command = _vm.ViewEventsCommand;
 
             _toolOpPub = new ToolbarItem();

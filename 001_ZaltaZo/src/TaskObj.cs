@@ -548,7 +548,7 @@ namespace ZaltaZo
             get
             {
                 if (TypeWF == TaskTypeWFEnum.Appointment && IsParticipant)
-                    return "\uE910";
+                    return PelicanFonts.MapMarker;
                 else
                     return "\uF2C7";
             }
@@ -671,7 +671,7 @@ namespace ZaltaZo
             get
             {
                 if (TypeWF == TaskTypeWFEnum.Appointment)
-                    return "\uE92C";
+                    return PelicanFonts.CalendarMonth;
                 else
                     return "\uF02A";
             }

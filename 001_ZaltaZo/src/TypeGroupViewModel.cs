@@ -51,7 +51,7 @@ namespace ZaltaZo
                 Description = AppResources.Group,
                 FontFamilyGroup = "PelicanFonts",
                 ColorType = ResourceHelper.FindResource<Color>("ColorGroup"),
-                Icon = "\uE928",
+                Icon = PelicanFonts.AccountGroup,
                 FontSizeGroup = 18,
                 SubId = TYPE_GROUP,
             };
@@ -72,7 +72,7 @@ namespace ZaltaZo
                 Description = AppResources.Meeting,
                 FontFamilyGroup = "PelicanFonts",
                 ColorType = ResourceHelper.FindResource<Color>("ColorMeeting"),
-                Icon = "\uE92B",
+                Icon = PelicanFonts.CalendarStar,
                 FontSizeGroup = 24
             };
 
