@@ -496,7 +496,7 @@ namespace ZaltaZo
 
             if (shell is not null)
             {
-                return ((string, string, string))(shell._peekIdTypeGroup, shell._peekKeyGroup, shell._peekIdSubType);
+                return (shell._peekIdTypeGroup, shell._peekKeyGroup, shell._peekIdSubType);
             }
 
             return (string.Empty, string.Empty, string.Empty);

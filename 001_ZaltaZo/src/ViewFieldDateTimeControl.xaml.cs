@@ -280,7 +280,7 @@ namespace ZaltaZo
             BindableProperty.Create(propertyName: "FontSizeEntry",
                                     returnType: typeof(double),
                                     declaringType: typeof(ViewFieldDateTimeControl),
-                                    defaultValue: (double)ResourceHelper.FindResource<double>("BaseFontSize2"),
+                                    defaultValue: ResourceHelper.FindResource<double>("BaseFontSize2"),
                                     propertyChanged: SetFontSizeEntry
                                    );
 

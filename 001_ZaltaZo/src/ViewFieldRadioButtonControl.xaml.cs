@@ -214,7 +214,7 @@ namespace ZaltaZo
                 propertyName: "CheckedChangedCommand",
                 returnType: typeof(ICommand),
                 declaringType: typeof(ViewFieldRadioButtonControl),
-                defaultValue: (object)null,
+                defaultValue: null,
                 defaultBindingMode: BindingMode.OneWay
             );
 
