@@ -53,7 +53,6 @@ namespace ZaltaZo
 
         static void SetColorFocused(BindableObject bindable, object oldValue, object newValue)
         {
-            ViewFieldEditor2Control control = (ViewFieldEditor2Control)bindable;
         }
 
         public Color ColorUnfocused
