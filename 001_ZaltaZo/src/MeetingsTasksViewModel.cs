@@ -412,8 +412,7 @@ namespace ZaltaZo
             if (group.IdTypeGroup == "2")
             {
                 Meeting meetingInterface = group as Meeting;
-                DateTime when = (meetingInterface.WhenDateTime.HasValue && meetingInterface.WhenDateTime.HasValue) ? meetingInterface.WhenDateTime.Value : DateTime.Now;
-                return when;
+                return meetingInterface.WhenDateTime ?? DateTime.Now;
             }
             else if (group.IdTypeGroup == "3")
             {
