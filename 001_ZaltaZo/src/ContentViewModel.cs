@@ -133,9 +133,7 @@ namespace ZaltaZo
                   itemToForward.ItemSourceLocal = ImageToSend;
                   itemToForward.ItemSourceComplement = InfoExtra;
                }
-               List<FolderItem> lFitem = new List<FolderItem>();
-               lFitem.Add(itemToForward);
-               await GroupNewViewModel.CopyListFolderItems(lFitem, null, string.Empty, string.Empty);
+               await GroupNewViewModel.CopyListFolderItems(new List<FolderItem> { itemToForward }, null, string.Empty, string.Empty);
             }
             else if (result2 == AppResources.ButtonSave2)
             {

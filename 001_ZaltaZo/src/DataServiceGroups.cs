@@ -1214,12 +1214,11 @@ namespace ZaltaZo
                 string[] incomingEntries = photoGroupNew.Split(',');
 
                 string merged = photoGroupOld;
-                string coma = ",";
                 foreach (string incomingEntry in incomingEntries)
                 {
                     if (!storedEntries.Contains(incomingEntry))
                     {
-                        merged += coma + incomingEntry;
+                        merged += "," + incomingEntry;
                     }
                 }
 
