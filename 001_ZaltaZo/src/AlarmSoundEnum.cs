@@ -27,8 +27,7 @@ namespace ZaltaZo
 
         public static string[] GetOptions()
         {
-            var sounds = new string[] { GetSoundLongText(), GetSoundShortText(), GetWithoutSoundText() };
-            return sounds;
+            return new string[] { GetSoundLongText(), GetSoundShortText(), GetWithoutSoundText() };
         }
 
         /// <summary>

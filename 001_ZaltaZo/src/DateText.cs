@@ -45,14 +45,12 @@ namespace ZaltaZo
                 var splitd = dateTxt.ToString().Split('-');
                 if (splitd.Length == 3)
                 {
-                    var newDate = new DateTime(Convert.ToInt32(splitd[0]), Convert.ToInt32(splitd[1]), Convert.ToInt32(splitd[2]));
-                    return newDate;
+                    return new DateTime(Convert.ToInt32(splitd[0]), Convert.ToInt32(splitd[1]), Convert.ToInt32(splitd[2]));
                 }
 
                 if (splitd.Length == 5)
                 {
-                    var newDate = new DateTime(Convert.ToInt32(splitd[0]), Convert.ToInt32(splitd[1]), Convert.ToInt32(splitd[2]), Convert.ToInt32(splitd[3]), Convert.ToInt32(splitd[4]), 00);
-                    return newDate;
+                    return new DateTime(Convert.ToInt32(splitd[0]), Convert.ToInt32(splitd[1]), Convert.ToInt32(splitd[2]), Convert.ToInt32(splitd[3]), Convert.ToInt32(splitd[4]), 00);
                 }
 
                 return DateTime.MinValue;

@@ -245,8 +245,7 @@ namespace ZaltaZo
             if (resizedImageBytes == null)
                 return null;
 
-            string base64Image = Convert.ToBase64String(resizedImageBytes);
-            return base64Image;
+            return Convert.ToBase64String(resizedImageBytes);
         }
 
         /// <summary>
