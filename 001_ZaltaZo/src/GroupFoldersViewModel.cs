@@ -269,7 +269,7 @@ namespace ZaltaZo
 
         private void AddListToUpdate(string idTypeGroup, string keyGroup, GroupTypeOperation operation)
         {
-            if (!_listToUpdate.TryGetValue((idTypeGroup, keyGroup, operation), out string nothing))
+            if (!_listToUpdate.ContainsKey((idTypeGroup, keyGroup, operation)))
                 _listToUpdate.Add((idTypeGroup, keyGroup, operation), keyGroup);
         }
 
