@@ -2354,7 +2354,8 @@ namespace ZaltaZo
                 {
                     var folder = grLocal as Folder;
 
-                    // ajuste do bug da pasta foto
+                    // Collects the ItemSource file names of the folder's image, audio and document
+                    // items, comma-separated, and merges them into the PhotoGroup sent to the server.
                     string imagesGroup = string.Empty;
 
                     if (!string.IsNullOrEmpty(folder.JsonItems))
@@ -2373,7 +2374,7 @@ namespace ZaltaZo
                                 }
                             }
                         }
-                    } // Fim do ajuste
+                    }
 
                     groupToSend.PhotoGroup = ds.DataServiceGroups.FolderGetPhotoGroupToServer(folder.KeyGroup, imagesGroup, out _);
                 }
@@ -2456,7 +2457,8 @@ namespace ZaltaZo
 
                 foreach (var folder in folders)
                 {
-                    // ajuste do bug da pasta foto
+                    // Collects the ItemSource file names of the folder's image, audio and document
+                    // items, comma-separated, and merges them into the PhotoGroup sent to the server.
                     string imagesGroup = string.Empty;
 
                     if (!string.IsNullOrEmpty(folder.JsonItems))
