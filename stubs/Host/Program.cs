@@ -1,4 +1,4 @@
-// Stands in for the Android head (002_ZaltaZoDroid), which can't be built here: starts the app on
+// Stands in for the Android head (ZaltaZo.Droid), which can't be built here: starts the app on
 // a phone without a screen and drives it from standard input.
 using System;
 using System.Linq;
