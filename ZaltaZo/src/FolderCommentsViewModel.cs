@@ -291,6 +291,7 @@ namespace ZaltaZo
         public async Task SendMessageAsync()
         {
             bool transInit = false;
+            bool ownsBusy = false;
             try
             {
                 // Empty text or no resolvable author makes the send a silent no-op.
@@ -299,6 +300,7 @@ namespace ZaltaZo
                 // Stops a second tap from posting twice while the first send is running.
                 if (IsBusy) { return; }
                 IsBusy = true;
+                ownsBusy = true;
 
                 Message msgLocal = new Message()
                 {
@@ -370,7 +372,7 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy) { IsBusy = false; }
             }
         }
 
