@@ -793,6 +793,7 @@ namespace ZaltaZo
         /// </summary>
         public async Task<bool> SendMessageAsync(bool withWindow, bool syncLocal)
         {
+            bool ownsBusy = false;
             try
             {
                 // Empty text is allowed only when editing a location. SaveLocation fills
@@ -817,6 +818,7 @@ namespace ZaltaZo
                     return false;
                 }
                 IsBusy = true;
+                ownsBusy = true;
 
                 if (_updateMessage == null)
                 {
@@ -916,7 +918,10 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy)
+                {
+                    IsBusy = false;
+                }
             }
 
             return false;
@@ -929,6 +934,7 @@ namespace ZaltaZo
         /// </summary>
         public async Task<bool> SendImageAsync(string pathNewImage, MessageEnum typeMessage, string body, string extraInfo, bool withWindow, bool syncLocal)
         {
+            bool ownsBusy = false;
             try
             {
                 if ((Group.IdTypeGroup == "5") && (_otherMember != null && !_otherMember.Accepted))
@@ -942,6 +948,7 @@ namespace ZaltaZo
                     return false;
                 }
                 IsBusy = true;
+                ownsBusy = true;
 
                 // CONSTRUIR EL ELEMENTO MESSAGE
                 Message msgLocal;
@@ -1055,7 +1062,10 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy)
+                {
+                    IsBusy = false;
+                }
             }
             return false;
         }
