@@ -98,6 +98,7 @@ namespace ZaltaZo
             string keyProfileSelected = string.Empty;
             bool transInit = false;
             OperationToSend messageOperation = null;
+            bool ownsBusy = false;
             try
             {
                 if (accepted)
@@ -127,6 +128,7 @@ namespace ZaltaZo
                 // answer is in progress.
                 if (IsBusy) { return; }
                 IsBusy = true;
+                ownsBusy = true;
                 GroupMember gm;
                 gm = _dataService.DataServiceGroups.GetGroupMember(Params.Group.KeyMembers , _dataService.CurrentUser.KeyUser);
                 // Accepted members get state "2" with operation 1 and the chosen profile. Rejected
@@ -219,7 +221,7 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy) { IsBusy = false; }
             }
         }
 
