@@ -111,6 +111,7 @@ namespace ZaltaZo
 
             bool transInit = false;
             OperationToSend messageOperation = null;
+            bool ownsBusy = false;
 
             try
             {
@@ -157,6 +158,7 @@ namespace ZaltaZo
                 // showing prompts again.
                 if (IsBusy) return;
                 IsBusy = true;
+                ownsBusy = true;
                 
 
                 // The member row is read before the transaction; a missing row would throw and end
@@ -262,7 +264,7 @@ namespace ZaltaZo
 
             finally
             {
-                IsBusy = false;
+                if (ownsBusy) IsBusy = false;
             }
 
         }
