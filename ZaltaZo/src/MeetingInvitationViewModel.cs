@@ -121,6 +121,7 @@ namespace ZaltaZo
             OperationToSend messageOperation = null;
             // Answer states used here: "2" yes, "1" maybe, "3" no.
             string stateAccept = "3";
+            bool ownsBusy = false;
             try
             {
                 if (option == 1) //Acepta
@@ -205,6 +206,7 @@ namespace ZaltaZo
                 // ending the running save.
                 if (IsBusy) return;
                 IsBusy = true;
+                ownsBusy = true;
 
                 //Actualiza el estado de la invitación
                 GroupMember groupMemberNew = _dataService.DataServiceGroups.GetGroupMember(Params.Meeting.KeyMembers, _dataService.CurrentUser.KeyUser);
@@ -322,7 +324,7 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy) IsBusy = false;
             }
         }
 
