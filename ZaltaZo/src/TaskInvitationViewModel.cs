@@ -203,6 +203,7 @@ namespace ZaltaZo
             var keyProfileSelected = string.Empty;
             var transInit = false;
             OperationToSend messageOperation = default;
+            var ownsBusy = false;
             try
             {
                 if (accepted)
@@ -238,6 +239,7 @@ namespace ZaltaZo
                 if (IsBusy)
                     return;
                 IsBusy = true;
+                ownsBusy = true;
 
                 var groupMemberNew = _dataService.DataServiceGroups.GetGroupMember(Params.TaskObj.KeyMembers, _dataService.CurrentUser.KeyUser);
                 groupMemberNew.Accepted = accepted; // true -> Aceptar la invitación, false -> Rechazar la invitación
@@ -370,7 +372,8 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy)
+                    IsBusy = false;
             }
         }
 
