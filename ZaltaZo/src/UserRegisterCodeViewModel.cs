@@ -126,6 +126,7 @@ namespace ZaltaZo
         /// <param name="reSend">reSend: true</param>
         private async Task RegisterCode(bool reSend)
         {
+            bool ownsBusy = false;
             try
             {
                 // An empty code only blocks a check; a resend does not need a code.
@@ -137,6 +138,7 @@ namespace ZaltaZo
 
                 if (IsBusy) return;
                 IsBusy = true;
+                ownsBusy = true;
 
                 string msnError = await _dataRest.RegisterCodeAsync(_user, _code, reSend);
                 if (string.IsNullOrEmpty(msnError))
@@ -187,7 +189,7 @@ namespace ZaltaZo
             }
             finally
             {
-                IsBusy = false;
+                if (ownsBusy) IsBusy = false;
             }
         }
         #endregion
