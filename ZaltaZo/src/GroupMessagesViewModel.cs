@@ -2250,12 +2250,12 @@ namespace ZaltaZo
         private void LoadMoreMessages()
         {
             (List<Message>, int) listEnd;
+            if (IsBusy)
+            {
+                return;
+            }
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 // IsBusy blocks queue flushes and sends while the batch is read. The finally block
                 // releases it before the main-thread insert runs, and the insert releases it
                 // again.
