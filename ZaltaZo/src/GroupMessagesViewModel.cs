@@ -1434,9 +1434,9 @@ namespace ZaltaZo
                             }
                         }
                     } while (_listToUpdate.Count > 0);
-                    // The queue is emptied only after every entry has run. If an entry throws, the
-                    // catch below still leaves the remaining entries queued for the next flush.
-                    _listToUpdate.Clear();
+                    // Each entry leaves the queue as it runs, and entries queued during an await
+                    // run in the next round. If an entry throws, the ones not yet run stay queued
+                    // for the next flush.
 
                     // State changes are applied after the inserts above, so a message added in the
                     // same flush can receive its state. Keys that are not loaded are dropped when
