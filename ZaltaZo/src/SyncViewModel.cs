@@ -469,11 +469,12 @@ namespace ZaltaZo
                     // Only a ".zip" file or a file named exactly "ZaltaZo.db3" is accepted. A
                     // name shorter than 4 characters makes Substring throw, and that is caught as
                     // false.
-                    if (result.FileName.Substring(result.FileName.Length - 4) == ".zip" || result.FileName == "ZaltaZo.db3")
+                    var isZip = result.FileName.Substring(result.FileName.Length - 4) == ".zip";
+                    if (isZip || result.FileName == "ZaltaZo.db3")
                     {
                         AppShellViewModel.IsBackup = true;
                         var directorySource = GroupNewViewModel.DirectoryImages();
-                        if (result.FileName.Substring(result.FileName.Length - 4) == ".zip" && System.IO.Directory.Exists(directorySource))
+                        if (isZip && System.IO.Directory.Exists(directorySource))
                         {
                             // The images folder is emptied before extraction so the backup's
                             // contents replace it instead of merging with it.
@@ -482,7 +483,7 @@ namespace ZaltaZo
 
                         System.IO.Directory.CreateDirectory(directorySource);
 
-                        if (result.FileName.Substring(result.FileName.Length - 4) == ".zip")
+                        if (isZip)
                         {
                             System.IO.Compression.ZipFile.ExtractToDirectory(result.FullPath, directorySource);
                             disconnected = true;
