@@ -328,7 +328,7 @@ namespace ZaltaZo
         /// </summary>
         public static bool IsInInbox(IGroup group, string idTopic, int stateGroup)
         {
-            if (group.IdTypeGroup == "4")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 return false;
 
             if (!String.IsNullOrEmpty(idTopic))
@@ -342,7 +342,7 @@ namespace ZaltaZo
                 if (group.CountMessagesNew > 0 || !group.Accepted)
                     return true;
 
-                if (group.IdTypeGroup == "3")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TaskObj task = (TaskObj)group;
                     // A cancelled or ended task leaves the active tab only once its start date is
@@ -357,19 +357,19 @@ namespace ZaltaZo
                     }
                 }
 
-                if (group.IdTypeGroup == "2")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     if ((group as Meeting).GetIdList(idTopic) != MeetingsTasksTypeViewEnum.ScheduleTopic)
                         return false;
                 }
 
-                if (group.IdTypeGroup == "1")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     if (((Group)group).StateGroup == 1)
                         return false;
                 }
 
-                if (group.IdTypeGroup == "5")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     if (((GroupDialog2)group).StateGroup == 1)
                         return false;
@@ -382,13 +382,13 @@ namespace ZaltaZo
                 if (group.CountMessagesNew > 0 || !group.Accepted)
                     return false;
 
-                if (group.IdTypeGroup == "1")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                     return ((Group)group).StateGroup == 1;
 
-                if (group.IdTypeGroup == "5")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                     return ((GroupDialog2)group).StateGroup == 1;
 
-                if (group.IdTypeGroup == "3")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TaskObj task = (TaskObj)group;
                     // In the closed view, a task counts only when it has a start date before today
@@ -402,7 +402,7 @@ namespace ZaltaZo
                         return false;
                 }
 
-                if (group.IdTypeGroup == "2")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     if ((group as Meeting).GetIdList(idTopic) != MeetingsTasksTypeViewEnum.HistoricalEvents)
                         return false;
@@ -489,13 +489,13 @@ namespace ZaltaZo
 
         void SetInterfaceGroup(IGroup item)
         {
-            if (item.IdTypeGroup == "1")
+            if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 GroupsViewModel.SetInterfaceGroup(_dataService, (Group)item);
-            else if (item.IdTypeGroup == "2")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 MeetingsViewModel.SetInterfaceMeeting(_dataService, (Meeting)item, false);
-            else if (item.IdTypeGroup == "3")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 TasksViewModel.SetInterfaceTaskObj((TaskObj)item, _dataService, false);
-            else if (item.IdTypeGroup == "5")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 GroupDialog2sViewModel.SetInterfaceGroup(_dataService, (GroupDialog2)item);
         }
 
@@ -503,19 +503,19 @@ namespace ZaltaZo
         {
             IGroup group = (IGroup)SelectedItem;
 
-            if (group.IdTypeGroup == "1")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 await GroupsViewModel.SelectedItemAction((Group)group);
             }
-            else if (group.IdTypeGroup == "5")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
             {
                 await GroupDialog2sViewModel.SelectedItemAction((GroupDialog2)group);
             }
-            else if (group.IdTypeGroup == "2")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 await MeetingsViewModel.SelectedItemActionMeeting((Meeting)group);
             }
-            else if (group.IdTypeGroup == "3")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 await TasksViewModel.SelectedItemActionTaskObj((TaskObj)group);
             }
@@ -541,24 +541,24 @@ namespace ZaltaZo
                     return false;
                 }
 
-                if (groupNew.IdTypeGroup == "1")
+                if (groupNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     ((Group)groupFind).CopyData((Group)groupNew);
 
                 }
-                else if (groupNew.IdTypeGroup == "5")
+                else if (groupNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     ((GroupDialog2)groupFind).CopyData((GroupDialog2)groupNew);
 
                 }
-                else if (groupNew.IdTypeGroup == "2")
+                else if (groupNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     Meeting groupNew2 = groupNew as Meeting;
                     Meeting groupFind2 = groupFind as Meeting;
                     groupFind2.CopyData(groupNew2);
                     MeetingsViewModel.SetInterfaceCountAccepted(_dataService, groupFind2);
                 }
-                else if (groupNew.IdTypeGroup == "3")
+                else if (groupNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TaskObj groupNew2 = groupNew as TaskObj;
                     TaskObj groupFind2 = groupFind as TaskObj;
@@ -616,11 +616,11 @@ namespace ZaltaZo
 
                 if (changeAcceptPending)
                 {
-                    if (groupFind.IdTypeGroup == "3")
+                    if (groupFind.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         TasksViewModel.SetInterfaceAcceptPending(_dataService, groupFind as TaskObj);
                     }
-                    else if (groupFind.IdTypeGroup == "2")
+                    else if (groupFind.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     {
                         MeetingsViewModel.SetInterfaceCountAccepted(_dataService, groupFind as Meeting);
                     }
@@ -651,7 +651,7 @@ namespace ZaltaZo
             if (userProfile != null)
             {
                 // Every listed dialog re-reads the profile, not only those showing this user.
-                foreach (var item in Groups.Where(g => g.IdTypeGroup == "5").ToList())
+                foreach (var item in Groups.Where(g => g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT).ToList())
                 {
                     ((GroupDialog2)item).ResetProfile(_dataService, userProfile, true);
                 }
@@ -688,7 +688,7 @@ namespace ZaltaZo
             if (Groups == null)
                 return;
 
-            foreach (var item in Groups.Where(g => g.IdTypeGroup == "5").ToList())
+            foreach (var item in Groups.Where(g => g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT).ToList())
             {
                 GroupDialog2 group2 = item as GroupDialog2;
                 // A dialog is switched only when it belongs to these members, currently shows a
@@ -705,7 +705,7 @@ namespace ZaltaZo
             // when the change is the current user's own.
             if (_dataService.CurrentUser.KeyUser == profileNew.Item2)
             {
-                foreach (var item in Groups.Where(g => g.IdTypeGroup == "2" && g.KeyMembers == profileNew.Item1).ToList())
+                foreach (var item in Groups.Where(g => g.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING && g.KeyMembers == profileNew.Item1).ToList())
                 {
                     (item as Meeting).AcceptedTextNotify();
                 }
@@ -716,11 +716,11 @@ namespace ZaltaZo
         {
             foreach (var item in Groups.Where(g => g.KeyMembers == keyMembers).ToList())
             {
-                if (item.IdTypeGroup == "2")
+                if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     MeetingsViewModel.SetInterfaceCountAccepted(_dataService, item as Meeting);
                 }
-                else if (item.IdTypeGroup == "3")
+                else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TaskObj taskObj = item as TaskObj;
                     TasksViewModel.SetInterfaceAcceptPending(_dataService, item as TaskObj);

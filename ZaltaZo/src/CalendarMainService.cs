@@ -26,7 +26,7 @@ namespace ZaltaZo
         /// </summary>
         private static async Task<bool> CheckInit(IDataService ds, IGroup grLocal, bool isAddUpdate)
         {
-            if (!ds.Settings.UpdateLocalCalendar || !(grLocal.IdTypeGroup == "3" || grLocal.IdTypeGroup == "2"))
+            if (!ds.Settings.UpdateLocalCalendar || !(grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK || grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING))
             {
                 return false;
             }
@@ -90,7 +90,7 @@ namespace ZaltaZo
                     return;
                 }
 
-                if (grLocal.IdTypeGroup == "3")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var task = grLocal as TaskObj;
 
@@ -139,7 +139,7 @@ namespace ZaltaZo
                         }
                     }
                 }
-                else if (grLocal.IdTypeGroup == "2")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     var meeting = grLocal as Meeting;
                     string calendarId = string.Empty;
@@ -179,7 +179,7 @@ namespace ZaltaZo
                     return;
                 }
 
-                if (grLocal.IdTypeGroup == "3")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var task = grLocal as TaskObj;
 
@@ -199,7 +199,7 @@ namespace ZaltaZo
                         }
                     }
                 }
-                else if (grLocal.IdTypeGroup == "2")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     var meeting = grLocal as Meeting;
                     DateTime begin = meeting.WhenDateTime == null || !meeting.WhenDateTime.HasValue ? DateTime.Now : meeting.WhenDateTime.Value;
@@ -228,7 +228,7 @@ namespace ZaltaZo
                     return;
                 }
 
-                if (grLocal.IdTypeGroup == "3")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var taskNew = grLocal as TaskObj;
                     TaskObj task;
@@ -278,7 +278,7 @@ namespace ZaltaZo
                         }
                     }
                 }
-                else if (grLocal.IdTypeGroup == "2")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     var meetingnew = grLocal as Meeting;
                     Meeting meeting;

@@ -725,7 +725,7 @@ namespace ZaltaZo
                 bool thereIsNew = false;
                 // For type "1" groups that are not stored locally yet, accepting asks the server
                 // for a full sync so the group data arrives.
-                if (operationToSend.IdTypeGroup == "1")
+                if (operationToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     //Si no existe el grupo y lo acepta pido sincronización total
                     if (_database.DataServiceGroups.GetGroup(operationToSend.KeyGroup) == null)
@@ -1034,7 +1034,7 @@ namespace ZaltaZo
             {
                 // For folders (type "4") PhotoGroup holds a list of image names, not a single
                 // photo.
-                if (groupToSend.IdTypeGroup == "4")
+                if (groupToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     await UploadImagesFolder(groupToSend.KeyGroup, groupToSend.PhotoGroup);
                 }
@@ -1684,23 +1684,23 @@ namespace ZaltaZo
                         // The JSON type follows IdTypeGroup: 1 Group, 2 Meeting, 3 TaskObj, 4
                         // Folder, 5 GroupDialog2.
                         IGroup ig;
-                        if (opToSend.IdTypeGroup == "1")
+                        if (opToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                         {
                             ig = JsonConvert.DeserializeObject<Group>(opToSend.JsonOperation);
                         }
-                        else if (opToSend.IdTypeGroup == "2")
+                        else if (opToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                         {
                             ig = JsonConvert.DeserializeObject<Meeting>(opToSend.JsonOperation);
                         }
-                        else if (opToSend.IdTypeGroup == "3")
+                        else if (opToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                         {
                             ig = JsonConvert.DeserializeObject<TaskObj>(opToSend.JsonOperation);
                         }
-                        else if (opToSend.IdTypeGroup == "4")
+                        else if (opToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                         {
                             ig = JsonConvert.DeserializeObject<Folder>(opToSend.JsonOperation);
                         }
-                        else if (opToSend.IdTypeGroup == "5")
+                        else if (opToSend.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                         {
                             ig = JsonConvert.DeserializeObject<GroupDialog2>(opToSend.JsonOperation);
                         }
@@ -1708,7 +1708,7 @@ namespace ZaltaZo
                         {
                             throw new Exception("Type not defined");
                         }
-                        if (ig.IdTypeGroup == "4")
+                        if (ig.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                         {
                             await UploadImagesFolder(ig as Folder);
                         }

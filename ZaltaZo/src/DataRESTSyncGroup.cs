@@ -51,7 +51,7 @@ namespace ZaltaZo
             string jsonItems = string.Empty;
             IGroup group;
             //Punto de partida
-            if (item.IdTypeGroup == "1")
+            if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 group = JsonConvert.DeserializeObject<Group>(item.JsonOperation);
                 _listGroupsToProcess.Add(ind, group);
@@ -74,23 +74,23 @@ namespace ZaltaZo
                     }
                 }
             }
-            else if (item.IdTypeGroup == "2")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 group = JsonConvert.DeserializeObject<Meeting>(item.JsonOperation);
                 _listGroupsToProcess.Add(ind, group);
             }
-            else if (item.IdTypeGroup == "3")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 group = JsonConvert.DeserializeObject<TaskObj>(item.JsonOperation);
                 _listGroupsToProcess.Add(ind, group);
             }
-            else if (item.IdTypeGroup == "4")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 group = JsonConvert.DeserializeObject<Folder>(item.JsonOperation);
                 jsonItems = ((Folder)group).JsonItems;
                 _listGroupsToProcess.Add(ind, group);
             }
-            else if (item.IdTypeGroup == "5")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
             {
                 group = JsonConvert.DeserializeObject<GroupDialog2>(item.JsonOperation);
                 _listGroupsToProcess.Add(ind, group);
@@ -147,7 +147,7 @@ namespace ZaltaZo
                     await GroupNewViewModel.DownloadImageAsync(group.IdTypeGroup, group.KeyGroup, group.PhotoGroup, true, jsonItems);
                     Decompress(group);
                 }
-                if (item.IdTypeGroup == "3")
+                if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var task = group as TaskObj;
                     // For a new task, the creator, finisher and assignee each get the "_1" suffix,
@@ -204,7 +204,7 @@ namespace ZaltaZo
         /// <param name="group"></param>
         private void Decompress(IGroup group)
         {
-            if (group.IdTypeGroup == "4" && !string.IsNullOrEmpty(group.PhotoGroup) &&
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER && !string.IsNullOrEmpty(group.PhotoGroup) &&
                     FuncUtil.HasExtensionZip(group.PhotoGroup))
             {
                 try
@@ -316,15 +316,15 @@ namespace ZaltaZo
             if (item.TypeOperation == "PUT" || item.TypeOperation == "PUTIMAGE" || item.TypeOperation == "PUTANNEXE" ||
                 (item.TypeOperation == "POST" && groupInDatabase != null) || (item.TypeOperation == "POSTANNEXE" && groupInDatabase != null))
             {
-                if (group.IdTypeGroup == "1")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     UpdateGroup(group as Group, firstTime, ind);
                 }
-                else if (group.IdTypeGroup == "5")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     //No hay nada que guardar
                 }
-                else if (group.IdTypeGroup == "4")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     var folder = (Folder)group;
                     folder.SawIt = false;
@@ -345,11 +345,11 @@ namespace ZaltaZo
                         }
                     }
                 }
-                else if (group.IdTypeGroup == "2")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     UpdateMeeting(item, group, ind, firstTime);
                 }
-                else if (group.IdTypeGroup == "3")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     UpdateTask(item, group, ind, firstTime);
                 }
@@ -363,7 +363,7 @@ namespace ZaltaZo
                 // This must run before the insert so local-only fields are filled in; it returns
                 // text for the creation message, or empty.
                 var messCreated = GroupNewViewModel.SetDataLocal(_database, group, creator, _database.CurrentUser.KeyUser, true);
-                if (item.IdTypeGroup == "4")
+                if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     var folder = group as Folder;
                     folder.SawIt = false;
@@ -401,7 +401,7 @@ namespace ZaltaZo
                 _listGroupAction.Add(ind, ActionSyncGroup.AddGroup);
                 // groupInDatabase is always null on this branch, because existing groups took the
                 // update path above; the test only repeats that fact.
-                if (item.IdTypeGroup == "4" && ((Folder)group).Owner != _database.CurrentUser.KeyUser && !firstTime && groupInDatabase == null)
+                if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER && ((Folder)group).Owner != _database.CurrentUser.KeyUser && !firstTime && groupInDatabase == null)
                 {
                     //si se ha creado la carpeta entonces pongo este aviso
                     var folder = ((Folder)group);
@@ -473,7 +473,7 @@ namespace ZaltaZo
                     _listTaskRepeat.Add(ind, listToRemove.Item2);
                     _listGroupAction.Add(ind, ActionSyncGroup.DeleteGroup);
                     _listNotificationsToDelete.Add(ind, listToRemove.Item4);
-                    if (item.TypeOperation == "DELETE" && item.IdTypeGroup == "4" && ((Folder)group).Owner != _database.CurrentUser.KeyUser && !firstTime)
+                    if (item.TypeOperation == "DELETE" && item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER && ((Folder)group).Owner != _database.CurrentUser.KeyUser && !firstTime)
                     {
                         if (((Folder)group).Name != "#PELICAN#")
                         {
@@ -493,7 +493,7 @@ namespace ZaltaZo
             {
                 //Marcarlo como borrado en el servidor
                 _database.DataServiceGroups.UpdateIsDeletedFromServer(TypeGroupViewModel.GetNameTable(group.IdTypeGroup), group.KeyGroup, true);
-                if (group.IdTypeGroup == "1")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     _database.DataServiceGroups.UpdateGroupStateGroup(group.KeyGroup, TypeGroupViewModel.GetNameTable(group.IdTypeGroup),
                         1);
@@ -799,7 +799,7 @@ namespace ZaltaZo
                             {
                                 _database.AddMessageStep2(messageInserted.Item1, messageInserted.Item2);
                             }
-                            if (item.IdTypeGroup != "4")
+                            if (item.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                             {
                                 hasMessages = true;
                             }

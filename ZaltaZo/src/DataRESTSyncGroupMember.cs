@@ -95,7 +95,7 @@ namespace ZaltaZo
 				}
 				_listUpdateCountMembers.Add(ind, groupMemberAfter.KeyMembers);
 			}
-			else if (idTypeGroup == "3") //Task, only for other members
+			else if (idTypeGroup == GroupBaseObj.TYPEGROUP_TASK) //Task, only for other members
 			{
 				// For tasks, a change in participant or informed flags also changes the counts,
 				// even when acceptance stays the same.
@@ -151,7 +151,7 @@ namespace ZaltaZo
 	                
                     // The message is built before group.Accepted is set to false, so GetMessage
                     // sees the group's stored acceptance.
-                    if (item.IdTypeGroup == "5" && groupMember.StateAccepted == "3")
+                    if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT && groupMember.StateAccepted == "3")
                     {
                         //Diferiedo aceptado, para mostrar el mensaje 
                         IGroup group = _database.DataServiceGroups.GetIGroup(item.IdTypeGroup, groupMember.KeyMembers);
@@ -171,7 +171,7 @@ namespace ZaltaZo
                             _listMessages.Add(ind, messageMemberNoAccp);
                         }
                     }
-                    else if (item.IdTypeGroup == "1" && groupMemberBefore == null && groupMember.StateAccepted == "4" && groupMember.KeyUser != _database.CurrentUser.KeyUser)
+                    else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && groupMemberBefore == null && groupMember.StateAccepted == "4" && groupMember.KeyUser != _database.CurrentUser.KeyUser)
                     {
 	                    //Subscription Requested
 	                    (string keyMessage, bool IsAutomatic2) messageMemberNoAccp = (string.Empty, false);
@@ -210,7 +210,7 @@ namespace ZaltaZo
                     }
 
                     //Update Task if other member
-                    if (group != null && group.IdTypeGroup == "3")
+                    if (group != null && group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         // The returned task keys are refreshed in the UI in phase 3 under the
                         // Update action.
@@ -314,7 +314,7 @@ namespace ZaltaZo
 							{
 								message = _database.AddMessageStep1(item.IdTypeGroup, groupMember.KeyMembers, stringMessage, string.Empty, false, string.Empty, DataServiceUserProfile.USER_AUTOMATIC2);
 							}
-							if (group != null && group.IdTypeGroup == "3")
+							if (group != null && group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
 							{
 								_listGroupTasksUpdate.Add(ind, TaskEditionViewModel.UpdateAssignedAcceptedInSync(_database, group as TaskObj, groupMember, true));
 							}
@@ -380,7 +380,7 @@ namespace ZaltaZo
 			}
 			// The subscription-accepted message goes only to the subscriber and is checked before
 			// the rule below that silences messages about the current user.
-			if (group.IdTypeGroup == "1" && (group as Group).TypeGroup == 2)
+			if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && (group as Group).TypeGroup == 2)
 			{
 				//New member subscriptor
 				if (groupMemberBefore == null || (groupMemberBefore != null && !groupMemberBefore.Accepted))
@@ -412,7 +412,7 @@ namespace ZaltaZo
 			}
 
 
-			if (group.IdTypeGroup == "3")
+			if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
 			{
 				//Task
 				//Lo separé para que en el futuro pueda cambiar el diálogo según el rol del usuario un supervisor o no
@@ -428,7 +428,7 @@ namespace ZaltaZo
 					return string.Empty; //No message is delivered in this case
 				}
 			}
-			if (group.IdTypeGroup == "2")
+			if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
 			{
 				//Album
 				if (!group.Accepted)
@@ -443,7 +443,7 @@ namespace ZaltaZo
 			if (group.Accepted)
 			{
 				//Accepted
-				if (group.IdTypeGroup == "5")
+				if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
 				{
 					return string.Format(AppResources.GroupDialog2MemberAccept, AppResources.Contact.ToLower(), user.Nickname);
 				}
@@ -452,7 +452,7 @@ namespace ZaltaZo
 					return string.Format(AppResources.GroupMemberAccept, user.Nickname);
 				}
 			}
-			else if(group.IdTypeGroup != "4")
+			else if(group.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
 			{
 				return string.Format(AppResources.GroupMemberReject, user.Nickname);
 			}

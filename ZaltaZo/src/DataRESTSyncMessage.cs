@@ -142,7 +142,7 @@ namespace ZaltaZo
                 {
                     // Messages in group type "4" never add to the personal folder; elsewhere this
                     // type also skips the group list updates.
-                    if (message.IdTypeGroup != "4")
+                    if (message.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                     {
                         (string keyGroup, string keyProfile, int ids) = await FolderEditionViewModel.AddImagePersonalFolder(
                             _database, message);
@@ -165,7 +165,7 @@ namespace ZaltaZo
                     _listMessagesAction.Add(
                         ind, ActionSyncMessage.AddMessageSumCount);
                 }
-                else if ("4" != idTypeGroup)
+                else if (GroupBaseObj.TYPEGROUP_FOLDER != idTypeGroup)
                 {
                     _listMessagesAction.Add(
                         ind, ActionSyncMessage.AddMessageWithoutCount);
@@ -281,7 +281,7 @@ namespace ZaltaZo
                         MessagingCenter.Send<object, (Message, MessageTypeOperation)>(
                             this, "AddMessageObj",
                             (message, MessageTypeOperation.Add));
-                        if ("4" != message.IdTypeGroup)
+                        if (GroupBaseObj.TYPEGROUP_FOLDER != message.IdTypeGroup)
                         {
                             GroupNewViewModel.UpdateGroupCountMessageObj(
                                 this, message.IdTypeGroup, message.KeyGroup);
@@ -299,7 +299,7 @@ namespace ZaltaZo
                         MessagingCenter.Send<object, (Message, MessageTypeOperation)>(
                             this, "AddMessageObj",
                             (message, MessageTypeOperation.Add));
-                        if ("4" != message.IdTypeGroup)
+                        if (GroupBaseObj.TYPEGROUP_FOLDER != message.IdTypeGroup)
                         {
                             GroupNewViewModel.UpdateGroupMessageObj(
                                 this, message.IdTypeGroup, message.KeyGroup);
@@ -310,7 +310,7 @@ namespace ZaltaZo
                         MessagingCenter.Send<object, (Message, MessageTypeOperation)>(
                             this, "AddMessageObj",
                             (message, MessageTypeOperation.Add));
-                        if ("4" != message.IdTypeGroup)
+                        if (GroupBaseObj.TYPEGROUP_FOLDER != message.IdTypeGroup)
                         {
                             fReturn = true;
                         }

@@ -404,7 +404,7 @@ namespace ZaltaZo
             var group = DataServiceGroups.GetIGroup(idTypeGroup, keyGroup);
             // For type "3", a key not found through GetIGroup falls back to the first
             // repeated-task record with that key.
-            if (group == null && idTypeGroup == "3")
+            if (group == null && idTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 group = DataServiceGroups.GetAllTasksRepeat(keyGroup).FirstOrDefault();
             }

@@ -283,7 +283,7 @@ namespace ZaltaZo
 
             _database.Execute("DELETE FROM OperationsToSend WHERE KeyGroup = ?", keyGroup);
 
-            if (idTypeGroup == "4")
+            if (idTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
             { //Publications
 
                 // A publication whose KeyGroup equals its KeyMembers is the user's own. Only then
@@ -329,25 +329,25 @@ namespace ZaltaZo
 
                 // The type ids here match GetIGroup: "1" group, "5" two-person chat, "2" meeting,
                 // "3" task. Any other id removes the shared rows but no main item row.
-                if (idTypeGroup == "1")
+                if (idTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 { //Groups
 
                     _database.Execute("DELETE FROM Groups WHERE KeyGroup = ?", keyGroup);
 
                 }
-                else if (idTypeGroup == "5")
+                else if (idTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 { //Chat, grupo de 2 personas
 
                     _database.Execute("DELETE FROM GroupDialog2s WHERE KeyGroup = ?", keyGroup);
 
                 }
-                else if (idTypeGroup == "2")
+                else if (idTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 { //Meetings
 
                     _database.Execute("DELETE FROM Meetings WHERE KeyGroup = ?", keyGroup);
 
                 }
-                else if (idTypeGroup == "3")
+                else if (idTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 { //Tasks
 
                     _database.Execute("DELETE FROM TaskObjs WHERE KeyGroup = ?", keyGroup);
@@ -646,15 +646,15 @@ namespace ZaltaZo
         {
             switch (idTypeGroup)
             {
-                case "1":
+                case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                     return GetGroup(keyGroup);
-                case "5":
+                case GroupBaseObj.TYPEGROUP_CONTACT:
                     return GetGroupDialog2(keyGroup);
-                case "2":
+                case GroupBaseObj.TYPEGROUP_MEETING:
                     return GetMeeting(keyGroup);
-                case "3":
+                case GroupBaseObj.TYPEGROUP_TASK:
                     return GetTaskObj(keyGroup);
-                case "4":
+                case GroupBaseObj.TYPEGROUP_FOLDER:
                     return GetFolder(keyGroup);
                 default:
                     return null;

@@ -122,7 +122,7 @@ namespace ZaltaZo
             else
             {
                 _folder = new Folder();
-                _folder.IdTypeGroup = "4";
+                _folder.IdTypeGroup = GroupBaseObj.TYPEGROUP_FOLDER;
                 _folder.JsonItems = string.Empty;
                 _countMessageNum = 0;
                 this.CountMessages = AppResources.ProfileComments + " 0";
@@ -263,19 +263,19 @@ namespace ZaltaZo
 
                 // The group type code decides which concrete CopyData to call. A code outside "5",
                 // "1", "2" and "3" copies nothing but still raises the notification.
-                if (group.IdTypeGroup == "5")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     (this.Folder.GroupParent as GroupDialog2).CopyData(group as GroupDialog2);
                 }
-                else if (group.IdTypeGroup == "1")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     (this.Folder.GroupParent as Group).CopyData(group as Group);
                 }
-                else if (group.IdTypeGroup == "2")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     (this.Folder.GroupParent as Meeting).CopyData(group as Meeting, false);
                 }
-                else if (group.IdTypeGroup == "3")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     (this.Folder.GroupParent as TaskObj).CopyData(group as TaskObj, _dataService, false);
                 }

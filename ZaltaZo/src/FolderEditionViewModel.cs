@@ -127,7 +127,7 @@ namespace ZaltaZo
                 if (!_isAdminCurrentUser.HasValue)
                 {
                     // Groups whose source type is "5" never grant admin rights here.
-                    if (this.Folder.IdTypeGroupSource == "5")
+                    if (this.Folder.IdTypeGroupSource == GroupBaseObj.TYPEGROUP_CONTACT)
                     {
                         _isAdminCurrentUser = false;
                     }
@@ -262,13 +262,13 @@ namespace ZaltaZo
                 }
                 else
                 {
-                    if (this.Folder.GroupParent.IdTypeGroup == "5")
+                    if (this.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                     {
                         ((GroupDialog2)this.Folder.GroupParent).SetData(_dataService);
                         ImageTitle = this.Folder.GroupParent.PhotoGroupLocal;
                         IconTypeTask = string.Empty;
                     }
-                    else if (this.Folder.GroupParent.IdTypeGroup == "3")
+                    else if (this.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         IconTypeTask = TypeGroupViewModel.GetIconTask(this.Folder.GroupParent as TaskObj);
                         ImageTitle = string.Empty;
@@ -1143,7 +1143,7 @@ namespace ZaltaZo
                     return (string.Empty, string.Empty, 0);
                 }
                 folder = new Folder();
-                folder.IdTypeGroup = "4";
+                folder.IdTypeGroup = GroupBaseObj.TYPEGROUP_FOLDER;
                 folder.JsonItems = string.Empty;
                 folder.IsPersonalGroup = true;
                 folder.Name = AppResources.FolderPersonal;
@@ -1221,7 +1221,7 @@ namespace ZaltaZo
                 {
                     Folder groupNew = new Folder();
                     groupNew.CopyData(this.Folder, false);
-                    groupNew.IdTypeGroup = "4";
+                    groupNew.IdTypeGroup = GroupBaseObj.TYPEGROUP_FOLDER;
                     groupNew.KeyGroup = string.Empty;
                     groupNew.IdTypeGroupSource = string.Empty;
                     groupNew.KeyGroupSource = string.Empty;

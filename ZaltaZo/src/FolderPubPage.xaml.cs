@@ -178,19 +178,19 @@ namespace ZaltaZo
             }
             else if (_vm.Folder.GroupParent != null)
             {
-                if (_vm.Folder.GroupParent.IdTypeGroup == "1")
+                if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     AppShellRoutes.SetGroupTheme();
                 }
-                else if (_vm.Folder.GroupParent.IdTypeGroup == "2")
+                else if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     AppShellRoutes.SetMeetingTheme();
                 }
-                else if (_vm.Folder.GroupParent.IdTypeGroup == "5")
+                else if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     AppShellRoutes.SetGroupDialog2Theme();
                 }
-                else if (_vm.Folder.GroupParent.IdTypeGroup == "3")
+                else if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     AppShellRoutes.SetTaskTheme((_vm.Folder.GroupParent as TaskObj).TypeWF);
                 }
@@ -217,19 +217,19 @@ namespace ZaltaZo
 
             // GroupParent is assumed non-null here; the type codes match those in SetTheme, and
             // each cast has to match the object type behind that code.
-            if (_vm.Folder.GroupParent.IdTypeGroup == "1")
+            if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 await GroupsViewModel.SelectedItemAction((Group)_vm.Folder.GroupParent);
             }
-            else if (_vm.Folder.GroupParent.IdTypeGroup == "5")
+            else if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
             {
                 await GroupDialog2sViewModel.SelectedItemAction((GroupDialog2)_vm.Folder.GroupParent);
             }
-            else if (_vm.Folder.GroupParent.IdTypeGroup == "2")
+            else if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 await MeetingsViewModel.SelectedItemActionMeeting((Meeting)_vm.Folder.GroupParent);
             }
-            else if (_vm.Folder.GroupParent.IdTypeGroup == "3")
+            else if (_vm.Folder.GroupParent.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 await TasksViewModel.SelectedItemActionTaskObj((TaskObj)_vm.Folder.GroupParent);
             }

@@ -97,7 +97,7 @@ namespace ZaltaZo
             else
             {
                 Params.Group = new GroupDialog2();
-                Params.Group.IdTypeGroup = "5";
+                Params.Group.IdTypeGroup = GroupBaseObj.TYPEGROUP_CONTACT;
 
                 Params.UserProfileAssignedSelected.Key = string.Empty;
                 Params.UserProfileAssignedSelected.CopyData(_dataService.DataServiceUserProfile.GetUserProfile(AppShellViewModel.GetKeyObject()));

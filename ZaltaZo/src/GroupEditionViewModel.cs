@@ -143,7 +143,7 @@ namespace ZaltaZo
                 // type.
                 Params.Group = new Group();
                 Params.Group.AssignPhotoGroupLocal(false);
-                Params.Group.IdTypeGroup = "1";
+                Params.Group.IdTypeGroup = GroupBaseObj.TYPEGROUP_NORMALGROUP;
                 Params.Group.TypeGroup = _typeGroup;
                 Params.IsReadOnlyNeedAcceptance = false;
                 // Both types start private and need acceptance. A subscription also limits writing
@@ -399,7 +399,7 @@ namespace ZaltaZo
             Group grLocal = new Group()
             {
                 Name = GetMessageExample(1, AppResources.CultureTxt),
-                IdTypeGroup = "1",
+                IdTypeGroup = GroupBaseObj.TYPEGROUP_NORMALGROUP,
                 PhotoGroup = string.Empty,
                 IsPersonalGroup = false,
                 IsPublic = false,

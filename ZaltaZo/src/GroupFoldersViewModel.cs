@@ -275,7 +275,7 @@ namespace ZaltaZo
 
         private bool UpdateCountMessage(string idTypeGroup, string keyFolder)
         {
-            if (idTypeGroup != "4")
+            if (idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                 return false;
 
             Folder folder2 = Folders.Where(f => f.KeyGroup == keyFolder).FirstOrDefault();
@@ -323,7 +323,7 @@ namespace ZaltaZo
             if (Folders == null)
                 return false;
 
-            if (idTypeGroup != "4")
+            if (idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                 return false;
 
             try
@@ -347,7 +347,7 @@ namespace ZaltaZo
             if (Folders == null)
                 return false;
 
-            if (idTypeGroup != "4")
+            if (idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                 return false;
 
             Folder folderNew = _dataService.DataServiceGroups.GetFolder(keyGroup);
@@ -456,7 +456,7 @@ namespace ZaltaZo
         }
         private bool UpdateSawIt(string idTypeGroup, string keyFolder)
         {
-            if (idTypeGroup != "4")
+            if (idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                 return false;
 
             Folder folder2 = Folders.Where(f => f.KeyGroup == keyFolder).FirstOrDefault();
@@ -553,7 +553,7 @@ namespace ZaltaZo
         /// </summary>
         private bool IsInInbox(Folder folder)
         {
-            if (folder.IdTypeGroup != "4")
+            if (folder.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                 return false;
             if (!String.IsNullOrEmpty(_keyPubs))
             {
@@ -673,7 +673,7 @@ namespace ZaltaZo
                         IGroup group = ds.DataServiceGroups.GetIGroup(item.IdTypeGroupSource, item.KeyGroupSource);
                         if (group != null)
                         {
-                            if (group.IdTypeGroup == "3")
+                            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                             {
                                 item.IdTypeGroupWithSubType = group.IdTypeGroup + "_" + (group as TaskObj).TypeWF.ToString();
                                 item.ImageGroupLocal = String.Empty;
@@ -684,7 +684,7 @@ namespace ZaltaZo
                             {
                                 // Type "5" groups need their data loaded before
                                 // AssignPhotoGroupLocal can work out the photo.
-                                if (group.IdTypeGroup == "5")
+                                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                                     (group as GroupDialog2).SetData(ds);
                                 group.AssignPhotoGroupLocal(false);
                                 item.IconTypeTask = string.Empty;

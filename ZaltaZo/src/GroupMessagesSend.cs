@@ -89,7 +89,7 @@ namespace ZaltaZo
             };
             op.SetKey(msg.KeyGroup, ds);
             // Only groups of type "4" get "2" in ParametersToSend; others leave it unset.
-            if (group.IdTypeGroup == "4")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 op.ParametersToSend = "2";
             }

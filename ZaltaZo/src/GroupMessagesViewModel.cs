@@ -155,7 +155,7 @@ namespace ZaltaZo
             // after the first load.
             _keyMessageGoto = AppShellViewModel.GetParameterTxt2();
 
-            if (Group.IdTypeGroup == "5")
+            if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
             {
                 List<GroupMember> mems = _dataService.DataServiceGroups.GetGroupMembers(Group.KeyMembers);
                 if (mems.Count == 2)
@@ -181,17 +181,17 @@ namespace ZaltaZo
             // The type key adds the subtype for tasks, groups and meetings, for example "3_"
             // followed by TypeWF. The group must be of the matching class, or the cast below
             // yields null.
-            if (group.IdTypeGroup == "3")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TaskObj task = group as TaskObj;
                 _idTypeGroupWithSubType = group.IdTypeGroup + "_" + task.TypeWF.ToString();
             }
-            else if (group.IdTypeGroup == "1")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 Group task = group as Group;
                 _idTypeGroupWithSubType = group.IdTypeGroup + "_" + task.TypeGroup.ToString();
             }
-            else if (group.IdTypeGroup == "2")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 Meeting task = group as Meeting;
                 _idTypeGroupWithSubType = group.IdTypeGroup + "_" + task.TypeGroup.ToString();
@@ -655,7 +655,7 @@ namespace ZaltaZo
 
                 // Folders (type "4"), private member lists and admin-only groups send no entry
                 // key.
-                if (Group.IdTypeGroup == "4" ||
+                if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER ||
                     Group.MembershipListIsPrivate ||
                     Group.OnlyAdminCanWrite)
                 {
@@ -668,7 +668,7 @@ namespace ZaltaZo
 
                 // Folders add parameter "2" to the operation: alone when the parameter is empty,
                 // otherwise after "#". For example, "1;img.jpg" becomes "1;img.jpg#2".
-                if (Group.IdTypeGroup == "4")
+                if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     if (string.IsNullOrEmpty(paramOperation))
                     {
@@ -710,7 +710,7 @@ namespace ZaltaZo
                 // Images and documents are also copied to the personal folder, except in folders.
                 if (msgLocal.TypeMessage == MessageEnum.Image || msgLocal.TypeMessage == MessageEnum.Document)
                 {
-                    if (msgLocal.IdTypeGroup != "4")
+                    if (msgLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                     {
                         resultImgs = await FolderEditionViewModel.AddImagePersonalFolder(_dataService, msgLocal);
                     }
@@ -805,7 +805,7 @@ namespace ZaltaZo
 
                 // In a two-person conversation (type "5"), writing is blocked until the other
                 // member has accepted.
-                if ((Group.IdTypeGroup == "5") && (_otherMember != null && !_otherMember.Accepted))
+                if ((Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) && (_otherMember != null && !_otherMember.Accepted))
                 {
                     DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, AppResources.Contact.ToLower(), Group.Name));
                     return false;
@@ -937,7 +937,7 @@ namespace ZaltaZo
             bool ownsBusy = false;
             try
             {
-                if ((Group.IdTypeGroup == "5") && (_otherMember != null && !_otherMember.Accepted))
+                if ((Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) && (_otherMember != null && !_otherMember.Accepted))
                 {
                     DialogService.MessageSimple(Title, string.Format(AppResources.GroupDialog2Blocked, AppResources.Contact.ToLower(), Group.Name));
                     return false;
@@ -1267,15 +1267,15 @@ namespace ZaltaZo
                 // the key.
                 AppShellViewModel.SetParameterTxt2(messageToGo.KeyReplyMessage);
 
-                if (messageToGo.IdTypeGroup == "1")
+                if (messageToGo.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     await GroupsViewModel.SelectedItemAction(_dataService.DataServiceGroups.GetGroup(messageToGo.KeyGroup));
                 }
-                else if (messageToGo.IdTypeGroup == "2")
+                else if (messageToGo.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     await MeetingsViewModel.SelectedItemActionMeeting(_dataService.DataServiceGroups.GetMeeting(messageToGo.KeyGroup));
                 }
-                else if (messageToGo.IdTypeGroup == "3")
+                else if (messageToGo.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     await TasksViewModel.SelectedItemActionTaskObj(_dataService.DataServiceGroups.GetTaskObj(messageToGo.KeyGroup));
                 }
@@ -1361,7 +1361,7 @@ namespace ZaltaZo
 
             // All members in the list share KeyMembers, so the first one identifies the
             // conversation.
-            if (Group.IdTypeGroup == "5" && Group.KeyMembers == members[0].KeyMembers)
+            if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT && Group.KeyMembers == members[0].KeyMembers)
             {
                 GroupMember memberNew = members.Where(m => _otherMember.Key == m.Key).FirstOrDefault();
                 if (memberNew != null)
@@ -2167,7 +2167,7 @@ namespace ZaltaZo
         {
             if (Group != null && operationInfo.operationNew == GroupTypeOperation.Update && Group.KeyGroup == operationInfo.keyGroup2)
             {
-                if (Group.IdTypeGroup == "1")
+                if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     Group group = _dataService.DataServiceGroups.GetGroup(Group.KeyGroup);
                     if (group != null)
@@ -2176,7 +2176,7 @@ namespace ZaltaZo
                         return;
                     }
                 }
-                else if (Group.IdTypeGroup == "2")
+                else if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     Meeting meeting = _dataService.DataServiceGroups.GetMeeting(Group.KeyGroup);
                     if (meeting != null)
@@ -2185,7 +2185,7 @@ namespace ZaltaZo
                         return;
                     }
                 }
-                else if (Group.IdTypeGroup == "4")
+                else if (Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     Folder group = _dataService.DataServiceGroups.GetFolder(Group.KeyGroup);
                     if (group != null)

@@ -193,7 +193,7 @@ namespace ZaltaZo
 
                 var container2 = new BlobContainerClient(CONNECTION_STRING, "meetingsgroups");
 
-                if ((idTypeGroup == "4" && HasExtensionZip(nameFile)) || idTypeGroup != "4")
+                if ((idTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER && HasExtensionZip(nameFile)) || idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     var blockBlob = container2.GetBlobClient(nameFile);
 
@@ -343,7 +343,7 @@ namespace ZaltaZo
             {
                 Name = AppResources.GroupMyself,
                 Description = AppResources.GroupMyselfDescription,
-                IdTypeGroup = "1",
+                IdTypeGroup = GroupBaseObj.TYPEGROUP_NORMALGROUP,
                 PhotoGroup = string.Empty,
                 IsPersonalGroup = true,
                 IsPublic = false,
@@ -419,7 +419,7 @@ namespace ZaltaZo
 
                 grLocal.KeyMembers = grLocal.KeyGroup;
 
-                if (grLocal.IdTypeGroup == "3") // Task
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
                 {
                     taskObj = grLocal as TaskObj;
                     taskObj.RepeatOriginalKeyGroup = string.Empty;
@@ -464,7 +464,7 @@ namespace ZaltaZo
 
                 if (!string.IsNullOrEmpty(keyMembersParent))
                 {
-                    if (grLocal.IdTypeGroup == "2")
+                    if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     {
                         (grLocal as Meeting).KeyGroupParent = keyMembersParent;
                     }
@@ -493,7 +493,7 @@ namespace ZaltaZo
                     KeyMembersParent = keyMembersParent,
                 };
 
-                if (grLocal.IdTypeGroup == "1")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     groupToSend.ThemeSearch = (grLocal as Group).Themes;
                 }
@@ -516,7 +516,7 @@ namespace ZaltaZo
                         member.KeyUserProfile = member.Member.Key;
                     }
 
-                    if (grLocal.IdTypeGroup != "4") // Folder
+                    if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER) // Folder
                     {
                         if (member.KeyUser != ds.CurrentUser.KeyUser)
                         {
@@ -570,7 +570,7 @@ namespace ZaltaZo
 
                 List<TaskObj> listToSaveInCalendar = null;
 
-                if ((grLocal.IdTypeGroup == "3") && (listDates != null) && (listDates.Count > 1))
+                if ((grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) && (listDates != null) && (listDates.Count > 1))
                 {
                     listToSaveInCalendar = CreateTaskRepeat(ds, taskObj, listDates, alarmStart, saveLocal, ref groupToSend);
                 }
@@ -1020,7 +1020,7 @@ namespace ZaltaZo
 
                     operationToSend.SetKey(groupUpdate.KeyGroup, ds);
 
-                    if (groupUpdate.IdTypeGroup == "1")
+                    if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                     {
                         Group group = groupUpdate as Group;
                         operationToSend.ParametersToSend = group.IsPublic.ToString() + ";" + group.Themes;
@@ -1045,18 +1045,18 @@ namespace ZaltaZo
 
                 if (operationToSend != null)
                 {
-                    if (groupUpdate.IdTypeGroup == "1") // Group
+                    if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
                     {
                         ds.DataServiceGroups.UpdateGroup(groupUpdate as Group);
                     }
-                    else if (groupUpdate.IdTypeGroup == "5") // Dialog2
+                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
                     {
                     }
-                    else if (groupUpdate.IdTypeGroup == "2") // Meeting
+                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
                     {
                         ds.DataServiceGroups.UpdateMeeting(groupUpdate as Meeting);
                     }
-                    else if (groupUpdate.IdTypeGroup == "3") // Task
+                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
                     {
                         var taskObjUpdate = groupUpdate as TaskObj;
                         ds.DataServiceGroups.UpdateTaskObj(taskObjUpdate);
@@ -1090,7 +1090,7 @@ namespace ZaltaZo
                     ds.DataServiceTopics.UpdateTopic(groupUpdate.IdTypeGroup, groupUpdate.KeyGroup, "TopicPersonalIds", groupInit.TopicPersonalIds, groupUpdate.TopicPersonalIds, false);
                 }
 
-                if ((groupInit != null) && (groupInit.IdTypeGroup == "3"))
+                if ((groupInit != null) && (groupInit.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK))
                 {
                     var taskOld = groupInit as TaskObj;
                     var taskNew = groupUpdate as TaskObj;
@@ -1138,7 +1138,7 @@ namespace ZaltaZo
 
             operationToSend.SetKey(groupUpdate.KeyGroup, ds);
 
-            if (groupUpdate.IdTypeGroup == "3") // Task
+            if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
             {
                 TaskObj task = groupUpdate as TaskObj;
 
@@ -1156,7 +1156,7 @@ namespace ZaltaZo
                 }
             }
 
-            if (groupUpdate.IdTypeGroup == "1") // Group
+            if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
             {
                 Group group = groupUpdate as Group;
                 operationToSend.ParametersToSend = group.IsPublic.ToString() + ";" + group.Themes;
@@ -1436,7 +1436,7 @@ namespace ZaltaZo
             {
                 group.Accepted = true;
 
-                if (group.IdTypeGroup == "1")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     group.CountMessagesNew = 0;
                     group.DateLastMessage = DateTime.Now;
@@ -1453,7 +1453,7 @@ namespace ZaltaZo
                         group.LastMessage = string.Format(AppResources.GroupCreatedForYou, TypeGroupViewModel.GetName(group.IdTypeGroup, string.Empty).ToLower());
                     }
                 }
-                else if ((group.IdTypeGroup == "5") || (group.IdTypeGroup == "4"))
+                else if ((group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) || (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER))
                 {
                     group.CountMessagesNew = 0;
                     group.DateLastMessage = DateTime.Now;
@@ -1464,7 +1464,7 @@ namespace ZaltaZo
                 else
                 {
                     // appointments and simple tasks don't have messages - it is avoiding errors
-                    if ((group.IdTypeGroup == "3") && fromSync)
+                    if ((group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) && fromSync)
                     {
                         var task = group as TaskObj;
                         if ((task.TypeWF == TaskTypeWFEnum.Reminder) && (task.CreatedBy != authorAdmin.KeyUser) && (task.AssignedTo == currentUserKeyUser) && (authorAdmin.KeyUser == currentUserKeyUser))
@@ -1499,7 +1499,7 @@ namespace ZaltaZo
             }
             else
             {
-                if (group.IdTypeGroup == "4") // Folder
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) // Folder
                 {
                     group.Accepted = true;
                     group.CountMessagesNew = 0;
@@ -1508,7 +1508,7 @@ namespace ZaltaZo
                     group.KeyMessage = "1";
                     group.LastMessage = string.Empty;
                 }
-                else if ((group.IdTypeGroup == "1") && (group as Group).IsPersonalGroup)
+                else if ((group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) && (group as Group).IsPersonalGroup)
                 {
                     group.Accepted = true;
                     group.CountMessagesNew = 0;
@@ -1522,7 +1522,7 @@ namespace ZaltaZo
                     group.Accepted = false;
                     group.StateMessage = string.Empty;
 
-                    if (group.IdTypeGroup == "5")
+                    if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                     {
                         group.KeyMessage = "1";
                         group.CountMessagesNew = 1;
@@ -1530,7 +1530,7 @@ namespace ZaltaZo
                         group.LastMessage = AppResources.GroupDialog2Invitation;
                         (group as GroupDialog2).StateGroup = 0;
                     }
-                    else if (group.IdTypeGroup == "1")
+                    else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                     {
                         group.KeyMessage = "1";
                         group.CountMessagesNew = 1;
@@ -1642,7 +1642,7 @@ namespace ZaltaZo
                 string[] options;
                 string result;
 
-                if (g.IdTypeGroup == "3") // Task
+                if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
                 {
                     var keyAdmining = AppShellViewModel.DatabaseInstance.DataServiceGroups.GetAdminKeyUser(g.KeyMembers);
 
@@ -1657,11 +1657,11 @@ namespace ZaltaZo
                         g.IsDeletedFromServer,
                         string.Empty);
                 }
-                else if (g.IdTypeGroup == "4") // Folder
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) // Folder
                 {
                     var folder = g as Folder;
 
-                    if (folder.IdTypeGroupSource == "5")
+                    if (folder.IdTypeGroupSource == GroupBaseObj.TYPEGROUP_CONTACT)
                     {
                         operations = new GroupOperationsEnum(
                         folder.IdTypeGroup,
@@ -1701,7 +1701,7 @@ namespace ZaltaZo
                         folder.IdTypeGroupSource);
                     }
                 }
-                else if (g.IdTypeGroup == "1") // Group
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
                 {
                     operations = new GroupOperationsEnum(
                         g.IdTypeGroup,
@@ -1714,7 +1714,7 @@ namespace ZaltaZo
                         g.IsDeletedFromServer,
                         string.Empty);
                 }
-                else if (g.IdTypeGroup == "5") // Dialog2
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
                 {
                     operations = new GroupOperationsEnum(
                         "5",
@@ -1727,7 +1727,7 @@ namespace ZaltaZo
                         g.IsDeletedFromServer,
                         string.Empty);
                 }
-                else if (g.IdTypeGroup == "2") // Meeting
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
                 {
                     operations = new GroupOperationsEnum(
                         g.IdTypeGroup,
@@ -1754,11 +1754,11 @@ namespace ZaltaZo
                         string.Empty);
                 }
 
-                if (g.IdTypeGroup == "1") // Group
+                if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
                 {
                     operations.StateGroup = (g as Group).StateGroup;
                 }
-                else if (g.IdTypeGroup == "5") // Dialog2
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
                 {
                     operations.StateGroup = (g as GroupDialog2).StateGroup;
                     var members = AppShellViewModel.DatabaseInstance.DataServiceGroups.GetGroupMembers(g.KeyMembers);
@@ -1783,7 +1783,7 @@ namespace ZaltaZo
 
                         bool onlyAnnexe = false;
 
-                        if ((op == operations.GetDeleteGroupId()) && (g.IdTypeGroup == "3")) // Task
+                        if ((op == operations.GetDeleteGroupId()) && (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)) // Task
                         {
                             var task = (g as TaskObj);
 
@@ -1924,7 +1924,7 @@ namespace ZaltaZo
 
             int state = 0;
 
-            if (g.IdTypeGroup == "1") // Group
+            if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
             {
                 if (archive)
                 {
@@ -1937,7 +1937,7 @@ namespace ZaltaZo
                     state = 0;
                 }
             }
-            else if (g.IdTypeGroup == "5") // Dialog2
+            else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
             {
                 if (archive)
                 {
@@ -1979,12 +1979,12 @@ namespace ZaltaZo
         {
             var result = new List<(string, bool)>();
 
-            if ((group.IdTypeGroup != "5") && (!string.IsNullOrEmpty(group.PhotoGroup)))
+            if ((group.IdTypeGroup != GroupBaseObj.TYPEGROUP_CONTACT) && (!string.IsNullOrEmpty(group.PhotoGroup)))
             {
                 result.Add((Path.Combine(GroupNewViewModel.DirectoryImages(), group.PhotoGroup), false));
             }
 
-            if (group.IdTypeGroup != "4")
+            if (group.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 var folders = AppShellViewModel.DatabaseInstance.DataServiceGroups.GetFolders(group.KeyGroup);
 
@@ -1993,7 +1993,7 @@ namespace ZaltaZo
                     result.Add((GroupNewViewModel.DirectoryImagesFolder(folder.KeyGroup), true));
                 }
 
-                if (group.IdTypeGroup == "3") // Task
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
                 {
                     var task = group as TaskObj;
 
@@ -2076,13 +2076,13 @@ namespace ZaltaZo
 
             try
             {
-                if ((group.IdTypeGroup == "1") && ((group as Group).IsPersonalGroup))
+                if ((group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) && ((group as Group).IsPersonalGroup))
                 {
                     DialogService.MessageSimple(group.Name, AppResources.GroupPersonalCantDelete);
                     return (false, null, null);
                 }
 
-                if ((group.IdTypeGroup == "1") || (group.IdTypeGroup == "2"))
+                if ((group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) || (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING))
                 {
                     if (!await DialogService.MessageQuestionYesNo(group.Name, string.Format(AppResources.GroupDeleteQuestion, group.Name)))
                     {
@@ -2105,7 +2105,7 @@ namespace ZaltaZo
                     sendOp = false;
                     updateReadAllMessages = false;
                 }
-                else if ((group.IdTypeGroup == "4") && ((group as Folder).IsPersonalGroup)) // FOLDER PERSONAL
+                else if ((group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) && ((group as Folder).IsPersonalGroup)) // FOLDER PERSONAL
                 {
                     sendOp = false;
                     updateReadAllMessages = false;
@@ -2163,12 +2163,12 @@ namespace ZaltaZo
             var taskObjs = (List<TaskObj>)null;
             var resultList3 = new List<int>();
 
-            if (group.IdTypeGroup == "2") // Meeting
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
             {
                 resultList3 = AlarmsViewModel.DeleteAlarms(ds, group.KeyGroup);
                 resultList = ds.DataServiceGroups.DeleteIGroup(group.IdTypeGroup, group.KeyGroup, group.KeyMembers);
             }
-            else if (group.IdTypeGroup == "3") // Task
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
             {
                 var task = group as TaskObj;
 
@@ -2294,17 +2294,17 @@ namespace ZaltaZo
             {
                 grLocal.IsDeletedFromServer = false;
 
-                if (grLocal.IdTypeGroup == "1") // Group
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
                 {
                     (grLocal as Group).StateGroup = 0;
                 }
-                else if (grLocal.IdTypeGroup == "2") // Meeting
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
                 {
                     var meeting = grLocal as Meeting;
                     meeting.WhenIsWasArchived = DateTime.Now;
                     keyGroupParent = meeting.KeyGroupParent;
                 }
-                else if (grLocal.IdTypeGroup == "3") // Task
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
                 {
                     var task = grLocal as TaskObj;
                     task.WhenIsWasArchived = DateTime.Now;
@@ -2345,12 +2345,12 @@ namespace ZaltaZo
                     KeyMembersParent = keyGroupParent,
                 };
 
-                if (grLocal.IdTypeGroup == "1")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     groupToSend.ThemeSearch = (grLocal as Group).Themes;
                 }
 
-                if (grLocal.IdTypeGroup == "4")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     var folder = grLocal as Folder;
 
@@ -2394,7 +2394,7 @@ namespace ZaltaZo
                         var keyUser = UserProfile.GetKeyUser(member.KeyUserProfile);
                         member.KeyUserProfile = keyUser + "_1";
 
-                        if (grLocal.IdTypeGroup != "4") // FOLDER IS NOT IMPORTED
+                        if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER) // FOLDER IS NOT IMPORTED
                         {
                             member.Accepted = false;
                             member.StateAccepted = "1"; // waiting
@@ -2418,7 +2418,7 @@ namespace ZaltaZo
                     }
                 }
 
-                if ((grLocal.IdTypeGroup == "3") && (!string.IsNullOrEmpty((grLocal as TaskObj).RepeatOriginalKeyGroup))) // Annexeds Repetitions
+                if ((grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) && (!string.IsNullOrEmpty((grLocal as TaskObj).RepeatOriginalKeyGroup))) // Annexeds Repetitions
                 {
                     folders = new List<Folder>();
 
@@ -2441,7 +2441,7 @@ namespace ZaltaZo
                 }
                 else
                 {
-                    if (grLocal.IdTypeGroup != "4") // Folder
+                    if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER) // Folder
                     {
                         // Folders
                         folders = ds.DataServiceGroups.GetFolders(grLocal.KeyGroup);
@@ -2567,23 +2567,23 @@ namespace ZaltaZo
 
                 await Shell.Current.GoToAsync("..");
 
-                if (grLocal.IdTypeGroup == "1")
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     await GroupsViewModel.SelectedItemAction(grLocal as Group);
                 }
-                else if (grLocal.IdTypeGroup == "5")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     await GroupDialog2sViewModel.SelectedItemAction(grLocal as GroupDialog2);
                 }
-                else if (grLocal.IdTypeGroup == "2")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     await MeetingsViewModel.SelectedItemActionMeeting(grLocal as Meeting);
                 }
-                else if (grLocal.IdTypeGroup == "3")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     await TasksViewModel.SelectedItemActionTaskObj(grLocal as TaskObj);
                 }
-                else if (grLocal.IdTypeGroup == "4")
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     await GroupFoldersViewModel.SelectedItemActionFolder(grLocal as Folder);
                 }

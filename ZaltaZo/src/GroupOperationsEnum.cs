@@ -125,23 +125,23 @@ namespace ZaltaZo
                 switch (_idTypeGroup)
                 {
                     // Folders have no leave action, so type "4" gets "delete for me" instead.
-                    case "4":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
                         return "Eliminar para mi";
                     // This guarded case has to stay before the plain "1" case, or channels would
                     // get the group label.
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Salir del canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Salir del grupo";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Salir del contacto";
-                    case "2":
+                    case GroupBaseObj.TYPEGROUP_MEETING:
                         return "Salir del evento";
-                    case "3" when _taskType == TaskTypeWFEnum.Appointment.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Appointment.ToString():
                         return "Salir de la actividad";
-                    case "3" when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
                         return "Salir de la tarea";
-                    case "3" when _taskType == TaskTypeWFEnum.Reminder.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Reminder.ToString():
                         return "Salir del recordatorio";
                 }
             }
@@ -149,21 +149,21 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
                         return "Supprimer pour moi";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Quitter le canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Quitter le groupe";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Sortir du contact";
-                    case "2":
+                    case GroupBaseObj.TYPEGROUP_MEETING:
                         return "Quitter l\'événement";
-                    case "3" when _taskType == TaskTypeWFEnum.Appointment.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Appointment.ToString():
                         return "Quitter l\'activité";
-                    case "3" when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
                         return "Quitter la tâche";
-                    case "3" when _taskType == TaskTypeWFEnum.Reminder.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Reminder.ToString():
                         return "Quitter le rappel";
                 }
             }
@@ -171,21 +171,21 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
                         return "Delete for me";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Leave the channel";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Leave the group";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Delete contact";
-                    case "2":
+                    case GroupBaseObj.TYPEGROUP_MEETING:
                         return "Leave the event";
-                    case "3" when _taskType == TaskTypeWFEnum.Appointment.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Appointment.ToString():
                         return "Leave the activity";
-                    case "3" when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
                         return "Leave the task";
-                    case "3" when _taskType == TaskTypeWFEnum.Reminder.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Reminder.ToString():
                         return "Leave the reminder";
                 }
             }
@@ -201,24 +201,24 @@ namespace ZaltaZo
                 {
                     // For type "4", a "Pub" source gets the publication label. It has to come
                     // before the plain folder case.
-                    case "4" when _idTypeGroupSource == "Pub":
+                    case GroupBaseObj.TYPEGROUP_FOLDER when _idTypeGroupSource == "Pub":
                         return "Eliminar publicación";
-                    case "4":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
                         return "Eliminar carpeta";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Eliminar canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Eliminar grupo";
                     // Contacts have no delete label, so "." is returned.
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return ".";
-                    case "2":
+                    case GroupBaseObj.TYPEGROUP_MEETING:
                         return "Eliminar evento";
-                    case "3" when _taskType == TaskTypeWFEnum.Appointment.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Appointment.ToString():
                         return "Eliminar actividad";
-                    case "3" when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
                         return "Eliminar tarea";
-                    case "3" when _taskType == TaskTypeWFEnum.Reminder.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Reminder.ToString():
                         return "Eliminar recordatorio";
                     default:
                         return ".";
@@ -231,23 +231,23 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4" when _idTypeGroupSource == "Pub":
+                    case GroupBaseObj.TYPEGROUP_FOLDER when _idTypeGroupSource == "Pub":
                         return "Supprimer la publication";
-                    case "4":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
                         return "Supprimer le dossier";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Supprimer le canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Supprimer le groupe";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return ".";
-                    case "2":
+                    case GroupBaseObj.TYPEGROUP_MEETING:
                         return "Supprimer l\'événement";
-                    case "3" when _taskType == TaskTypeWFEnum.Appointment.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Appointment.ToString():
                         return "Supprimer l\'activité";
-                    case "3" when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
                         return "Supprimer la tâche";
-                    case "3" when _taskType == TaskTypeWFEnum.Reminder.ToString():
+                    case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Reminder.ToString():
                         return "Supprimer le rappel";
                     default:
                         return ".";
@@ -255,23 +255,23 @@ namespace ZaltaZo
             }
             switch (_idTypeGroup)
             {
-                case "4" when _idTypeGroupSource == "Pub":
+                case GroupBaseObj.TYPEGROUP_FOLDER when _idTypeGroupSource == "Pub":
                     return "Delete publication";
-                case "4":
+                case GroupBaseObj.TYPEGROUP_FOLDER:
                     return "Delete folder";
-                case "1" when _taskType == "2":
+                case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                     return "Delete channel";
-                case "1":
+                case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                     return "Delete group";
-                case "5":
+                case GroupBaseObj.TYPEGROUP_CONTACT:
                     return ".";
-                case "2":
+                case GroupBaseObj.TYPEGROUP_MEETING:
                     return "Delete event";
-                case "3" when _taskType == TaskTypeWFEnum.Appointment.ToString():
+                case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Appointment.ToString():
                     return "Delete activity";
-                case "3" when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
+                case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.SimpleTask.ToString():
                     return "Delete task";
-                case "3" when _taskType == TaskTypeWFEnum.Reminder.ToString():
+                case GroupBaseObj.TYPEGROUP_TASK when _taskType == TaskTypeWFEnum.Reminder.ToString():
                     return "Delete reminder";
                 default:
                     return ".";
@@ -291,15 +291,15 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
-                    case "2":
-                    case "3":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
+                    case GroupBaseObj.TYPEGROUP_MEETING:
+                    case GroupBaseObj.TYPEGROUP_TASK:
                         return ".";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Archivar canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Archivar grupo";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Archivar contacto";
                 }
             }
@@ -307,15 +307,15 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
-                    case "2":
-                    case "3":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
+                    case GroupBaseObj.TYPEGROUP_MEETING:
+                    case GroupBaseObj.TYPEGROUP_TASK:
                         return ".";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Archiver le canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Archiver le groupe";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Archiver le contact";
                 }
             }
@@ -323,15 +323,15 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
-                    case "2":
-                    case "3":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
+                    case GroupBaseObj.TYPEGROUP_MEETING:
+                    case GroupBaseObj.TYPEGROUP_TASK:
                         return ".";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Archive channel";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Archive group";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Archive contact";
                 }
             }
@@ -345,15 +345,15 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
-                    case "2":
-                    case "3":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
+                    case GroupBaseObj.TYPEGROUP_MEETING:
+                    case GroupBaseObj.TYPEGROUP_TASK:
                         return ".";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Desarchivar canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Desarchivar groupo";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Desarchivar contacto";
                 }
             }
@@ -361,15 +361,15 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
-                    case "2":
-                    case "3":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
+                    case GroupBaseObj.TYPEGROUP_MEETING:
+                    case GroupBaseObj.TYPEGROUP_TASK:
                         return ".";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Désarchiver le canal";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Désarchiver le groupe";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Désarchiver le contact";
                 }
             }
@@ -377,15 +377,15 @@ namespace ZaltaZo
             {
                 switch (_idTypeGroup)
                 {
-                    case "4":
-                    case "2":
-                    case "3":
+                    case GroupBaseObj.TYPEGROUP_FOLDER:
+                    case GroupBaseObj.TYPEGROUP_MEETING:
+                    case GroupBaseObj.TYPEGROUP_TASK:
                         return ".";
-                    case "1" when _taskType == "2":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Unarchive channel";
-                    case "1":
+                    case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                         return "Unarchive group";
-                    case "5":
+                    case GroupBaseObj.TYPEGROUP_CONTACT:
                         return "Unarchive contact";
                 }
             }
@@ -407,7 +407,7 @@ namespace ZaltaZo
         /// </summary>
         public string GetClearChatText()
         {
-            if (_idTypeGroup == "4")
+            if (_idTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 return string.Format(AppResources.MessagesClear, AppResources.FolderComments.ToLower());
             }
@@ -449,7 +449,7 @@ namespace ZaltaZo
             string[] options;
             if (_isAdmin)
             {
-                if (_idTypeGroup == "4")
+                if (_idTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     // Only a deleted "Pub" folder gets Reenter. Other folders keep the full folder
                     // menu whether deleted or not.
@@ -466,7 +466,7 @@ namespace ZaltaZo
                 {
                     options = new[] {GetDeleteGroupText(), GetReenterText()};
                 }
-                else if (_idTypeGroup == "1" && StateGroup == 0)
+                else if (_idTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && StateGroup == 0)
                 {
                     // A personal group only offers clearing the chat.
                     if (_isPersonalGroup)
@@ -482,14 +482,14 @@ namespace ZaltaZo
                         };
                     }
                 }
-                else if (_idTypeGroup == "1" && StateGroup == 1)
+                else if (_idTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && StateGroup == 1)
                 {
                     options = new[]
                         {GetChangeAdministratorText(), GetDeleteGroupText(), GetUnarchiveText(), GetClearChatText()};
                 }
                 else
                 {
-                    if (_idTypeGroup == "3")
+                    if (_idTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         // Conversion to the other task type is offered only for non-repeating
                         // Appointment or SimpleTask tasks.
@@ -525,7 +525,7 @@ namespace ZaltaZo
             {
                 // The folder menu for a non-admin depends on ownership and source. Only a deleted
                 // folder or an owned one can be deleted.
-                if (_idTypeGroup == "4")
+                if (_idTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     if (_isDeletedFromServer)
                     {
@@ -550,15 +550,15 @@ namespace ZaltaZo
                 {
                     options = new[] {GetDeleteGroupText()};
                 }
-                else if (_idTypeGroup == "1" && StateGroup == 0)
+                else if (_idTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && StateGroup == 0)
                 {
                     options = new[] {GetQuitGroupText(), GetArchiveText(), GetClearChatText()};
                 }
-                else if (_idTypeGroup == "1" && StateGroup == 1)
+                else if (_idTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && StateGroup == 1)
                 {
                     options = new[] {GetQuitGroupText(), GetUnarchiveText(), GetClearChatText()};
                 }
-                else if (_idTypeGroup == "5" && StateGroup == 0)
+                else if (_idTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT && StateGroup == 0)
                 {
                     // Resending an invitation is offered only for active (state 0) contacts with
                     // Resend set.
@@ -568,7 +568,7 @@ namespace ZaltaZo
                         options = new[] {GetQuitGroupText(), GetArchiveText(), GetClearChatText()};
 
                 }
-                else if (_idTypeGroup == "5" && StateGroup == 1)
+                else if (_idTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT && StateGroup == 1)
                 {
                     options = new[] {GetQuitGroupText(), GetUnarchiveText(), GetClearChatText()};
                 }
@@ -814,7 +814,7 @@ namespace ZaltaZo
 
             // For types other than "2" and "3", or a type "3" task with no known task type, no
             // noun is added. The sentence then ends straight after "of ".
-            if (idTypeGroup == "2")
+            if (idTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 if (AppResources.CultureTxt == "es")
                 {
@@ -829,7 +829,7 @@ namespace ZaltaZo
                     textDateHourChanged += "this event";
                 }
             }
-            else if (idTypeGroup == "3")
+            else if (idTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 if (typeWF == TaskTypeWFEnum.Appointment)
                 {

@@ -78,7 +78,7 @@ namespace ZaltaZo
             _changeMeetingsCommand = new Command(async () => await ReceiveElementChangedAsync(3));
             // The new-event and new-publish commands exist only when idTypeGroup is "1" and
             // subType is "2". Otherwise they stay null and the bound buttons have no command.
-            if (idTypeGroup == "1" && subType == "2")
+            if (idTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP && subType == "2")
             {
                 _newEventCommand = new Command(async () => await NewEventPublish(1, this.Group));
                 _newPublishCommand = new Command(async () => await NewEventPublish(2, this.Group));

@@ -161,23 +161,23 @@ namespace ZaltaZo
         /// </summary>
         private void SetInterfaceGroup(IGroup item)
         {
-            if (item.IdTypeGroup == "1") //Group
+            if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) //Group
             {
                 GroupsViewModel.SetInterfaceGroup(_dataService,  (Group)item);
             }
-            else if (item.IdTypeGroup == "5") //GroupDialog2
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) //GroupDialog2
             {
                 GroupDialog2sViewModel.SetInterfaceGroup(_dataService, (GroupDialog2)item);
             }
-            else if (item.IdTypeGroup == "2") // Meeting
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
             {
                 MeetingsViewModel.SetInterfaceMeeting(_dataService, (Meeting)item, false);
             }
-            else if (item.IdTypeGroup == "3") //Task
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) //Task
             {
                 TasksViewModel.SetInterfaceTaskObj((TaskObj)item, _dataService, false);
             }
-            else if (item.IdTypeGroup == "4") //Folder
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) //Folder
             {
                 GroupFoldersViewModel.SetInterfaceFolder(_dataService, (Folder)item, null, null);
             }
@@ -189,15 +189,15 @@ namespace ZaltaZo
             if (item == null)
                 return;
             // An item with an unrecognised type code is ignored on selection.
-            if (item.IdTypeGroup == "1")
+            if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 await GroupsViewModel.SelectedItemAction((Group)item);
-            else if (item.IdTypeGroup == "5")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 await GroupDialog2sViewModel.SelectedItemAction((GroupDialog2)item);
-            else if (item.IdTypeGroup == "2")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 await MeetingsViewModel.SelectedItemActionMeeting((Meeting)item);
-            else if (item.IdTypeGroup == "3")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 await TasksViewModel.SelectedItemActionTaskObj((TaskObj)item);
-            else if (item.IdTypeGroup == "4")
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 await GroupFoldersViewModel.SelectedItemActionFolder((Folder)item);
         }
 
@@ -259,15 +259,15 @@ namespace ZaltaZo
                 var grNew = _dataService.DataServiceGroups.GetIGroup(idTypeGroup, keyGroup);
                 if (grNew == null)
                     return false;
-                if (grNew.IdTypeGroup == "1") //Group
+                if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) //Group
                     ((Group)grLocal).CopyData((Group)grNew);
-                else if (grNew.IdTypeGroup == "5") //GroupDialog2
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) //GroupDialog2
                     ((GroupDialog2)grLocal).CopyData((GroupDialog2)grNew);
-                else if (grNew.IdTypeGroup == "2") // Meeting
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
                     ((Meeting)grLocal).CopyData((Meeting)grNew, false);
-                else if (grNew.IdTypeGroup == "3") //Task
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) //Task
                     ((TaskObj)grLocal).CopyData((TaskObj)grNew, _dataService, false);
-                else if (grNew.IdTypeGroup == "4") //Folder
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) //Folder
                     ((Folder)grLocal).CopyData((Folder)grNew, false);
 
                 // After copying, the item is removed if it no longer belongs to the selected

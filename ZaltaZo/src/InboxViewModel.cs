@@ -32,7 +32,7 @@ namespace ZaltaZo
 
             if (string.IsNullOrEmpty(idTypeGroup) && string.IsNullOrEmpty(idTypeGroup2))
                 EmptyList = AppResources.MessagesListEmpty;
-            else if (idTypeGroup == "5" && string.IsNullOrEmpty(idTypeGroup2))
+            else if (idTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT && string.IsNullOrEmpty(idTypeGroup2))
                 EmptyList = AppResources.ContactsListEmpty;
             else
                 LoadEmptyList();
@@ -73,7 +73,7 @@ namespace ZaltaZo
             if (!IsType(group.IdTypeGroup))
                 return false;
 
-            if (group.IdTypeGroup == "1")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 if (_typeGroup > 0 && ((Group)group).TypeGroup != _typeGroup)
                     return false;

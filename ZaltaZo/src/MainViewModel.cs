@@ -213,7 +213,7 @@ namespace ZaltaZo
                 case GroupTypeOperation.Delete:
                 case GroupTypeOperation.UpdateCountMessage:
                 case GroupTypeOperation.UpdateGroupCountMessage:
-                    if (groupNew.idTypeGroup != "4")
+                    if (groupNew.idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                         CountMessages();
                     break;
             }

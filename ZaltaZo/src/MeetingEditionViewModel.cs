@@ -192,7 +192,7 @@ namespace ZaltaZo
                     Params.IsMembersVisible = true;
                 }
                 Params.Meeting.AssignPhotoGroupLocal(false);
-                Params.Meeting.IdTypeGroup = "2";
+                Params.Meeting.IdTypeGroup = GroupBaseObj.TYPEGROUP_MEETING;
 
                 // 2020 09 14
                 Params.Meeting.StateMeeting = StateMeetingEnum.GetStateConfirmedId();
@@ -596,7 +596,7 @@ namespace ZaltaZo
             var grLocal = new Meeting
             {
                 Name = GetMessageExample(1, AppResources.CultureTxt),
-                IdTypeGroup = "2",
+                IdTypeGroup = GroupBaseObj.TYPEGROUP_MEETING,
                 PhotoGroup = string.Empty,
                 IsPublic = false,
                 OnlyAdminCanWrite = false,

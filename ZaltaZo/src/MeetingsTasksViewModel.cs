@@ -140,11 +140,11 @@ namespace ZaltaZo
             }
             foreach (IGroup groupLocal in _listInit)
             {
-                if (groupLocal.IdTypeGroup == "2")
+                if (groupLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     MeetingsViewModel.SetInterfaceMeeting(_dataService, groupLocal as Meeting, false);
                 }
-                else if (groupLocal.IdTypeGroup == "3")
+                else if (groupLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TasksViewModel.SetInterfaceTaskObj(groupLocal as TaskObj, _dataService, false);
                 }
@@ -347,11 +347,11 @@ namespace ZaltaZo
                 IsRefreshing = true;
                 foreach (IGroup group2 in list)
                 {
-                    if (group2.IdTypeGroup == "3")
+                    if (group2.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         TasksViewModel.SetInterfaceTaskObj(group2 as TaskObj, _dataService, true);
                     }
-                    else if (group2.IdTypeGroup == "2")
+                    else if (group2.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     {
                         MeetingsViewModel.SetInterfaceMeeting(_dataService, group2 as Meeting, true);
                     }
@@ -409,12 +409,12 @@ namespace ZaltaZo
         /// </summary>
         private DateTime GetDate(IGroup group)
         {
-            if (group.IdTypeGroup == "2")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 Meeting meetingInterface = group as Meeting;
                 return meetingInterface.WhenDateTime ?? DateTime.Now;
             }
-            else if (group.IdTypeGroup == "3")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TaskObj actualTasks = group as TaskObj;
                 return actualTasks.WhenStart.HasValue ? actualTasks.WhenStart.Value : DateTime.Now;
@@ -432,13 +432,13 @@ namespace ZaltaZo
         /// </summary>
         private DateTime GetDateEnd(IGroup group)
         {
-            if (group.IdTypeGroup == "2")
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 Meeting meetingInterface = group as Meeting;
                 DateTime when = (meetingInterface.WhenDateTime.HasValue && meetingInterface.WhenDateTime.HasValue) ? meetingInterface.WhenDateTime.Value : DateTime.Now;
                 return when.AddMinutes(DurationEnum.GetDurationMinutes(meetingInterface.Duration));
             }
-            else if (group.IdTypeGroup == "3")
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TaskObj actualTasks = group as TaskObj;
                 if (actualTasks.IdTypeGroupWithSubType == $"3_{TaskTypeWFEnum.Appointment.ToString()}")
@@ -712,11 +712,11 @@ namespace ZaltaZo
             {
                 return false;
             }
-            if (idTypeGroup == "3")
+            if (idTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TasksViewModel.SetInterfaceTaskObj(groupNew as TaskObj, _dataService, _idList == MeetingsTasksTypeViewEnum.Calendar);
             }
-            else if (idTypeGroup == "2")
+            else if (idTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 MeetingsViewModel.SetInterfaceMeeting(_dataService, groupNew as Meeting, _idList == MeetingsTasksTypeViewEnum.Calendar);
             }
@@ -751,12 +751,12 @@ namespace ZaltaZo
                 }
                 DateTime whenB = GetDate(actual);
                 bool otherDate = whenB != GetDate(groupNew);
-                if (idTypeGroup == "3")
+                if (idTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TaskObj newMeeting = groupNew as TaskObj;
                     (actual as TaskObj).CopyData(newMeeting, _dataService, _idList == MeetingsTasksTypeViewEnum.Calendar);
                 }
-                else if (idTypeGroup == "2")
+                else if (idTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     Meeting newMeeting = groupNew as Meeting;
                     (actual as Meeting).CopyData(newMeeting, _idList == MeetingsTasksTypeViewEnum.Calendar);
@@ -768,11 +768,11 @@ namespace ZaltaZo
                     DeleteMeeting(groupNew.KeyGroup);
                     return false;
                 }
-                if (actual.IdTypeGroup == "3")
+                if (actual.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TasksViewModel.SetInterfaceAcceptPending(_dataService, actual as TaskObj);
                 }
-                else if (actual.IdTypeGroup == "2")
+                else if (actual.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     MeetingsViewModel.SetInterfaceCountAccepted(_dataService, actual as Meeting);
                 }
@@ -847,11 +847,11 @@ namespace ZaltaZo
                 }
                 if (otherDate)
                 {
-                    if (actual.IdTypeGroup == "3")
+                    if (actual.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         TasksViewModel.SetInterfaceAcceptPending(_dataService, actual as TaskObj);
                     }
-                    else if (actual.IdTypeGroup == "2")
+                    else if (actual.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     {
                         MeetingsViewModel.SetInterfaceCountAccepted(_dataService, actual as Meeting);
                     }
@@ -1017,7 +1017,7 @@ namespace ZaltaZo
             {
                 return true;
             }
-            if (meeting.IdTypeGroup != "2" && meeting.IdTypeGroup != "3")
+            if (meeting.IdTypeGroup != GroupBaseObj.TYPEGROUP_MEETING && meeting.IdTypeGroup != GroupBaseObj.TYPEGROUP_TASK)
             {
                 return false;
             }
@@ -1029,7 +1029,7 @@ namespace ZaltaZo
                 }
                 if (_eventsOfGroup)
                 {
-                    if (meeting.IdTypeGroup == "2")
+                    if (meeting.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     {
                         Meeting meetingTmp = meeting as Meeting;
                         if (meetingTmp.KeyGroupParent != _idTopic)
@@ -1039,7 +1039,7 @@ namespace ZaltaZo
                     }
                 }
             }
-            if (meeting.IdTypeGroup == "3")
+            if (meeting.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TaskObj task = meeting as TaskObj;
                 if (!task.WhenStart.HasValue)
@@ -1055,7 +1055,7 @@ namespace ZaltaZo
                     return true;
                 }
             }
-            else if (meeting.IdTypeGroup == "2")
+            else if (meeting.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 if (_idList == MeetingsTasksTypeViewEnum.Calendar)
                 {
@@ -1151,11 +1151,11 @@ namespace ZaltaZo
             var listGroups = MeetingsTasks.Where(g => g.KeyMembers == keyMembers).ToList();
             foreach (IGroup group in listGroups)
             {
-                if (group.IdTypeGroup == "2")
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     MeetingsViewModel.SetInterfaceCountAccepted(_dataService, group as Meeting);
                 }
-                else if (group.IdTypeGroup == "3")
+                else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     TaskObj task = group as TaskObj;
                     TasksViewModel.SetInterfaceAcceptPending(_dataService, group as TaskObj);
@@ -1206,7 +1206,7 @@ namespace ZaltaZo
             }
             if (_dataService.CurrentUser.KeyUser == profileNew.Item2)
             {
-                var listGroups = MeetingsTasks.Where(g => g.IdTypeGroup == "2" && g.KeyMembers == profileNew.Item1).ToList();
+                var listGroups = MeetingsTasks.Where(g => g.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING && g.KeyMembers == profileNew.Item1).ToList();
                 foreach (IGroup group in listGroups)
                 {
                     (group as Meeting).AcceptedTextNotify();

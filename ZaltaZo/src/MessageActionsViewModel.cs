@@ -526,7 +526,7 @@ public class MessageActionsViewModel : ObservableObject
         {
             // Private reply needs another human author and is not offered inside a type "5" group.
             if (!_msg.IsAlert && _msg.KeyUserAuthor != DataServiceUserProfile.USER_AUTOMATIC.KeyUser
-                && _msg.KeyUserAuthor != DataServiceUserProfile.USER_AUTOMATIC2.KeyUser && _msg.IdTypeGroup != "5"
+                && _msg.KeyUserAuthor != DataServiceUserProfile.USER_AUTOMATIC2.KeyUser && _msg.IdTypeGroup != GroupBaseObj.TYPEGROUP_CONTACT
                 && _msg.KeyUserAuthor != AppShellViewModel.DatabaseInstance.CurrentUser.KeyUser)
             {
                 optionsList.Add(AppResources.MessageActionReplyPrivate);

@@ -183,7 +183,7 @@ namespace ZaltaZo
             // Type "4" is the personal page, which has no group topics. The same test is repeated
             // in UnsubcribedEvents, so IGroupGeneral must not change in between or the topic
             // subscriptions are left behind.
-            if (IGroupGeneral != null && IGroupGeneral.IdTypeGroup != "4")
+            if (IGroupGeneral != null && IGroupGeneral.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 // For group, not for personal page
                 MessagingCenter.Subscribe<TopicsViewModel, (Boolean result, String actives, String texts)>(this, "TOPICS_SEND_CHANGED", TopicsChanged);
@@ -203,7 +203,7 @@ namespace ZaltaZo
                 MessagingCenter.Unsubscribe<Object, (String key, String KeyUser, String KeyUserProfile)>(this, "SEND_ChangeProfile");
             }
             MessagingCenter.Unsubscribe<Object, (String key, ProfileTypeOperation operation)>(this, "SEND_OperationProfileObjKey");
-            if (IGroupGeneral != null && IGroupGeneral.IdTypeGroup != "4")
+            if (IGroupGeneral != null && IGroupGeneral.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 // For group, not for personal page
                 MessagingCenter.Unsubscribe<TopicsViewModel, (Boolean result, String actives, String texts)>(this, "TOPICS_SEND_CHANGED");

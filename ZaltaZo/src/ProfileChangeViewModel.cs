@@ -397,7 +397,7 @@ namespace ZaltaZo
 
                 // For groups of type "2", extra info changes are also announced as a profile
                 // change.
-                if (save1 || (save2.Item1 && Group != null && Group.IdTypeGroup == "2"))
+                if (save1 || (save2.Item1 && Group != null && Group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING))
                 {
                     MessagingCenter.Send<object, (string, string, string)>(this, SEND_ChangeProfile, (Group.KeyMembers, _dataService.CurrentUser.KeyUser, profileSelected.Key));
                 }

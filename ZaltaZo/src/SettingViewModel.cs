@@ -154,7 +154,7 @@ namespace ZaltaZo
                             IsForward = false,
                             IsFirstMessage = true,
                             IsVisibleAuthor = false,
-                            IdTypeGroup = "1",
+                            IdTypeGroup = GroupBaseObj.TYPEGROUP_NORMALGROUP,
                             When = DateText.ToTextTime(DateTime.Now),
                             AuthorText = user.Nickname,
                             KeyUserAuthor = user.KeyUser

@@ -259,7 +259,7 @@ namespace ZaltaZo
                 // admin, manager and participant roles.
                 Params.TaskObj = new TaskObj();
                 Params.TaskObj.AssignPhotoGroupLocal(false);
-                Params.TaskObj.IdTypeGroup = "3";
+                Params.TaskObj.IdTypeGroup = GroupBaseObj.TYPEGROUP_TASK;
                 Params.TaskObj.StateTaskObjText = StateTaskObjEnum.GetText(Params.TaskObj.StateTaskObj);
                 (TaskTypeWFEnum, TaskSubTypeEnum) tpw = Params.TaskObj.GetTypeTask(typeTask);
                 Params.TaskObj.TypeWF = tpw.Item1;
@@ -800,7 +800,7 @@ namespace ZaltaZo
                 taskObjNew.TypeWF = typeWFEnum;
                 taskObjNew.StateTaskObj = TaskWF.GetNextStep(ds, taskObjNew, false, false);
                 taskObjNew.StateTaskObjText = StateTaskObjEnum.GetText(taskObjNew.StateTaskObj);
-                taskObjNew.IdTypeGroup = "3";
+                taskObjNew.IdTypeGroup = GroupBaseObj.TYPEGROUP_TASK;
 
                 taskObjNew.TopicPersonalIds = idTopic;
                 if (!string.IsNullOrEmpty(idPriority))
@@ -1108,7 +1108,7 @@ namespace ZaltaZo
         {
             TaskObj grLocal = new TaskObj();
             grLocal.Name = GetMessageExample(1, AppResources.CultureTxt);
-            grLocal.IdTypeGroup = "3";
+            grLocal.IdTypeGroup = GroupBaseObj.TYPEGROUP_TASK;
             grLocal.TypeWF = TaskTypeWFEnum.Appointment;
             grLocal.PhotoGroup = string.Empty;
             grLocal.AssignedTo = ds.CurrentUser.KeyUser;
@@ -1147,7 +1147,7 @@ namespace ZaltaZo
         {
             TaskObj grLocal = new TaskObj();
             grLocal.Name = GetMessageExample(7, AppResources.CultureTxt);
-            grLocal.IdTypeGroup = "3";
+            grLocal.IdTypeGroup = GroupBaseObj.TYPEGROUP_TASK;
             grLocal.TypeWF = TaskTypeWFEnum.SimpleTask;
             grLocal.PhotoGroup = string.Empty;
             grLocal.AssignedTo = ds.CurrentUser.KeyUser;
@@ -1193,7 +1193,7 @@ namespace ZaltaZo
         {
             TaskObj grLocal = new TaskObj();
             grLocal.Name = GetMessageExample(13, AppResources.CultureTxt);
-            grLocal.IdTypeGroup = "3";
+            grLocal.IdTypeGroup = GroupBaseObj.TYPEGROUP_TASK;
             grLocal.TypeWF = TaskTypeWFEnum.Reminder;
             grLocal.PhotoGroup = string.Empty;
             grLocal.AssignedTo = ds.CurrentUser.KeyUser;

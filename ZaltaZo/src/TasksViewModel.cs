@@ -571,7 +571,7 @@ namespace ZaltaZo
         /// </summary>
         private bool IsInInbox(TaskObj taskObj)
         {
-            if (taskObj.IdTypeGroup != "3")
+            if (taskObj.IdTypeGroup != GroupBaseObj.TYPEGROUP_TASK)
             {
                 return false;
             }
@@ -621,7 +621,7 @@ namespace ZaltaZo
         /// </summary>
         private void OperationGroupObj(object objDb, (string idTypeGroup, string keyGroup, GroupTypeOperation operation) groupNew)
         {
-            if(groupNew.idTypeGroup != "3")
+            if(groupNew.idTypeGroup != GroupBaseObj.TYPEGROUP_TASK)
             {
                 return;
             }

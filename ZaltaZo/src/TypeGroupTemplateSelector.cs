@@ -29,15 +29,15 @@ namespace ZaltaZo
             {
                 case "0":
                     return DateTemplate;
-                case "1":
+                case GroupBaseObj.TYPEGROUP_NORMALGROUP:
                     return GroupDataTemplate;
-                case "2":
+                case GroupBaseObj.TYPEGROUP_MEETING:
                     return MeetingDataTemplate;
-                case "3":
+                case GroupBaseObj.TYPEGROUP_TASK:
                     return TaskDataTemplate;
-                case "5":
+                case GroupBaseObj.TYPEGROUP_CONTACT:
                     return GroupDialog2DataTemplate;
-                case "4":
+                case GroupBaseObj.TYPEGROUP_FOLDER:
                     return FolderDataTemplate;
                 default:
                     return null;

@@ -30,7 +30,7 @@ namespace ZaltaZo.Common
             }
 
             // Si no es distribucion
-            if (idTypeGroup != "4")
+            if (idTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 listFiles.Add(photoGroup);
                 return listFiles;
