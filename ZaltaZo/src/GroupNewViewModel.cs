@@ -419,7 +419,7 @@ namespace ZaltaZo
 
                 grLocal.KeyMembers = grLocal.KeyGroup;
 
-                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     taskObj = grLocal as TaskObj;
                     taskObj.RepeatOriginalKeyGroup = string.Empty;
@@ -516,7 +516,7 @@ namespace ZaltaZo
                         member.KeyUserProfile = member.Member.Key;
                     }
 
-                    if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER) // Folder
+                    if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                     {
                         if (member.KeyUser != ds.CurrentUser.KeyUser)
                         {
@@ -1045,18 +1045,18 @@ namespace ZaltaZo
 
                 if (operationToSend != null)
                 {
-                    if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
+                    if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                     {
                         ds.DataServiceGroups.UpdateGroup(groupUpdate as Group);
                     }
-                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
+                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                     {
                     }
-                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
+                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     {
                         ds.DataServiceGroups.UpdateMeeting(groupUpdate as Meeting);
                     }
-                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+                    else if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     {
                         var taskObjUpdate = groupUpdate as TaskObj;
                         ds.DataServiceGroups.UpdateTaskObj(taskObjUpdate);
@@ -1138,7 +1138,7 @@ namespace ZaltaZo
 
             operationToSend.SetKey(groupUpdate.KeyGroup, ds);
 
-            if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+            if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TaskObj task = groupUpdate as TaskObj;
 
@@ -1156,7 +1156,7 @@ namespace ZaltaZo
                 }
             }
 
-            if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
+            if (groupUpdate.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 Group group = groupUpdate as Group;
                 operationToSend.ParametersToSend = group.IsPublic.ToString() + ";" + group.Themes;
@@ -1499,7 +1499,7 @@ namespace ZaltaZo
             }
             else
             {
-                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) // Folder
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     group.Accepted = true;
                     group.CountMessagesNew = 0;
@@ -1642,7 +1642,7 @@ namespace ZaltaZo
                 string[] options;
                 string result;
 
-                if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+                if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var keyAdmining = AppShellViewModel.DatabaseInstance.DataServiceGroups.GetAdminKeyUser(g.KeyMembers);
 
@@ -1657,7 +1657,7 @@ namespace ZaltaZo
                         g.IsDeletedFromServer,
                         string.Empty);
                 }
-                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) // Folder
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                 {
                     var folder = g as Folder;
 
@@ -1701,7 +1701,7 @@ namespace ZaltaZo
                         folder.IdTypeGroupSource);
                     }
                 }
-                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     operations = new GroupOperationsEnum(
                         g.IdTypeGroup,
@@ -1714,7 +1714,7 @@ namespace ZaltaZo
                         g.IsDeletedFromServer,
                         string.Empty);
                 }
-                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     operations = new GroupOperationsEnum(
                         "5",
@@ -1727,7 +1727,7 @@ namespace ZaltaZo
                         g.IsDeletedFromServer,
                         string.Empty);
                 }
-                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     operations = new GroupOperationsEnum(
                         g.IdTypeGroup,
@@ -1754,11 +1754,11 @@ namespace ZaltaZo
                         string.Empty);
                 }
 
-                if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
+                if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     operations.StateGroup = (g as Group).StateGroup;
                 }
-                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
+                else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                 {
                     operations.StateGroup = (g as GroupDialog2).StateGroup;
                     var members = AppShellViewModel.DatabaseInstance.DataServiceGroups.GetGroupMembers(g.KeyMembers);
@@ -1783,7 +1783,7 @@ namespace ZaltaZo
 
                         bool onlyAnnexe = false;
 
-                        if ((op == operations.GetDeleteGroupId()) && (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)) // Task
+                        if ((op == operations.GetDeleteGroupId()) && (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK))
                         {
                             var task = (g as TaskObj);
 
@@ -1924,7 +1924,7 @@ namespace ZaltaZo
 
             int state = 0;
 
-            if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
+            if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 if (archive)
                 {
@@ -1937,7 +1937,7 @@ namespace ZaltaZo
                     state = 0;
                 }
             }
-            else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) // Dialog2
+            else if (g.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
             {
                 if (archive)
                 {
@@ -1993,7 +1993,7 @@ namespace ZaltaZo
                     result.Add((GroupNewViewModel.DirectoryImagesFolder(folder.KeyGroup), true));
                 }
 
-                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+                if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var task = group as TaskObj;
 
@@ -2163,12 +2163,12 @@ namespace ZaltaZo
             var taskObjs = (List<TaskObj>)null;
             var resultList3 = new List<int>();
 
-            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
+            if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 resultList3 = AlarmsViewModel.DeleteAlarms(ds, group.KeyGroup);
                 resultList = ds.DataServiceGroups.DeleteIGroup(group.IdTypeGroup, group.KeyGroup, group.KeyMembers);
             }
-            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+            else if (group.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 var task = group as TaskObj;
 
@@ -2294,17 +2294,17 @@ namespace ZaltaZo
             {
                 grLocal.IsDeletedFromServer = false;
 
-                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) // Group
+                if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                 {
                     (grLocal as Group).StateGroup = 0;
                 }
-                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                 {
                     var meeting = grLocal as Meeting;
                     meeting.WhenIsWasArchived = DateTime.Now;
                     keyGroupParent = meeting.KeyGroupParent;
                 }
-                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) // Task
+                else if (grLocal.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                 {
                     var task = grLocal as TaskObj;
                     task.WhenIsWasArchived = DateTime.Now;
@@ -2441,7 +2441,7 @@ namespace ZaltaZo
                 }
                 else
                 {
-                    if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER) // Folder
+                    if (grLocal.IdTypeGroup != GroupBaseObj.TYPEGROUP_FOLDER)
                     {
                         // Folders
                         folders = ds.DataServiceGroups.GetFolders(grLocal.KeyGroup);

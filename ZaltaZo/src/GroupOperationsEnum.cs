@@ -127,7 +127,7 @@ namespace ZaltaZo
                     // Folders have no leave action, so type "4" gets "delete for me" instead.
                     case GroupBaseObj.TYPEGROUP_FOLDER:
                         return "Eliminar para mi";
-                    // This guarded case has to stay before the plain "1" case, or channels would
+                    // This guarded case has to stay before the plain TYPEGROUP_NORMALGROUP case, or channels would
                     // get the group label.
                     case GroupBaseObj.TYPEGROUP_NORMALGROUP when _taskType == "2":
                         return "Salir del canal";

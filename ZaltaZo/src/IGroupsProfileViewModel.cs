@@ -161,23 +161,23 @@ namespace ZaltaZo
         /// </summary>
         private void SetInterfaceGroup(IGroup item)
         {
-            if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) //Group
+            if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
             {
                 GroupsViewModel.SetInterfaceGroup(_dataService,  (Group)item);
             }
-            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) //GroupDialog2
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
             {
                 GroupDialog2sViewModel.SetInterfaceGroup(_dataService, (GroupDialog2)item);
             }
-            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
             {
                 MeetingsViewModel.SetInterfaceMeeting(_dataService, (Meeting)item, false);
             }
-            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) //Task
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
             {
                 TasksViewModel.SetInterfaceTaskObj((TaskObj)item, _dataService, false);
             }
-            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) //Folder
+            else if (item.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
             {
                 GroupFoldersViewModel.SetInterfaceFolder(_dataService, (Folder)item, null, null);
             }
@@ -259,15 +259,15 @@ namespace ZaltaZo
                 var grNew = _dataService.DataServiceGroups.GetIGroup(idTypeGroup, keyGroup);
                 if (grNew == null)
                     return false;
-                if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP) //Group
+                if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_NORMALGROUP)
                     ((Group)grLocal).CopyData((Group)grNew);
-                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT) //GroupDialog2
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_CONTACT)
                     ((GroupDialog2)grLocal).CopyData((GroupDialog2)grNew);
-                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING) // Meeting
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_MEETING)
                     ((Meeting)grLocal).CopyData((Meeting)grNew, false);
-                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK) //Task
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_TASK)
                     ((TaskObj)grLocal).CopyData((TaskObj)grNew, _dataService, false);
-                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER) //Folder
+                else if (grNew.IdTypeGroup == GroupBaseObj.TYPEGROUP_FOLDER)
                     ((Folder)grLocal).CopyData((Folder)grNew, false);
 
                 // After copying, the item is removed if it no longer belongs to the selected
